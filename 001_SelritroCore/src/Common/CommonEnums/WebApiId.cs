@@ -1,0 +1,28 @@
+namespace Selritro.Core.Common.CommonEnums
+{
+    /// <summary>
+    /// Ids are grouped in numbered blocks and unnumbered members follow the one before them:
+    /// AllUnreadComicsFromMyCollection is 101, AllMyCollectionsToComplete 202,
+    /// DedicationsFromAuthor 4004, AllWanted 5001.
+    /// </summary>
+    public enum WebApiId
+    {
+        AllComicsFromMyCollection=100,
+        AllUnreadComicsFromMyCollection,
+        AllMyCollections=200,
+        AllMyCollectionsInProgress,
+        AllMyCollectionsToComplete,
+        AllMyDedications=300,
+        AllUserCollection=500,
+        AllUserWanted,
+        AllReleasesFromAuthor=4000,
+        NewReleasesFromAuthor,
+        OwnedComicsFromAuthor,
+        PublishersFromAuthor,
+        DedicationsFromAuthor,
+        AllMyNews=5000,
+        AllWanted,
+        AllUserLists=600,
+        MonthlyReadComics=8000
+    }
+}

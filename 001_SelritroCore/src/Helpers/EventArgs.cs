@@ -1,0 +1,16 @@
+using System;
+namespace Selritro.Core.Helpers
+{
+    /// <summary>
+    /// Event arguments carrying one value, fixed at construction.
+    /// </summary>
+    public class EventArgs<T> : EventArgs
+    {
+        public EventArgs(T value)
+        {
+            Value = value;
+        }
+
+        public T Value { get; private set; }
+    }
+}

@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+using Selritro.Core.Serialization;
+using static Selritro.Core.Common.CommonConversions;
+
+namespace Selritro.Core.Models
+{
+    /// <summary>
+    /// Outcome flag plus an error message from a check.
+    /// </summary>
+    public class Validation
+    {
+        public bool Success { get; set; }
+        public string Error { get; set; }
+    }
+}

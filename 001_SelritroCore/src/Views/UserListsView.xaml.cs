@@ -1,0 +1,6 @@
+namespace Selritro.Core.Views
+{
+    public partial class UserListsView
+    {
+    }
+}
