@@ -9,7 +9,6 @@ namespace Selritro.Core
     using Selritro.Core.Common.CommonFunctions;
     using Selritro.Core.Helpers;
     using Selritro.Core.Models;
-    using Selritro.Core.Resources;
     using Selritro.Core.Services;
     using Selritro.Core.ViewModel;
     using Xamarin.Forms;

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using Selritro.Core.Common;
 using Xamarin.Forms;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Converters
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Models
 {

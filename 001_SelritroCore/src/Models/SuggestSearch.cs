@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Selritro.Core.ViewModel.Base;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Models
 {

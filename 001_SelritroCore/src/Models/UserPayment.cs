@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Newtonsoft.Json;
 using Selritro.Core.Common.CommonEnums;
-using Selritro.Core.Serialization;
-using static Selritro.Core.Common.CommonConversions;
 using Selritro.Core.Strings;
 using Selritro.Core.ViewModel.Base;
 using System.Text.RegularExpressions;

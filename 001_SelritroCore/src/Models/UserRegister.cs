@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Selritro.Core.Serialization;
-using static Selritro.Core.Common.CommonConversions;
 using Selritro.Core.ViewModel.Base;
 
 namespace Selritro.Core.Models

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using Selritro.Core.Common.CommonEnums;
-using Selritro.Core.Serialization;
-using static Selritro.Core.Common.CommonConversions;
 using Selritro.Core.ViewModel.Base;
 
 namespace Selritro.Core.Models

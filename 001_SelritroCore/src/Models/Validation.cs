@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using Selritro.Core.Serialization;
-using static Selritro.Core.Common.CommonConversions;
 
 namespace Selritro.Core.Models
 {

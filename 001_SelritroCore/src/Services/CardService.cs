@@ -2,7 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 using System.Collections;
 using Selritro.Core.Common.Exceptions;
-using Selritro.Core.Interfaces;
 using Selritro.Core.Models;
 using Stripe;
 using Selritro.Core.Common;
@@ -43,14 +42,14 @@ namespace Selritro.Core.Services
                     var options = new PaymentMethodCreateOptions()
                     {
                         Type = "card",
-                        Card = new PaymentMethodCardCreateOptions()
+                        Card = new PaymentMethodCardOptions()
                         {
                             Number = number.Replace(" ", ""),
                             ExpYear = expYear,
                             ExpMonth = expMonth,
                             Cvc = cvc
                         },
-                        BillingDetails = new BillingDetailsOptions()
+                        BillingDetails = new PaymentMethodBillingDetailsOptions()
                         {
                             Name = name.Trim()
                         }

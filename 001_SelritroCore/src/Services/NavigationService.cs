@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Selritro.Core.ViewModel.Base;
-using Selritro.Core.Multilanguage;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;

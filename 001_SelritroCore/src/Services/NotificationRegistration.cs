@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonFunctions;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 using static Selritro.Core.Common.CommonSettings;
 
 namespace Selritro.Core.Services

@@ -6,7 +6,7 @@ using Selritro.Core.Models;
 using Selritro.Core.Services;
 using Selritro.Core.Strings;
 using Xamarin.Forms;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.ViewModel
 {

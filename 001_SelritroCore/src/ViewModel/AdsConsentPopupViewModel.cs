@@ -1,6 +1,5 @@
 using Stripe;
 using Selritro.Core.Common;
-using Selritro.Core.Common.Enums.Core;
 using Selritro.Core.Extensions;
 using Selritro.Core.Models;
 using Selritro.Core.Services;

@@ -1,5 +1,5 @@
 using System;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.ViewModel
 {

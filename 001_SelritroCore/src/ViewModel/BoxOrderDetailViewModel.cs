@@ -9,7 +9,7 @@ using Selritro.Core.Strings;
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Forms;
 using System.Collections.ObjectModel;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.ViewModel
 {

@@ -7,7 +7,7 @@ using Selritro.Core.Models;
 using Selritro.Core.Strings;
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Forms;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.ViewModel
 {

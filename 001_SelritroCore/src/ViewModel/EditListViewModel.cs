@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Selritro.Core.Common.CommonEnums;
 using Selritro.Core.Common.CommonFunctions;
-using Selritro.Core.Constants;
 using Selritro.Core.Models;
 using Selritro.Core.Services;
 using Selritro.Core.Strings;

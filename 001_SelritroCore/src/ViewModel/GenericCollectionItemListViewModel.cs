@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonEnums;
 using Selritro.Core.Common.CommonFunctions;
-using Selritro.Core.Exceptions;
 using Selritro.Core.Helpers;
 using Selritro.Core.Models;
 using Selritro.Core.Models.Base;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonFunctions;
-using Selritro.Core.Exceptions;
 using Selritro.Core.Models;
 using Selritro.Core.Models.Base;
 using Selritro.Core.Services;

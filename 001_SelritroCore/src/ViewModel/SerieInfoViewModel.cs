@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Selritro.Core.Api.Models.Response;
 using Selritro.Core.Common;
 using Selritro.Core.Models;
 using Selritro.Core.Models.Base;

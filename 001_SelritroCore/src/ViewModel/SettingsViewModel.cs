@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonEnums;
 using Selritro.Core.Common.CommonFunctions;
-using Selritro.Core.Common.Enums.Core;
 using Selritro.Core.Extensions;
 using Selritro.Core.Models;
 using Selritro.Core.Services;

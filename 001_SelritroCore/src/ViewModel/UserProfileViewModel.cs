@@ -4,19 +4,16 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Selritro.Core.Common;
-using Selritro.Core.Common.Utils;
 using Selritro.Core.Extensions;
 using Selritro.Core.Helpers;
 using Selritro.Core.Models;
 using Selritro.Core.Models.Base;
-using Selritro.Core.Report.Utils;
 using Selritro.Core.Services;
 using Selritro.Core.Strings;
-using Selritro.Core.View;
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.ViewModel
 {

@@ -1,5 +1,4 @@
 using Plugin.InAppBilling;
-using Selritro.Core.Helpers.Extensions;
 using Selritro.Core.Views.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

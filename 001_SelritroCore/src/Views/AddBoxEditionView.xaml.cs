@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Selritro.Core.Common;
-using Selritro.Core.Common.Navigation;
 using Selritro.Core.Effects;
 using Selritro.Core.Strings;
 using Selritro.Core.ViewModel;
@@ -10,7 +9,7 @@ using Selritro.Core.Views.Base;
 using Selritro.Core.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Views
 {

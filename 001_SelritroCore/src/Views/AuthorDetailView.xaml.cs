@@ -1,7 +1,6 @@
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Selritro.Core.Abstractions;
 using Selritro.Core.DataTemplateSelectors;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views.Base;

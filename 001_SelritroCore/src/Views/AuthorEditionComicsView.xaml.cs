@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
 using Selritro.Core.Models;
-using Selritro.Core.Resources;
 using Selritro.Core.Strings;
 using Selritro.Core.Views.Base;
 using Selritro.Core.Views.Controls;

@@ -11,7 +11,7 @@ using Selritro.Core.Extensions;
 using Selritro.Core.Helpers;
 using Selritro.Core.ViewModel;
 
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 using static Selritro.Core.Common.CommonFunctions.CommonFunctions;
 using static Selritro.Core.Common.CommonSettings;
 using AppStrings = Selritro.Core.Strings.Strings;

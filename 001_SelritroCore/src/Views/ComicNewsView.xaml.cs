@@ -1,4 +1,3 @@
-using Selritro.Core.CommonObjects;
 using Selritro.Core.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

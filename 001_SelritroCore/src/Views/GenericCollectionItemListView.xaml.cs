@@ -2,7 +2,6 @@ using System.CodeDom.Compiler;
 using System.Linq;
 using DLToolkit.Forms.Controls;
 using Selritro.Core.Models;
-using Selritro.Core.Resources;
 using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using Selritro.Core.Model;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views.Controls;
 using Xamarin.Forms;

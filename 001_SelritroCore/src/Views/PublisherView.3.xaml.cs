@@ -2,10 +2,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Plugin.InAppBilling;
-using static Selritro.Core.Views.Controls.SubscriptionUpgradedPopupSuccess;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views.Base;
-using static Selritro.Core.Constants;
 using Selritro.Core.Helpers;
 
 namespace Selritro.Core.Views

@@ -1,12 +1,8 @@
-using CoreS = Selritro.Core;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Selritro.Core.Views.Base;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views.Controls;
-using Selritro.Core.Resx;
-using System.Drawing.Drawing2D;
-using Selritro.Core.Entities;
 
 namespace Selritro.Core.Views
 {

@@ -1,5 +1,4 @@
 using Selritro.Core.Common;
-using Selritro.Core.Resources.Text;
 using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
 using Selritro.Core.Views.Base;

@@ -1,4 +1,3 @@
-using Selritro.Core.Resources.Globals;
 using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
 using Selritro.Core.Views.Base;

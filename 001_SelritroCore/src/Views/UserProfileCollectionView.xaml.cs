@@ -1,5 +1,3 @@
-using Selritro.Core.Resources.Extensions;
-using Selritro.Core.Utils.Extensions;
 using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
 using Selritro.Core.Views.Base;

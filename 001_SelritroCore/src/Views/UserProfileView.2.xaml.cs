@@ -1,8 +1,5 @@
 using System.Collections.Generic;
 using Selritro.Core;
-using Selritro.Core.Circus;
-using Selritro.Core.Generated;
-using Selritro.Core.Generated.Mutation;
 using Selritro.Core.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

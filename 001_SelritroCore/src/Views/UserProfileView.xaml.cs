@@ -9,7 +9,7 @@ using Selritro.Core.Views.Base;
 using Selritro.Core.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Views
 {

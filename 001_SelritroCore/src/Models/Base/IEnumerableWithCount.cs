@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Selritro.Core.Serialization.Lists;
-using static Selritro.Core.Common.CommonConversions;
 using Selritro.Core.ViewModel.Base;
 
 namespace Selritro.Core.Models.Base

@@ -8,7 +8,6 @@ using Selritro.Core.Common.Exceptions;
 using Selritro.Core.Common.Exceptions.CustomExceptions;
 using Selritro.Core.Helpers;
 using Selritro.Core.Models;
-using Selritro.Core.Popups.ViewModels;
 using Selritro.Core.Providers;
 using Selritro.Core.Services;
 using Selritro.Core.Strings;

@@ -3,7 +3,7 @@ using Xamarin.Forms;
 using Selritro.Core.Common;
 using Selritro.Core.Effects;
 using Selritro.Core.Helpers;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 using Selritro.Core.Services;
 using Selritro.Core.ViewModel.Base;
 using Selritro.Core.Views.Controls;

@@ -4,7 +4,7 @@ using Rg.Plugins.Popup.Pages;
 using Selritro.Core.Common;
 using Selritro.Core.Services;
 using Selritro.Core.ViewModel.Base;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 

@@ -7,7 +7,7 @@ using Selritro.Core.Helpers;
 using Selritro.Core.Models;
 using Selritro.Core.Strings;
 using Xamarin.Forms;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Views.Controls {
 	public class ActivityViewCell : ViewCell {

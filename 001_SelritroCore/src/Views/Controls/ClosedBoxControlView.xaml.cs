@@ -1,6 +1,3 @@
-using Selritro.Core.ViewModels.Popups;
-using Rg.Plugins.Popup.Extensions;
-using Selritro.Core.ViewModels;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;

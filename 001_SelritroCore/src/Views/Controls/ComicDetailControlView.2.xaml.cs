@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using Selritro.Core.ViewModel;
-using Rg.Plugins.Popup.Extensions;
 
 namespace Selritro.Core.Views.Controls
 {

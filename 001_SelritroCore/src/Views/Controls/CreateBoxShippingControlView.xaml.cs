@@ -1,7 +1,6 @@
 using Selritro.Core.Common;
-using Selritro.Core.ViewModels;
 using Xamarin.Forms;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Views.Controls
 {

@@ -1,7 +1,6 @@
 using System.Windows.Input;
 using Selritro.Core.Effects;
 using Selritro.Core.Models;
-using Selritro.Core.ViewModels;
 using Xamarin.Forms;
 
 namespace Selritro.Core.Views.Controls

@@ -5,7 +5,7 @@ using System.Windows.Input;
 
 using Selritro.Core.Common;
 using Selritro.Core.Effects;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 using Xamarin.Forms;
 
 namespace Selritro.Core.Views.Controls

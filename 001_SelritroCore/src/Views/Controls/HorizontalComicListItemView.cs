@@ -5,7 +5,7 @@ using Selritro.Core.Effects;
 using Selritro.Core.Extensions;
 using Selritro.Core.Models;
 using Xamarin.Forms;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 using CommonSettings = Selritro.Core.Common.CommonSettings;
 using ColorHelper = Selritro.Core.Helpers.ColorHelper;
 using ImageHelper = Selritro.Core.Helpers.ImageHelper;

@@ -6,7 +6,7 @@ using Selritro.Core.Common;
 using Selritro.Core.Helpers;
 using Selritro.Core.Models;
 
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Views.Controls
 {

@@ -9,7 +9,7 @@ using Selritro.Core.Effects;
 using Selritro.Core.Services;
 using System.Windows.Input;
 
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Views.Controls
 {

@@ -1,6 +1,5 @@
 using System;
 using Selritro.Core;
-using Selritro.Core.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

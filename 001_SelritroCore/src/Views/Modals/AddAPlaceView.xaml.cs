@@ -1,7 +1,5 @@
 using Selritro.Core.Common;
-using Flows = Selritro.Core.Helpers.Flow;
 using Selritro.Core.Models;
-using Selritro.Core.Resources.i18n;
 using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
 using Selritro.Core.Views.Base;

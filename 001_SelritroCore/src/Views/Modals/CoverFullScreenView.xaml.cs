@@ -1,5 +1,3 @@
-using Rg.Plugins.Popup.Extensions;
-using Selritro.Core.Resources;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views.Base;
 using Xamarin.Forms;

@@ -1,6 +1,4 @@
 using Selritro.Core.Common;
-using Selritro.Core.Infrastructure;
-using Selritro.Core.Models.Books;
 using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Forms.Xaml;

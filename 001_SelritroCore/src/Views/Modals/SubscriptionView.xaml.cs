@@ -5,7 +5,7 @@ using Selritro.Core.ViewModel.Base;
 using Selritro.Core.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Common.CommonEnums;
 
 namespace Selritro.Core.Views.Modals
 {

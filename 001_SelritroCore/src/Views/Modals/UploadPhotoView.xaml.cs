@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Selritro.Core.Common;
-using Selritro.Core.Common.Popup;
-using Selritro.Core.Model.Base;
 using Selritro.Core.Strings;
 using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
