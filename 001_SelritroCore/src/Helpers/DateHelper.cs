@@ -12,7 +12,7 @@ namespace Selritro.Core.Helpers
         /// <summary>
         /// Must be set, as LocalizeHelper does, before any formatting call.
         /// </summary>
-        public static LocalizeService.LocalizedDateFormat CurrentFormat { get; set; }
+        public static Services.LocalizeService.LocalizedDateFormat CurrentFormat { get; set; }
 
         public static string ToDate(DateTime date)
         {

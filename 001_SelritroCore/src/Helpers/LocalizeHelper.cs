@@ -25,11 +25,11 @@ namespace Selritro.Core.Helpers
             // Only English gets English date formats; every other language gets the Spanish ones.
             if (culture.TwoLetterISOLanguageName == "en")
             {
-                DateHelper.CurrentFormat = LocalizeService.LocalizedDateFormat.English();
+                DateHelper.CurrentFormat = Services.LocalizeService.LocalizedDateFormat.English();
             }
             else
             {
-                DateHelper.CurrentFormat = LocalizeService.LocalizedDateFormat.Spanish();
+                DateHelper.CurrentFormat = Services.LocalizeService.LocalizedDateFormat.Spanish();
             }
         }
 

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace Selritro.Core.Models
 {
-    public class UpdatedUserList : BindableObject
+    public class UpdatedUserList : ViewModel.Base.BindableObject
     {
         private string description;
 

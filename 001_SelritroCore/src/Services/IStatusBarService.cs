@@ -1,4 +1,5 @@
 using Selritro.Core.Common;
+using Xamarin.Forms;
 
 namespace Selritro.Core.Services
 {
@@ -8,5 +9,11 @@ namespace Selritro.Core.Services
         /// Exposes only the previous foreground mode.
         /// </summary>
         CommonEnums.StatusBarForegroundMode PreviousForegroundMode { get; }
+
+        Color PreviousBackgroundColor { get; }
+
+        void SetColor(Color background, CommonEnums.StatusBarForegroundMode foreground);
+
+        void Reset(NavigationPage page, Color background, CommonEnums.StatusBarForegroundMode foreground);
     }
 }

@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Selritro.Core.ViewModel;
+using Selritro.Core.Views.Base;
 
 namespace Selritro.Core.Views
 {

@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 namespace Selritro.Core.ViewModel.Base
@@ -12,6 +14,14 @@ namespace Selritro.Core.ViewModel.Base
         public void RaisePropertyChanged([CallerMemberName] string propertyName = "")
 		{
 			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
+
+        /// <summary>
+        /// Raises PropertyChanged for the property that the expression names.
+        /// </summary>
+        public void RaisePropertyChanged<T>(Expression<Func<T>> property)
+		{
+			RaisePropertyChanged((property.Body as MemberExpression)?.Member.Name);
 		}
 	}
 }

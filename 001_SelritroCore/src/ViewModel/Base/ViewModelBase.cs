@@ -170,7 +170,7 @@ namespace Selritro.Core.ViewModel.Base
 			return await Task.FromResult(true);
 		}
 
-		public virtual async Task<bool> Preload(bool refresh)
+		public virtual async Task<bool> Preload(bool refresh = false)
 		{
 			return await Task.FromResult(false);
 		}

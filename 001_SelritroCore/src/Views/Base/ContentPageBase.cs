@@ -45,6 +45,15 @@ namespace Selritro.Core.Views.Base
         protected TViewModel ViewModel { get; private set; }
         public bool IsDisappearing { get; set; }
         public StatusBarForegroundMode StatusBarForeground { get; set; }
+        public Color StatusBarBackground { get; set; }
+
+        /// <summary>
+        /// The view model is set as BindingContext, so OnBindingContextChanged assigns ViewModel.
+        /// </summary>
+        public ContentPageBase(IViewModel vm)
+        {
+            BindingContext = vm;
+        }
 
         /// <summary>
         /// Detaches both scroll handlers from whichever scrollable view was registered. Removing a

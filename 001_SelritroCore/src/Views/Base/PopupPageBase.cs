@@ -12,6 +12,7 @@ namespace Selritro.Core.Views.Base
 {
     public partial class PopupPageBase<TViewModel> : PopupPage where TViewModel : ViewModelBase
     {
+        private Color previousStatusBackground;
         private StatusBarForegroundMode previousStatusForeground;
         private readonly IStatusBarService statusBarService;
         protected TViewModel ViewModel { get; private set; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Selritro.Core.Models;
 using Selritro.Core.Models.Base;
 using Xamarin.Forms;
 

@@ -1,4 +1,5 @@
 using Selritro.Core.Common;
+using Xamarin.Forms;
 
 namespace Selritro.Core.Views.Controls
 {
@@ -8,5 +9,7 @@ namespace Selritro.Core.Views.Controls
 	public interface IStatusBar
     {
 		CommonEnums.StatusBarForegroundMode StatusBarForeground {get; set;}
+
+		Color StatusBarBackground {get; set;}
     }
 }

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using Selritro.Core.Common;
 using Selritro.Core.Helpers;
