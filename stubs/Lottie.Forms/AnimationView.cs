@@ -9,8 +9,8 @@ namespace Lottie.Forms
     /// </summary>
     public enum RepeatMode
     {
-        Restart = 1,
-        Reverse = 2
+        Restart,
+        Reverse
     }
 
     /// <summary>
