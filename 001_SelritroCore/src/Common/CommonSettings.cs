@@ -148,7 +148,10 @@ namespace Selritro.Core.Common
         public static string PRODUCT_PRO_YEARLY = "selritro.pro.yearly";
         public static string PRODUCT_PRO_MONTHLY = "selritro.pro.monthly";
         //API
-        public static string WEB_API_URI { get => "https://api.comicshelf.example"; }
+        /// <summary>
+        /// Settable so that the host can point the app at another API server.
+        /// </summary>
+        public static string WEB_API_URI { get; set; } = "https://api.comicshelf.example";
         public static string WEB_IMAGE_URI { get => "https://img.comicshelf.example"; }
         public static string PREFIX_AVATAR_USER_IMAGE { get => WEB_IMAGE_URI + "/avatar"; }
         public static string PREFIX_FLAG_IMAGE { get => WEB_IMAGE_URI + "/lang/"; }
@@ -184,6 +187,10 @@ namespace Selritro.Core.Common
         public static string WEB_API_POST_RESTORE_PASSWORD { get => "/" + WEB_API_VERSION + "/me/restorepassword"; }
 
         public static string WEB_API_POST_ME_DELETEACCOUNT { get => "/" + WEB_API_VERSION + "/me/deleteaccount"; }
+
+        public static string WEB_API_POST_ME_NOTIFICATIONS_REGISTER { get => "/" + WEB_API_VERSION + "/me/notifications/register"; }
+
+        public static string WEB_API_POST_ME_NOTIFICATIONS_UNREGISTER { get => "/" + WEB_API_VERSION + "/me/notifications/unregister"; }
 
         #endregion
 
@@ -492,6 +499,8 @@ namespace Selritro.Core.Common
 
         public static string WEB_API_POST_PRO_RESTORE { get => "/" + WEB_API_VERSION + "/pro/restore"; }
 
+        public static string WEB_API_POST_PRO_VERIFY { get => "/" + WEB_API_VERSION + "/pro/verify"; }
+
         #endregion
 
         #region Info
@@ -689,6 +698,36 @@ namespace Selritro.Core.Common
         public static PegiLevel SensitivePegi { get => PegiLevel.PegiPorn; }
 
         public static string SensitiveCover { get => "/sensitive_content.jpg"; }
+
+        /// <summary>
+        /// Cover size of a comic row in a list being edited: 60 wide, with the cover ratio.
+        /// </summary>
+        public static Xamarin.Forms.Size MIN_SIZE_ISSUE_IMAGE { get => new Xamarin.Forms.Size(60, 60 * CoverRatio); }
+
+        #endregion
+
+        #region Resource keys
+
+        /// <summary>
+        /// Keys of colours in App.xaml, for views built in code.
+        /// </summary>
+        public static string COVER_BACKGROUND_GREY_KEY { get => "CoverBackGrey"; }
+
+        public static string TITLE_KEY { get => "Title"; }
+
+        public static string SUBTITLE_KEY { get => "Subtitle"; }
+
+        public static string DEFAULT_TEXT_KEY { get => "DefaultText"; }
+
+        public static string HIGHLIGHT_GREEN_KEY { get => "HighlightGreen"; }
+
+        public static string TEXT_LIGHT_GRAY_KEY { get => "TextLightGray"; }
+
+        public static string VALUE_KEY { get => "Value"; }
+
+        public static string BOX_NEXT_MONTH_RELEASE_KEY { get => "BoxNextMonthRelease"; }
+
+        public static string UNBLOCK { get => "Unblock"; }
 
         #endregion
 

@@ -16,7 +16,7 @@ namespace Selritro.Core.Converters
             // Non-numeric input becomes 0 and is formatted as zero instead of failing.
             double.TryParse(value.ToString(), out intValue);
 
-            return intValue.GetFormattedNumber(true);
+            return CommonFunctions.GetFormattedNumber(intValue, true);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

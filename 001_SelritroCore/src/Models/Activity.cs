@@ -137,7 +137,7 @@ namespace Selritro.Core.Models
                 case 6:
                     // Type 6 needs GroupId; a null GroupId throws InvalidOperationException on
                     // .Value.
-                    var date = GroupId.Value.FromDate();
+                    var date = CommonFunctions.FromDate(GroupId.Value);
                     // Year and month are checked against UtcNow, so near midnight at a month's end
                     // the wording can differ from the user's local calendar.
                     if (date.Year == System.DateTime.UtcNow.Year)

@@ -258,6 +258,10 @@ namespace Selritro.Core.Providers
         /// </summary>
         Task<UserData> ProCommitSubscriptionAsync(InAppPurchase purchase);
         Task<SubscriptionRestoreResult> ProRestoreSubscriptionAsync(RestoreSubscription purchase);
+        /// <summary>
+        /// Asks the server whether the store purchase is genuine.
+        /// </summary>
+        Task<bool> ProVerifyPurchase(VerifiedPurchase purchase);
 
         // SELRITRO BOX
         Task<MyBox> GetMyBoxAsync();

@@ -110,7 +110,7 @@ namespace Selritro.Core.Providers
                 {
                     // Any other HTTP status is logged and reported as ServerError.
                     response = LoginResponse.ServerError;
-                    _ = ErrorLog.RegisterException(httpEx, false);
+                    ErrorLog.RegisterException(httpEx, false);
                 }
             }
             catch (Exception ex)
@@ -118,7 +118,7 @@ namespace Selritro.Core.Providers
                 // Anything that is not an HttpResponseException also becomes ServerError. This
                 // includes a RefreshtokenException thrown when activation returns false.
                 response = LoginResponse.ServerError;
-                _ = ErrorLog.RegisterException(ex, false);
+                ErrorLog.RegisterException(ex, false);
             }
 
             return response;
@@ -1493,6 +1493,16 @@ namespace Selritro.Core.Providers
             return await httpService.ExecuteQuery<SubscriptionRestoreResult>(WEB_API, HttpOperationMode.POST, content, CommonSettings.LoginData.Access_token, CommonSettings.LoginData.TokenType).ConfigureAwait(false);
         }
 
+        public async Task<bool> ProVerifyPurchase(VerifiedPurchase purchase)
+        {
+            await CheckForAccesTokenOutOfDate().ConfigureAwait(false);
+            string WEB_API = WEB_API_POST_PRO_VERIFY;
+
+            var content = new StringContent(JsonConvert.SerializeObject(purchase), System.Text.Encoding.UTF8, "application/json");
+
+            return await httpService.ExecuteQuery<bool>(WEB_API, HttpOperationMode.POST, content, CommonSettings.LoginData.Access_token, CommonSettings.LoginData.TokenType).ConfigureAwait(false);
+        }
+
         public async Task<MyBox> GetMyBoxAsync()
         {
             await CheckForAccesTokenOutOfDate().ConfigureAwait(false);
@@ -1887,7 +1897,7 @@ namespace Selritro.Core.Providers
             catch (MissingTokenException exToken)
             {
                 // MissingTokenException is logged and rethrown unwrapped, for the same reason.
-                _ = ErrorLog.RegisterInAppCenter(exToken);
+                ErrorLog.RegisterInAppCenter(exToken);
                 throw exToken;
             }
             catch (HttpResponseException httpEx)
@@ -1902,24 +1912,24 @@ namespace Selritro.Core.Providers
                 // A 503 is rethrown without logging. Every other status is logged first.
                 if (httpEx.StatusCode != HttpStatusCode.ServiceUnavailable)
                 {
-                    _ = ErrorLog.RegisterInAppCenter(httpEx);
+                    ErrorLog.RegisterInAppCenter(httpEx);
                 }
 
                 throw httpEx;
             }
             catch (TaskCanceledException ex2)
             {
-                _ = ErrorLog.RegisterInAppCenter(ex2);
+                ErrorLog.RegisterInAppCenter(ex2);
                 throw ex2;
             }
             catch (HttpRequestException ex3)
             {
-                _ = ErrorLog.RegisterInAppCenter(ex3);
+                ErrorLog.RegisterInAppCenter(ex3);
                 throw ex3;
             }
             catch (Exception ex)
             {
-                _ = ErrorLog.RegisterInAppCenter(ex);
+                ErrorLog.RegisterInAppCenter(ex);
                 // Only failures not matched above reach this point. They are logged and wrapped,
                 // keeping the original as the inner exception.
                 throw new UnknownRefreshTokenException("Exception not expected during refresh", ex);

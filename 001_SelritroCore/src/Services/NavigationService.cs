@@ -46,6 +46,17 @@ namespace Selritro.Core.Services
         }
 
         /// <summary>
+        /// Navigation of the detail page, so pushes and pops act on the page the user sees.
+        /// </summary>
+        private INavigation FormsNavigation
+        {
+            get
+            {
+                return DetailPage?.Navigation;
+            }
+        }
+
+        /// <summary>
         /// Shoves a new ViewModel onto the Navigation stack and sets up the View.
         /// </summary>
         /// <param name="initialize">Optional action to initialize the ViewModel</param>
@@ -65,7 +76,7 @@ namespace Selritro.Core.Services
         {
             // Web targets are never pushed as pages. The target id is turned into a URL and opened
             // in the system browser, and the method returns without touching the navigation stack.
-            if (targetPage == (int)CommonEnums.AppPages.Web)
+            if (targetPage == (int)CommonEnums.AppPages.Url)
             {
                 string url = CommonFunctions.RedirectToSelritro(targetID);
 

@@ -24,7 +24,8 @@ namespace Selritro.Core.Common.CommonEnums
         ReadingStatistics = 20,
         Box = 21,
         Author = 22,
-        CreateAccount = 23
+        CreateAccount = 23,
+        Search = 24
     }
 
     public enum DiscoverTabs

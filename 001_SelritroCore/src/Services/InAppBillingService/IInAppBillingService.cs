@@ -11,6 +11,11 @@ namespace Selritro.Core.Services.InAppBillingService
     {
         bool IsBusy { get; }
 
+        /// <summary>
+        /// The purchase being verified with the server; null when the last verification failed.
+        /// </summary>
+        VerifiedPurchase VerifiedData { get; set; }
+
         Task<InAppPurchaseResult> Subscribe(string productId);
 
         Task<SubscriptionRestoreResult> RestoreSubscription();

@@ -31,6 +31,11 @@ namespace Selritro.Core.Services.InAppBillingService
         /// </summary>
         public bool IsBusy { get; private set; }
 
+        /// <summary>
+        /// Set by the store's purchase verification while the server checks it.
+        /// </summary>
+        public VerifiedPurchase VerifiedData { get; set; }
+
         public InAppBillingService()
         {
             IsBusy = false;
@@ -165,7 +170,7 @@ namespace Selritro.Core.Services.InAppBillingService
         {
             IsBusy = true;
 
-            var restoreInfo = new SubscriptionRestoreResult() { Status = UserUnlimitedStatus.UserNone };
+            var restoreInfo = new SubscriptionRestoreResult() { Status = (int)ESubscriptionRestoredStatus.None };
             var billing = CrossInAppBilling.Current;
 
             try
@@ -193,7 +198,7 @@ namespace Selritro.Core.Services.InAppBillingService
                             restoreInfo = await webApiProvider.ProRestoreSubscriptionAsync(purchaseData);
                         }, silentMode: true);
 
-                        if (restoreInfo.Status != UserUnlimitedStatus.UserNone)
+                        if (restoreInfo.Status != (int)ESubscriptionRestoredStatus.None)
                         {
                             SaveSubscribeStatus(InAppBillingSubscribeStatus.Finished);
                         }
@@ -231,7 +236,7 @@ namespace Selritro.Core.Services.InAppBillingService
                                     restoreInfo = await webApiProvider.ProRestoreSubscriptionAsync(purchaseData);
                                 }, silentMode: true);
 
-                                if (restoreInfo.Status != UserUnlimitedStatus.UserNone)
+                                if (restoreInfo.Status != (int)ESubscriptionRestoredStatus.None)
                                 {
                                     // Saving Purchased before finalizing lets
                                     // CheckForIncompleteSubscribe finish the job if finalizing is
@@ -258,7 +263,7 @@ namespace Selritro.Core.Services.InAppBillingService
                         // No store purchases at all is reported as its own error.
                         if (purchasesCount == 0)
                         {
-                            restoreInfo.Status = UserUnlimitedStatus.UserNone;
+                            restoreInfo.Status = (int)ESubscriptionRestoredStatus.None;
                             restoreInfo.Error = ESubscriptionRestoredError.NoPruchasesFound;
                         }
                     }
@@ -450,7 +455,7 @@ namespace Selritro.Core.Services.InAppBillingService
         {
             if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
-                ErrorLog.RegisterError("There's no internet connection.", silentMode: silentMode, returnedMessage: Strings.Strings.NotInternetConnection);
+                ErrorLog.RegisterError("There's no internet connection.", silentMode: silentMode, message: Strings.Strings.NotInternetConnection);
                 return;
             }
 
@@ -478,7 +483,7 @@ namespace Selritro.Core.Services.InAppBillingService
             if (ex != null)
             {
                 if (!silentMode)
-                    ErrorLog.RegisterException(ex, returnedMessage: Strings.Strings.SHIELDISUnderActtack);
+                    ErrorLog.RegisterException(ex, silentMode: false, message: Strings.Strings.SHIELDISUnderActtack);
                 else
                     throw ex;
 

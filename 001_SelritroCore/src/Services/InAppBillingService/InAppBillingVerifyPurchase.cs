@@ -74,7 +74,7 @@ namespace Selritro.Core.Services.InAppBillingService
 
             if (lastException != null)
             {
-                ErrorLog.RegisterException(lastException, registerErrorOnServer: false);
+                ErrorLog.RegisterException(lastException, registerAppCenter: false);
                 // Only reached after three failed attempts; the last exception is logged locally
                 // and then rethrown.
                 throw lastException;

@@ -243,7 +243,7 @@ namespace Selritro.Core.ViewModel.Base
 			{
 				loginResponse = await WebApiProvider.LoginAsync(loginType, username, password);
 
-				if (loginResponse == LoginResponse.Success)
+				if (loginResponse == LoginResponse.Succeed)
 				{
 					// If the profile fetch fails, the server login stands but the user sees an
 					// error and stays on this page.

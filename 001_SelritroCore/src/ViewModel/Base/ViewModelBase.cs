@@ -246,7 +246,7 @@ namespace Selritro.Core.ViewModel.Base
 		{
 			// Without a connection the operation never runs; the user only gets the no-connection
 			// message, unless silentMode is set.
-			if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+			if (Connectivity.NetworkAccess != Xamarin.Essentials.NetworkAccess.Internet)
 			{
 				ErrorLog.RegisterError("There's no internet connection.", silentMode, Strings.Strings.NotInternetConnection);
 				return;
