@@ -181,7 +181,7 @@ namespace Selritro.Core.Views.Base
             }
         }
 
-        public void SetFullHideableNavBar(CustomNavBar navBar, ScrollView scrollView, double threshold, double? shadowThreshold)
+        public void SetFullHideableNavBar(CustomNavBar navBar, ScrollView scrollView, double threshold, double? shadowThreshold = null)
         {
             FullHideableNavBarInitialization(navBar, scrollView, threshold, shadowThreshold != null);
 
