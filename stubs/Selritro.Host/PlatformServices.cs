@@ -12,6 +12,7 @@ using Newtonsoft.Json;
 using Selritro.Core.Common;
 using Selritro.Core.Services;
 using Selritro.Core.Services.FirebaseAdsService;
+using Selritro.Core.Services.InAppBillingService;
 using Selritro.Core.ViewModel;
 using Xamarin.Forms;
 
@@ -375,6 +376,14 @@ namespace Selritro.Host
         public Task<Xamarin.Essentials.PermissionStatus> RequestAsync(CommonPermission permission) => Task.FromResult(Xamarin.Essentials.PermissionStatus.Granted);
 
         public Task CheckAndRequestNotifications() => Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Store receipts exist on iOS only; an Android phone has none to give.
+    /// </summary>
+    public sealed class HostInAppReceiptService : IInAppReceiptService
+    {
+        public string PurchasesToken() => null;
     }
 
     public sealed class HostImageCacheService : IImageCacheService

@@ -6,6 +6,7 @@ using Selritro.Core;
 using Selritro.Core.Common;
 using Selritro.Core.Services;
 using Selritro.Core.Services.FirebaseAdsService;
+using Selritro.Core.Services.InAppBillingService;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -45,6 +46,7 @@ namespace Selritro.Host
             DependencyService.RegisterSingleton<ILocalizeService>(new HostLocalizeService());
             DependencyService.RegisterSingleton<IPermissionService>(new HostPermissionService());
             DependencyService.RegisterSingleton<IImageCacheService>(new HostImageCacheService());
+            DependencyService.RegisterSingleton<IInAppReceiptService>(new HostInAppReceiptService());
 
             CommonSettings.WEB_API_URI = apiUrl;
         }

@@ -21,6 +21,8 @@ using System.Net.Http.Headers;
 using static Selritro.Core.Common.CommonSettings;
 using System.Text;
 #endregion
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Providers.WebApiProvider))]
+
 namespace Selritro.Core.Providers
 {
     /// <summary>

@@ -6,6 +6,8 @@ using Selritro.Core.Services.FirebaseAdsService.Enums;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.BarCodeScanWithAdsService))]
+
 namespace Selritro.Core.Services
 {
     public class BarCodeScanWithAdsService : IBarCodeScanWithAdsService

@@ -7,6 +7,8 @@ using Stripe;
 using Selritro.Core.Common;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.CardService))]
+
 namespace Selritro.Core.Services
 {
     public class CardService : ICardService

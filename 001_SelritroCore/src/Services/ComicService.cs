@@ -8,6 +8,8 @@ using Selritro.Core.ViewModel;
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.ComicService))]
+
 namespace Selritro.Core.Services
 {
     public class ComicService : IComicService

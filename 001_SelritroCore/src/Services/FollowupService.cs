@@ -5,6 +5,8 @@ using Selritro.Core.Common.CommonFunctions;
 using Selritro.Core.ViewModel;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.FollowupService))]
+
 namespace Selritro.Core.Services
 {
     /// <summary>

@@ -13,6 +13,8 @@ using Selritro.Core.Models;
 using Selritro.Core.Strings;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.HttpService))]
+
 namespace Selritro.Core.Services
 {
     /// <summary>

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Selritro.Core.Common.Exceptions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.MailboxService))]
+
 namespace Selritro.Core.Services
 {
     /// <summary>

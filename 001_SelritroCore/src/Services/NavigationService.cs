@@ -17,6 +17,8 @@ using Selritro.Core.Views.Base;
 using Selritro.Core.Views.Modals;
 using Selritro.Core.Views.Controls;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.NavigationService))]
+
 namespace Selritro.Core.Services
 {
     public partial class NavigationService : INavigationService

@@ -3,6 +3,8 @@ using Selritro.Core.Common;
 using Selritro.Core.Models;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.SearchHistoryService))]
+
 namespace Selritro.Core.Services
 {
     /// <summary>

@@ -11,6 +11,8 @@ using Selritro.Core.Strings;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Selritro.Core.Services.InAppBillingService.InAppBillingService))]
+
 namespace Selritro.Core.Services.InAppBillingService
 {
     /// <summary>
