@@ -1,0 +1,123 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Selritro.Host;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Selritro.Tests
+{
+    /// <summary>
+    /// The web-API stand-in in its own process, on a free port of this machine, seeded afresh.
+    /// </summary>
+    public sealed class ApiServer : IDisposable
+    {
+        private readonly Process process;
+
+        public ApiServer(int tokenSeconds = 3600)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = $"http://127.0.0.1:{port}";
+
+            // The API's build output sits beside this one: stubs/SelritroApi/bin/<Configuration>/<tfm>.
+            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var dll = Path.Combine(output.Parent.Parent.Parent.Parent.Parent.FullName, "stubs", "SelritroApi", "bin", output.Parent.Name, output.Name, "SelritroApi.dll");
+            var start = new ProcessStartInfo("dotnet", $"\"{dll}\" {Url}") { RedirectStandardOutput = true, UseShellExecute = false };
+            start.Environment["SELRITRO_API_TOKEN_SECONDS"] = tokenSeconds.ToString();
+            process = Process.Start(start);
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening on"))
+            {
+            }
+
+            Assert.NotNull(line);
+            process.OutputDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+        }
+
+        public string Url { get; }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.WaitForExit();
+            process.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A test starts the API stand-in and the real App through the host stand-in, then drives the
+    /// pages' view models and commands as a user's taps would, on the host's UI loop.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        private readonly string settingsPath = Path.Combine(Path.GetTempPath(), "selritro-tests", Guid.NewGuid() + ".json");
+
+        protected AppTest(int tokenSeconds = 3600)
+        {
+            Api = new ApiServer(tokenSeconds);
+            Host = new SelritroHost(Api.Url, settingsPath);
+        }
+
+        protected ApiServer Api { get; }
+
+        protected SelritroHost Host { get; }
+
+        /// <summary>
+        /// Starts the App and runs the scenario on the UI loop.
+        /// </summary>
+        protected void Run(Func<Task> scenario)
+        {
+            Host.Loop.Run(async () =>
+            {
+                Host.StartApp();
+                await Settle();
+                await scenario();
+            });
+            Assert.Empty(Host.Loop.Unhandled);
+        }
+
+        /// <summary>
+        /// A new App, as when the phone starts the app again; the kept settings stay.
+        /// </summary>
+        protected async Task Restart()
+        {
+            Host.StartApp();
+            await Settle();
+        }
+
+        protected T Get<T>() where T : class
+        {
+            return DependencyService.Get<T>();
+        }
+
+        /// <summary>
+        /// Waits until every command and page load that was started has finished.
+        /// </summary>
+        protected async Task Settle()
+        {
+            Assert.True(await Host.Loop.WhenAsyncVoidDone(TimeSpan.FromSeconds(30)), "the app did not settle");
+        }
+
+        protected async Task Tap(ICommand command, object parameter = null)
+        {
+            Assert.True(command.CanExecute(parameter), "the command is disabled");
+            command.Execute(parameter);
+            await Settle();
+        }
+
+        public void Dispose()
+        {
+            Host.Renderer?.Detach();
+            Api.Dispose();
+            File.Delete(settingsPath);
+        }
+    }
+}
