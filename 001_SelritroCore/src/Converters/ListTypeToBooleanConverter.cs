@@ -7,7 +7,7 @@ using Xamarin.Forms;
 namespace Selritro.Core.Converters
 {
     /// <summary>
-    /// Returns false for a Normal list and true for any other list type.
+    /// Returns false for a Personal list and true for any other list type.
     /// </summary>
     public class ListTypeToBooleanConverter : IValueConverter
     {
@@ -16,7 +16,7 @@ namespace Selritro.Core.Converters
             // The cast throws if value is not this enum boxed.
             var listType = (CommonEnums.ListType)value;
             var result = true;
-            if(listType == CommonEnums.ListType.Normal)
+            if(listType == CommonEnums.ListType.Personal)
             {
                 result = false;
             }

@@ -189,11 +189,11 @@ namespace Selritro.Core.ViewModel
             // when the request itself failed.
             if (comicAdded)
             {
-                toastService.ShowToast(string.Format(Strings.Strings.ComicAddedToList, selectedItem.Title), useLongDuration: false);
+                toastService.ShowToast(string.Format(Strings.Strings.ComicAddedToList, selectedItem.Title), longDuration: false);
             }
             else
             {
-                toastService.ShowToast(Strings.Strings.ComicAlreadyInList, useLongDuration: false);
+                toastService.ShowToast(Strings.Strings.ComicAlreadyInList, longDuration: false);
             }
 
             // Logged whether or not the add succeeded.

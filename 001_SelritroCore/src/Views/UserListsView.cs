@@ -13,8 +13,8 @@ namespace Selritro.Core.Views
 		{
 			this.InitializeComponent();
 
-			// Tab names come from the UserListsType values in the XAML, so the mode's enum name
-			// selects the matching tab.
+			// Tab names come from the UserListsViewModel tab constants in the XAML, which spell the
+			// UserLists members, so the mode's enum name selects the matching tab.
 			this.tabsControl.SelectedTabName = this.ViewModel.Mode.ToString();
 
             this.myLists.ItemAppearing += UserList_ItemAppearing;
@@ -23,8 +23,8 @@ namespace Selritro.Core.Views
 
         ~UserListsView()
         {
-            this.myLists.ItemAppearing += UserList_ItemAppearing;
-            this.myLists.ItemTapped += UserList_ItemTapped;
+            this.myLists.ItemAppearing -= UserList_ItemAppearing;
+            this.myLists.ItemTapped -= UserList_ItemTapped;
         }
 
         private void UserList_ItemAppearing(object sender, ItemVisibilityEventArgs e)

@@ -317,16 +317,16 @@ namespace Selritro.Core.Views.Controls
                     i++;
                 }
                 listTitle.Text = item.Title;
-                // Collection lists set no badge text here, and the text and colour from an earlier
+                // Personal lists set no badge text here, and the text and colour from an earlier
                 // binding are not cleared.
-                if (item.Type != (int)CommonEnums.ListType.Collection)
+                if (item.Type != (int)CommonEnums.ListType.Personal)
                 {
                     if (item.Type == (int)CommonEnums.ListType.Crossover)
                     {
                         type.Text = Strings.Strings.Crossover;
                         type.BackgroundColor = (Color)Application.Current.Resources["ListTypeCrossover"];
                     }
-                    else if (item.Type == (int)CommonEnums.ListType.ReadingOrder)
+                    else if (item.Type == (int)CommonEnums.ListType.ReadingGuide)
                     {
                         type.Text = Strings.Strings.ReadingGuide;
                         type.BackgroundColor = (Color)Application.Current.Resources["ListTypeReadingGuide"];

@@ -3,7 +3,6 @@ using Selritro.Core.Common;
 using Selritro.Core.Effects;
 using Selritro.Core.Models;
 using Xamarin.Forms;
-using static Selritro.Core.Strings.Strings;
 
 namespace Selritro.Core.Views.Controls
 {
@@ -177,7 +176,7 @@ namespace Selritro.Core.Views.Controls
 
                 // Uses the singular word only for a count of exactly 1; zero and many both use the
                 // plural.
-                var issueCountText = $"{listBase.ComicCount} {(listBase.ComicCount == 1 ? ComicCountSingle : ComicCount)}";
+                var issueCountText = $"{listBase.ComicCount} {(listBase.ComicCount == 1 ? Strings.Strings.ComicCountSingle : Strings.Strings.ComicCount)}";
 
                 FormattedString formattedText = new FormattedString();
 
@@ -189,11 +188,11 @@ namespace Selritro.Core.Views.Controls
 
                 formattedText.Spans.Add(issueCountSpan);
 
-                // The raw integer is cast without a range check, so any value other than None or
+                // The raw integer is cast without a range check, so any value other than Personal or
                 // ReadingGuide is labelled as a crossover.
                 CommonEnums.ListType listType = (CommonEnums.ListType)listBase.Type;
 
-                if (listType != CommonEnums.ListType.None)
+                if (listType != CommonEnums.ListType.Personal)
                 {
                     Span typeListSpan = new Span
                     {
@@ -204,7 +203,7 @@ namespace Selritro.Core.Views.Controls
                     {
                         formattedText.Spans.Add(new Span
                         {
-                            Text = $"   {ReadingGuide}",
+                            Text = $"   {Strings.Strings.ReadingGuide}",
                             TextColor = (Color)Application.Current.Resources["ListTypeReadingGuide"]
                         });
                     }
@@ -212,7 +211,7 @@ namespace Selritro.Core.Views.Controls
                     {
                         formattedText.Spans.Add(new Span
                         {
-                            Text = $"   {Crossover}",
+                            Text = $"   {Strings.Strings.Crossover}",
                             TextColor = (Color)Application.Current.Resources["ListTypeCrossover"]
                         });
                     }

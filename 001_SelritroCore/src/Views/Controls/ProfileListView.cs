@@ -140,10 +140,10 @@ namespace Selritro.Core.Views.Controls
                 // The singular text is used only for exactly 1; a count of 0 takes the plural.
                 var stringIssues = $"{item.IssuesCount} {(item.IssuesCount == 1 ? Strings.Strings.ComicCountSingle : Strings.Strings.ComicCount)}";
                 // The list type comes from RateAverage cast to ListType. Any value other than
-                // Normal and ReadingGuide gets the crossover tag.
+                // Personal and ReadingGuide gets the crossover tag.
                 var listType = (CommonEnums.ListType)item.RateAverage;
 
-                if (listType == CommonEnums.ListType.Normal)
+                if (listType == CommonEnums.ListType.Personal)
                 {
                     info.Text = stringIssues;
                 }

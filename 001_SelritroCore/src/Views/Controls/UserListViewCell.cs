@@ -107,7 +107,7 @@ namespace Selritro.Core.Views.Controls
             var userList = BindingContext as Models.UserList;
             if (userList != null) {
                 cover.Source = null;
-                cover.Source = userList.Cover.ToAbsoluteImage(CommonEnums.ImageType.Small, userList.Pegi);
+                cover.Source = ImageHelper.ToAbsoluteImage(userList.Cover, CommonEnums.ImageType.Small, userList.Pegi);
                 title.Text = userList.Title;
                 isPrivate.IsVisible = userList.IsPrivate;
 
