@@ -138,6 +138,8 @@ namespace Selritro.Core
             DependencyService.Register<EditReadingObjectiveViewModel>();
             DependencyService.Register<EmptyBoxViewModel>();
             DependencyService.Register<GenericPopupViewModel>();
+            DependencyService.Register<ListDetailViewModel>();
+            DependencyService.Register<ListsViewModel>();
             DependencyService.Register<LoginViewModel>();
             DependencyService.Register<MarkReadViewModel>();
             DependencyService.Register<MasterViewModel>();

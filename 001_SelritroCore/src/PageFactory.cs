@@ -96,6 +96,8 @@ namespace Selritro.Core
                 case nameof(EditProfileViewModel):
                 case nameof(EditReadingObjectiveViewModel):
                 case nameof(GenericPopupViewModel):
+                case nameof(ListDetailViewModel):
+                case nameof(ListsViewModel):
                 case nameof(LoginViewModel):
                 case nameof(MarkReadViewModel):
                 case nameof(MyBoxViewModel):

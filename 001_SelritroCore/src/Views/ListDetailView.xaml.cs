@@ -4,6 +4,7 @@ namespace Selritro.Core.Views {
     using Selritro.Core.Extensions;
     using Selritro.Core.ViewModel.Base;
     using Selritro.Core.Views.Base;
+    using Selritro.Core.Views.Controls;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
 
@@ -18,6 +19,10 @@ namespace Selritro.Core.Views {
         public ListDetailView(IViewModel vm) : base(vm) {
             InitializeComponent();
 
+            headerCovers.ItemTemplate = CreateHeaderCoverTemplate();
+            comicsGrid.ItemTemplate = CreateComicTemplate();
+            BindableLayout.SetItemTemplate(commentsList, CreateCommentTemplate());
+
             // The header and covers grow by the navigation bar height because the content is drawn
             // beneath the bar.
             header.HeightRequest = header.HeightRequest + CommonSettings.NavigationBarHeight;
@@ -27,7 +32,7 @@ namespace Selritro.Core.Views {
             // Set the NavBar background color and then the rest of colors will adapt
             // The opacity will change, this is because the navbar colors won't be the same when scrolling upwards or downwards
             navBar.BackgroundColor = ((Color)Application.Current.Resources["BackgroundNegative"]).SetOpacity(NAV_BAR_DEFAULT_OPACITY);
-            SetFullHideableNavBar(navBar, contentScroll, COLORED_NAV_BAR_THRESHOLD);
+            SetFullHideableNavBar(navBar, contentScroll, COLORED_NAV_BAR_THRESHOLD, null);
 
             // Android and iOS scroll differently, hence why we have to avoid the scroll on Android.
             if (Device.RuntimePlatform == Device.Android) {
@@ -98,9 +103,7 @@ namespace Selritro.Core.Views {
             if (navBar.BackgroundColor.A == NAV_BAR_DEFAULT_OPACITY)
                 return;
             var resetOpacityAnim = 250u;
-            var restoreOpacityAnimation = new Animation((value) => {
-                navBar.BackgroundColor = Color.FromRgba(navBar.BackgroundColor.R, navBar.BackgroundColor.G, navBar.BackgroundColor.B, value);
-            }, navBar.BackgroundColor.A, NAV_BAR_DEFAULT_OPACITY);
+            var restoreOpacityAnimation = new Animation(UpdateNavBarOpacity, navBar.BackgroundColor.A, NAV_BAR_DEFAULT_OPACITY);
 
             // The animation ticks every 16 ms over 250 ms and keeps the current RGB while easing
             // alpha back to 0.7.
@@ -116,6 +119,55 @@ namespace Selritro.Core.Views {
             var y = AbsoluteLayout.GetLayoutBounds(v).Top + CommonSettings.NavigationBarHeight;
             r = new Rectangle(r.X, y, r.Width, r.Height);
             AbsoluteLayout.SetLayoutBounds(v, r);
+        }
+
+        /// <summary>
+        /// Keeps the bar's current RGB and replaces only the alpha. Xamarin.Forms Color components
+        /// run from 0 to 1, so value 0 hides the background and 1 makes it opaque.
+        /// </summary>
+        void UpdateNavBarOpacity(double value) {
+            navBar.BackgroundColor = Color.FromRgba(navBar.BackgroundColor.R, navBar.BackgroundColor.G, navBar.BackgroundColor.B, value);
+        }
+
+        /// <summary>
+        /// Page resources take precedence over application resources. Returns null when neither
+        /// dictionary has the key.
+        /// </summary>
+        object FindResource(string key) {
+            object value;
+            if (Resources != null && Resources.TryGetValue(key, out value)) {
+                return value;
+            }
+            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value)) {
+                return value;
+            }
+            return null;
+        }
+
+        DataTemplate CreateHeaderCoverTemplate() {
+            return new DataTemplate(() => {
+                var cover = new Image {
+                    Aspect = Aspect.AspectFill
+                };
+                // If the converter key is not found, the cast yields null and the binding applies
+                // no conversion.
+                cover.SetBinding(Image.SourceProperty, new Binding("SafeCover", converter: FindResource("ImageStringToUrlConverter") as IValueConverter, converterParameter: "0"));
+                return cover;
+            });
+        }
+
+        DataTemplate CreateComicTemplate() {
+            return new DataTemplate(() => new ListComicView());
+        }
+
+        DataTemplate CreateCommentTemplate() {
+            return new DataTemplate(() => {
+                var comment = new UserCommentView();
+                // The source is contentPage, so the command comes from the page's view model
+                // rather than the comment's own binding context.
+                comment.SetBinding(UserCommentView.UserTapCommandProperty, new Binding("BindingContext.NavigateToUserProfileCommand", source: contentPage));
+                return comment;
+            });
         }
     }
 }
