@@ -750,12 +750,6 @@ namespace Selritro.Core.Common
             }
         }
 
-        /// <summary>
-        /// Cover size of the rows in a list's comic editor: 60 wide plus the 16 gutters on each
-        /// side gives the 92 left margin of the title.
-        /// </summary>
-        public static Xamarin.Forms.Size MIN_SIZE_ISSUE_IMAGE { get => new Xamarin.Forms.Size(60, 90); }
-
         #region Stripe
     
         /// <summary>
