@@ -304,7 +304,7 @@ namespace Selritro.Core.ViewModel
             {
                 var publishersHeader = new CollectionHeader
                 {
-                    Id = (int)CommonEnums.WebApiId.Publishers,
+                    Id = (int)CommonEnums.WebApiId.PublishersFromAuthor,
                     Name = Strings.Strings.ByPublisher,
                     SummaryItems = new List<CollectionItem>(detail.Publishers.Items)
                 };

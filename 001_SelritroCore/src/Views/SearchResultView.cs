@@ -33,9 +33,9 @@ namespace Selritro.Core.Views
 
         void Vm_ModelLoaded(object sender, EventArgs e)
         {
-            // Collaborator searches never show the empty message; other categories show it only
-            // when there is info to display.
-            if (ViewModel.SearchCategory == SearchCategory.COLLABORATORS)
+            // Comic searches never show the empty message (their collaborative info takes its
+            // place); other categories show it only when there is info to display.
+            if (ViewModel.SearchCategory == CommonEnums.SearchCategories.Comics)
                 emptyMessage.IsVisible = false;
             else
                 emptyMessage.IsVisible = ViewModel.EmptyInfoToShow != null;
@@ -58,9 +58,9 @@ namespace Selritro.Core.Views
         void MyCollectionList_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             // Paging is skipped while a load is running, when there are no results yet, and for
-            // collaborator searches past page 3, which caps them at a few pages.
+            // comic searches past page 3, which caps them at a few pages.
             if (ViewModel.IsBusy || ViewModel.MySearch == null || !ViewModel.MySearch.Any() ||
-                   (ViewModel.SearchCategory == SearchCategory.COLLABORATORS && ViewModel.CurrentPage > 3))
+                   (ViewModel.SearchCategory == CommonEnums.SearchCategories.Comics && ViewModel.CurrentPage > 3))
                 return;
 
             // Load more only when the item coming into view is the last one in the current

@@ -23,6 +23,10 @@ namespace Selritro.Core.Common.CommonEnums
         AllMyNews=5000,
         AllWanted,
         AllUserLists=600,
+        HighlightedBanner=7000,
+        FiftyPercentOffComic,
+        CurrentReadingList,
+        VerifyEmailInformation,
         MonthlyReadComics=8000
     }
 }
