@@ -260,7 +260,9 @@ namespace Selritro.Core.ViewModel
 
         public override void Load()
         {
-            SetDiscovery(preloadData);
+            // The field is set without a change notification: on the first load DiscoverView
+            // binds the list itself, once its template selector is in place.
+            groups = SetDiscovery(preloadData);
             preloadData = null;
 
             ShowVersionNews = CommonSettings.IsNewVersion;
@@ -294,10 +296,10 @@ namespace Selritro.Core.ViewModel
         }
 
         /// <summary>
-        /// Publishes a discover answer. The verify-email group is dropped once a verification mail
-        /// has been sent from this device.
+        /// Publishes a discover answer and returns its groups for the caller to set. The
+        /// verify-email group is dropped once a verification mail has been sent from this device.
         /// </summary>
-        private void SetDiscovery(Discovery discovery)
+        private RangeEnabledObservableCollection<CollectionHeader> SetDiscovery(Discovery discovery)
         {
             var newGroups = discovery.Groups ?? new RangeEnabledObservableCollection<CollectionHeader>();
             var verifyEmailGroup = newGroups.FirstOrDefault(g => g.Id == (int)CommonEnums.WebApiId.VerifyEmailInformation);
@@ -314,7 +316,8 @@ namespace Selritro.Core.ViewModel
             HasNewReleases = discovery.NewReleases;
             HideVerifyMail = false;
             IsVerifyMailVisible = verifyEmailGroup != null;
-            Groups = newGroups;
+
+            return newGroups;
         }
 
         /// <summary>
@@ -341,7 +344,7 @@ namespace Selritro.Core.ViewModel
 
             if (discovery != null)
             {
-                SetDiscovery(discovery);
+                Groups = SetDiscovery(discovery);
             }
 
             IsBusy = false;
