@@ -61,7 +61,7 @@ namespace Selritro.Core.Views.Controls
             var suggestion = BindingContext as SuggestSearch;
             if (suggestion != null)
             {
-                this.icon.Source = suggestion.Type == CommonEnums.SuggestionType.History ? "search_history.png" : "search.png";
+                this.icon.Source = suggestion.Type == CommonEnums.SuggestionType.History ? "search_history.png" : "search_s.png";
                 this.label.Text = suggestion.Label;
                 this.description.Text = suggestion.Description;
                 this.description.IsVisible = !string.IsNullOrEmpty(suggestion.Description);
