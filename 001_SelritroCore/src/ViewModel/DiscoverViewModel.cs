@@ -225,11 +225,6 @@ namespace Selritro.Core.ViewModel
         {
             EnableMasterMenu(true);
 
-            if (mailboxService.PickUp<bool>(MailboxMessage.UPDATED_USER_DATA, false))
-            {
-                RefreshUser();
-            }
-
             return Groups != null && mailboxService.PickUp<bool>(MailboxMessage.REFRESH_DISCOVER_READING_LIST_TEMPORARY, false);
         }
 
