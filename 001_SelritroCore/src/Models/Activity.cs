@@ -137,7 +137,7 @@ namespace Selritro.Core.Models
                 case 6:
                     // Type 6 needs GroupId; a null GroupId throws InvalidOperationException on
                     // .Value.
-                    var date = GroupId.Value.FromDate();
+                    var date = CommonFunctions.FromDate(GroupId.Value);
                     // Year and month are checked against UtcNow, so near midnight at a month's end
                     // the wording can differ from the user's local calendar.
                     if (date.Year == System.DateTime.UtcNow.Year)
@@ -145,7 +145,7 @@ namespace Selritro.Core.Models
                         // Callers can force month plus year even for the current year.
                         if (forceFullDate)
                         {
-                            var fullMonth = date.ToMonthYearLong();
+                            var fullMonth = DateHelper.ToMonthYearLong(date);
                             ret = (ComicCount > 1) ? string.Format(Strings.Strings.ActivityReadComicsTimed, ComicCount, fullMonth) : string.Format(Strings.Strings.ActivityReadComicTimedSingle, fullMonth);
                         }
                         else if (date.Month == System.DateTime.UtcNow.Month)
@@ -158,14 +158,14 @@ namespace Selritro.Core.Models
                         {
                             // Another month of the current year shows the month name without a
                             // year.
-                            var month = date.ToMonthLong();
+                            var month = DateHelper.ToMonthLong(date);
                             ret = (ComicCount > 1) ? string.Format(Strings.Strings.ActivityReadComicsTimed, ComicCount, month) : string.Format(Strings.Strings.ActivityReadComicTimedSingle, month);
                         }
                     }
                     else
                     {
                         // Any other year always includes the year, whatever forceFullDate is.
-                        var fullMonth = date.ToMonthYearLong();
+                        var fullMonth = DateHelper.ToMonthYearLong(date);
                         ret = (ComicCount > 1) ? string.Format(Strings.Strings.ActivityReadComicsTimed, ComicCount, fullMonth) : string.Format(Strings.Strings.ActivityReadComicTimedSingle, fullMonth);
                     }
                     break;

@@ -131,11 +131,11 @@ namespace Selritro.Core.ViewModel
                     // so the bound label is cleared rather than left stale.
                     if (activityDetail.TypeID != (int)ActivityType.Unknown && activityDetail.Date > 0)
                     {
-                        var titleString = activityDetail.Title(true);
+                        var titleString = activityDetail.Title(true, false);
                         title.Spans.Add(new Span { Text = titleString ?? "" });
                         // List activities pass true here, so their date may be formatted
                         // differently from other types.
-                        var date = DateHelper.LocalFriendlyDate(activityDetail.Date, ActivityDetail.TypeID == (int)ActivityType.List);
+                        var date = DateHelper.LocalFriendlyDate(activityDetail.Date, ActivityDetail.TypeID == (int)ActivityType.CreateList);
                         if (date != null)
                         {
                             // The date span depends on a "TextLightGray" resource in the
@@ -430,9 +430,8 @@ namespace Selritro.Core.ViewModel
             {
                 IsSilentlyBusy = true;
 
-                // Items tagged with the EditGallery type open as a series. All other items open as
-                // a comic.
-                if (selectedItem.TypeId == (int)ActivityType.EditGallery)
+                // Items of the Collection type open as a series. All other items open as a comic.
+                if (selectedItem.TypeId == (int)Models.Enums.CollectionItemType.Collection)
                 {
                     await NavigationService.PushAsync<SerieDetailViewModel>((vm) =>
                     {

@@ -216,7 +216,7 @@ namespace Selritro.Core.ViewModel
 
                     await this.NavigationService.PushModalAsync<UploadPhotoViewModel>(vm =>
                     {
-                        vm.Initialize(new Dedication());
+                        vm.Initialize(new Dedication(), null, false, false);
                     });
                 }
 

@@ -294,7 +294,7 @@ namespace Selritro.Core.ViewModel
                             await dialogService.ShowDialogAsync(
                                 title: Strings.Strings.Oooops,
                                 message: Strings.Strings.SaveDedicationError,
-                                btn1Name: Strings.Strings.Ok);
+                                cancel: Strings.Strings.Ok);
                         }
                     }
                 }

@@ -340,7 +340,7 @@ namespace Selritro.Core.ViewModel
 			{
 				// Requires both a loaded dedications list and a confirmed relation. It reads User
 				// without a null check, so it must only be evaluated after User is set.
-				return Dedications != null && ((UserRelation)User.CurrentUserRelation) == UserRelation.Confirmed;
+				return Dedications != null && ((UserRelation)User.CurrentUserRelation) == UserRelation.Visible;
 			}
 		}
 
@@ -351,7 +351,7 @@ namespace Selritro.Core.ViewModel
 				return !IsMyself &&
 					   User != null &&
 					   ((UserRelation)User.CurrentUserRelation) != UserRelation.IsBlocked &&
-					   ((UserRelation)User.CurrentUserRelation) != UserRelation.BlockedBy;
+					   ((UserRelation)User.CurrentUserRelation) != UserRelation.AmBlocked;
 			}
 		}
 
@@ -364,7 +364,7 @@ namespace Selritro.Core.ViewModel
 				return !IsMyself &&
 					   User != null &&
 					   ((UserRelation)User.CurrentUserRelation) == UserRelation.IsBlocked &&
-					   ((UserRelation)User.CurrentUserRelation) != UserRelation.BlockedBy;
+					   ((UserRelation)User.CurrentUserRelation) != UserRelation.AmBlocked;
 			}
 		}
 
@@ -388,7 +388,7 @@ namespace Selritro.Core.ViewModel
 
 		/// <summary>
 		/// Fetches the user first, and asks for the collection summary only when the relation is
-		/// Confirmed. A profile the viewer may not see loads without strips. Returning false when
+		/// Visible. A profile the viewer may not see loads without strips. Returning false when
 		/// no user came back lets the caller stop before Load.
 		/// </summary>
 		public override async Task<bool> Preload(bool refresh)
@@ -400,7 +400,7 @@ namespace Selritro.Core.ViewModel
 			await ExecuteAndWaitForLoad(async () =>
 			{
 				preloadUser = await WebApiProvider.GetUserDetailAsync(userId);
-				if (preloadUser != null && ((UserRelation)preloadUser.CurrentUserRelation) == UserRelation.Confirmed)
+				if (preloadUser != null && ((UserRelation)preloadUser.CurrentUserRelation) == UserRelation.Visible)
 				{
 					preloadSummary = await WebApiProvider.GetUserCollectionSummarytAsync(userId);
 				}
@@ -447,7 +447,7 @@ namespace Selritro.Core.ViewModel
 			if (User != null)
 			{
 				var collection = new ObservableCollection<CollectionHeader>();
-				if (((UserRelation)User.CurrentUserRelation) == UserRelation.Confirmed)
+				if (((UserRelation)User.CurrentUserRelation) == UserRelation.Visible)
 				{
 					await ExecuteInternetBoundWithoutIsBusyAsync(async () =>
 					{
@@ -679,16 +679,16 @@ namespace Selritro.Core.ViewModel
 					else
 					{
 						User.Following = true;
-						User.CurrentUserRelation = (int)UserRelation.Confirmed;
+						User.CurrentUserRelation = (int)UserRelation.Visible;
 					}
 				}
 				else
 				{
-					// Unfollowing a private profile drops back to Unrelated. The cancel-request
+					// Unfollowing a private profile drops back to Hidden. The cancel-request
 					// toast shows only when the user was pending rather than following.
 					if (User.IsPrivate)
 					{
-						User.CurrentUserRelation = (int)UserRelation.Unrelated;
+						User.CurrentUserRelation = (int)UserRelation.Hidden;
 						if (!User.Following)
 						{
 							toastService.ShowToast(Strings.Strings.CancelFollowRequest, false);
@@ -696,7 +696,7 @@ namespace Selritro.Core.ViewModel
 					}
 					else
 					{
-						User.CurrentUserRelation = (int)UserRelation.Confirmed;
+						User.CurrentUserRelation = (int)UserRelation.Visible;
 					}
 					User.Following = false;
 					RaisePropertyChanged(nameof(ShowDedications));
@@ -797,9 +797,9 @@ namespace Selritro.Core.ViewModel
 			{
 				Device.BeginInvokeOnMainThread(() =>
 				{
-					// After unblocking, a private profile becomes Unrelated and a public one
-					// Confirmed, matching what ChangeFollowing uses for those cases.
-					User.CurrentUserRelation = User.IsPrivate ? (int)UserRelation.Unrelated : (int)UserRelation.Confirmed;
+					// After unblocking, a private profile becomes Hidden and a public one
+					// Visible, matching what ChangeFollowing uses for those cases.
+					User.CurrentUserRelation = User.IsPrivate ? (int)UserRelation.Hidden : (int)UserRelation.Visible;
 					RaisePropertyChanged(FOLLOW_STATE_PROPERTY_NAME);
 				});
 				await ExecuteInternetBoundWithoutIsBusyAsync(async () =>
@@ -807,7 +807,7 @@ namespace Selritro.Core.ViewModel
 					await WebApiProvider.UnblockUserAsync(User.Id);
 				});
 				// Only public profiles reload their strips, because RefreshCollectionSummary
-				// fetches data only for a Confirmed relation. UserLoaded is cleared first so the
+				// fetches data only for a Visible relation. UserLoaded is cleared first so the
 				// page shows loading until the refresh sets it again.
 				if (User.IsPrivate == false)
 				{
@@ -840,7 +840,7 @@ namespace Selritro.Core.ViewModel
 				// Sharing is skipped when either side has blocked the other. IsBusy is still
 				// reset, and analytics are logged only after the share sheet returns.
 				if (((UserRelation)User.CurrentUserRelation) != UserRelation.IsBlocked &&
-					((UserRelation)User.CurrentUserRelation) != UserRelation.BlockedBy)
+					((UserRelation)User.CurrentUserRelation) != UserRelation.AmBlocked)
 				{
 					await Xamarin.Essentials.Share.RequestAsync(new ShareTextRequest
 					{

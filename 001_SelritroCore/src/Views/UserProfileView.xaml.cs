@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using System.ComponentModel;
 using Selritro.Core.Common;
@@ -46,7 +47,12 @@ namespace Selritro.Core.Views
             // scrolls.
             navBar.BackgroundColor = navBar.BackgroundColor.SetOpacity(default);
 
-            SetFullHideableNavBar(navBar, contentScroll, COLORED_NAV_BAR_THRESHOLD);
+            SetFullHideableNavBar(navBar, contentScroll, COLORED_NAV_BAR_THRESHOLD, null);
+
+            libraryComics.ItemTemplate = CreateFirstCoverTemplate();
+            wantedComics.ItemTemplate = CreateSecondCoverTemplate();
+            galleryImages.ItemTemplate = CreateCoverImageTemplate();
+            BindableLayout.SetItemTemplate(sampleLists, CreateProfileListTemplate());
 
             // Commands are wired here only when ForceLoad is set; the tap recognizers are added,
             // not replaced, so running this twice would fire each command twice per tap.
@@ -87,7 +93,7 @@ namespace Selritro.Core.Views
             if (ViewModel.User != null)
             {
                 // A blocked relation makes the bar opaque at once, since no header fade applies.
-                if (ViewModel.User.CurrentUserRelation == UserRelation.BlockedByUser)
+                if (ViewModel.User.CurrentUserRelation == (int)UserRelation.IsBlocked)
                 {
                     navBar.BackgroundColor = navBar.BackgroundColor.SetOpacity(1);
                 }
@@ -277,6 +283,86 @@ namespace Selritro.Core.Views
                         .Commit(navBar, NAV_BAR_RESET_BACKGROUND_OPACITY_ANIMATION, 16, time, Easing.CubicInOut);
                 }
             }
+        }
+
+        #endregion
+
+        #region Templates
+
+        void UpdateNavBarOpacity(double value)
+        {
+            // Only the alpha changes; the existing RGB is kept, so value should run from 0 (clear)
+            // to 1 (opaque).
+            navBar.BackgroundColor = Color.FromRgba(navBar.BackgroundColor.R, navBar.BackgroundColor.G, navBar.BackgroundColor.B, value);
+        }
+
+        DataTemplate CreateFirstCoverTemplate()
+        {
+            return new DataTemplate(CreateCoverImage);
+        }
+
+        DataTemplate CreateSecondCoverTemplate()
+        {
+            return new DataTemplate(CreateCoverImage);
+        }
+
+        /// <summary>
+        /// Runs once per tile the template builds; both cover templates share this factory.
+        /// </summary>
+        Image CreateCoverImage()
+        {
+            var image = new Image
+            {
+                Aspect = Aspect.AspectFill,
+                BackgroundColor = (Color)GetStaticResource("CoverBackGrey")
+            };
+            image.SetBinding(Image.SourceProperty, new Binding("SafeImage",
+                converter: (IValueConverter)GetStaticResource("ImageStringToUrlConverter"),
+                converterParameter: "0"));
+            return image;
+        }
+
+        private DataTemplate CreateCoverImageTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var image = new Image
+                {
+                    Aspect = Aspect.AspectFill,
+                    BackgroundColor = (Color)GetStaticResource("CoverBackGrey")
+                };
+                // The converter gets the string "5" as its parameter; its meaning depends on
+                // ImageStringToUrlConverter, so keep it in step with that converter.
+                image.SetBinding(Image.SourceProperty, new Binding("SafeImage",
+                    converter: (IValueConverter)GetStaticResource("ImageStringToUrlConverter"),
+                    converterParameter: "5"));
+                return image;
+            });
+        }
+
+        private DataTemplate CreateProfileListTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var profileList = new ProfileListView();
+                profileList.SetBinding(ProfileListView.ItemTapCommandProperty,
+                    new Binding("BindingContext.NavigateToListCommand", source: this));
+                return profileList;
+            });
+        }
+
+        /// <summary>
+        /// Looks in the view's own resources first, then the application's, so a page-level key
+        /// overrides an app-wide one; a key found in neither throws KeyNotFoundException.
+        /// </summary>
+        object GetStaticResource(string key)
+        {
+            object value;
+            if (Resources != null && Resources.TryGetValue(key, out value))
+                return value;
+            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+                return value;
+            throw new KeyNotFoundException(key);
         }
 
         #endregion

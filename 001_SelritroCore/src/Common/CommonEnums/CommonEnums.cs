@@ -243,6 +243,7 @@ namespace Selritro.Core.Common.CommonEnums
 
     public enum ActivityType
     {
+        Unknown = -1,
         AddComic = 0,
         WantComic,
         Gallery,

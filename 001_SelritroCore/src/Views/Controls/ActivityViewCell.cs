@@ -352,7 +352,7 @@ namespace Selritro.Core.Views.Controls {
 							listIssueCount.Text = $"{activity.Content[0].IssuesCount} {(activity.Content[0].IssuesCount == 1 ? Strings.Strings.ComicCountSingle : Strings.Strings.ComicCount)}";
 						}
 						break;
-					case (int)ActivityType.AddComicToGallery:
+					case (int)ActivityType.Gallery:
 						activityTypeCircle.BackgroundColor = (Color)Application.Current.Resources["ActivityGallery"];
 						activityTypeIcon.Source = "notifications_dark.png";
 						activityListAdditionalContent.IsVisible = false;
@@ -364,13 +364,13 @@ namespace Selritro.Core.Views.Controls {
 						// again.
 						activityTypeIcon.Source = null;
 						switch (activity.TypeID) {
-							case (int)ActivityType.AddComicToWanted:
-							// Reading started shares the wishlist colour and icon.
-							case (int)ActivityType.StartReading:
+							case (int)ActivityType.WantComic:
+							// A wanted collection shares the wishlist colour and icon.
+							case (int)ActivityType.WantCollection:
 								activityTypeCircle.BackgroundColor = (Color)Application.Current.Resources["ActivityWishlist"];
 								activityTypeIcon.Source = "buscados_dark.png";
 								break;
-							case (int)ActivityType.AddComicReview:
+							case (int)ActivityType.ComicReaded:
 								activityTypeCircle.BackgroundColor = (Color)Application.Current.Resources["ActivityReadComic"];
 								activityTypeIcon.Source = "reading_list_light.png";
 								break;
@@ -440,8 +440,9 @@ namespace Selritro.Core.Views.Controls {
 				activityText.FormattedText.Spans[0].Text = activity.User.NickName;
 				activityText.FormattedText.Spans[1].Text = " " + activity.Title();
 
-				// The second argument is true only for reviews.
-				var friendlyDate = DateHelper.LocalFriendlyDate(activity.Date, activity.TypeID == (int)ActivityType.AddComicReview);
+				// The second argument is true only for read comics, whose title already names the
+				// month.
+				var friendlyDate = DateHelper.LocalFriendlyDate(activity.Date, activity.TypeID == (int)ActivityType.ComicReaded);
 				// Two spaces separate the date from the title only when a date exists; a null date
 				// leaves the third span empty.
 				if (friendlyDate != null) friendlyDate = "  " + friendlyDate;
@@ -459,7 +460,7 @@ namespace Selritro.Core.Views.Controls {
 				// size.
 				firstImage.Source = null;
 				if (activity.Content.Any() && !string.IsNullOrEmpty(activity.Content[0].Image)) {
-					if (activity.TypeID == (int)ActivityType.AddComicToGallery) {
+					if (activity.TypeID == (int)ActivityType.Gallery) {
 						firstImage.Source = ImageHelper.ToAbsoluteImage(activity.Content[0].Image, ImageType.GalleryThumb, activity.Content[0].Pegi);
 					} else {
 						firstImage.Source = ImageHelper.ToAbsoluteImage(activity.Content[0].Image, ImageType.Small, activity.Content[0].Pegi);

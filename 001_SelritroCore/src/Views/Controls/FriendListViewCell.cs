@@ -82,12 +82,12 @@ namespace Selritro.Core.Views.Controls
 
             var followStates = new VisualStateGroup { Name = "FollowStates" };
             var onState = new VisualState { Name = STATE_FOLLOW_ON };
-            onState.Setters.Add(new Setter { Property = BackgroundColorProperty, Value = (Color)Application.Current.Resources[STATE_FOLLOW_ON] });
+            onState.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = (Color)Application.Current.Resources[STATE_FOLLOW_ON] });
             onState.Setters.Add(new Setter { Property = ImageButton.BorderColorProperty, Value = (Color)Application.Current.Resources[STATE_FOLLOW_ON] });
             onState.Setters.Add(new Setter { Property = ImageButton.SourceProperty, Value = "follow_on.png" });
             followStates.States.Add(onState);
             var offState = new VisualState { Name = STATE_FOLLOW_OFF };
-            offState.Setters.Add(new Setter { Property = BackgroundColorProperty, Value = Color.Transparent });
+            offState.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.Transparent });
             offState.Setters.Add(new Setter { Property = ImageButton.BorderColorProperty, Value = (Color)Application.Current.Resources[STATE_FOLLOW_OFF] });
             // The off state shows only the border, with no image.
             offState.Setters.Add(new Setter { Property = ImageButton.SourceProperty, Value = null });

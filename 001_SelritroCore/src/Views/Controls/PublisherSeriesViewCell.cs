@@ -158,9 +158,9 @@ namespace Selritro.Core.Views.Controls
                     }
                 }
 
-                // For miniseries, the issue line shows a count only when it is above zero, and the
+                // For series, the issue line shows a count only when it is above zero, and the
                 // rating row depends on SetRating.
-                if (serie.TypeId == (int)CommonEnums.CatalogType.Miniseries)
+                if (serie.TypeId == (int)Models.Enums.CollectionItemType.Collection)
                 {
                     if (serie.IssuesCount > 0)
                     {
@@ -197,7 +197,7 @@ namespace Selritro.Core.Views.Controls
                         issues.FontSize = 16;
                         // A null PubDate leaves the date text empty while the release-date row
                         // stays visible.
-                        pubDate.Text = serie.PubDate == null ? string.Empty : DateHelper.FriendlyReleaseDate((DateTime)serie.PubDate);
+                        pubDate.Text = serie.PubDate == null ? string.Empty : DateHelper.FriendlyReleaseDate((int)serie.PubDate);
                         soonInfo.IsVisible = true;
                         publishingFormat.IsVisible = false;
                         ratingInfo.IsVisible = false;
