@@ -1,4 +1,3 @@
-using Plugin.InAppBilling;
 using Selritro.Core.Views.Base;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

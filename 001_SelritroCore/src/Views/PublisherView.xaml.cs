@@ -309,44 +309,6 @@ namespace Selritro.Core.Views
             }
         }
 
-        /// <summary>
-        /// Loads the page's XAML first, then resolves each named element. The lookups must follow
-        /// LoadFromXaml because the names exist only once the markup has been parsed.
-        /// </summary>
-        void __InitComponentRuntime()
-        {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml((global::Xamarin.Forms.BindableObject)this, typeof(global::Selritro.Core.Views.PublisherView));
-            // A name missing from the XAML leaves its field null rather than throwing, so renaming
-            // an x:Name in markup means updating the matching string here.
-            contentPage = this.FindByName<global::Selritro.Core.Views.Base.ContentPageBase<global::Selritro.Core.ViewModel.PublisherViewModel>>("contentPage");
-            imageCover = this.FindByName<global::Selritro.Core.Views.Controls.BlurImage>("imageCover");
-            contentScroll = this.FindByName<global::Xamarin.Forms.ScrollView>("contentScroll");
-            headerInfo = this.FindByName<global::Xamarin.Forms.StackLayout>("headerInfo");
-            publisher = this.FindByName<global::Xamarin.Forms.Label>("publisher");
-            publisherComics = this.FindByName<global::Xamarin.Forms.Button>("publisherComics");
-            newestSeriesTitle = this.FindByName<global::Xamarin.Forms.Label>("newestSeriesTitle");
-            newestSeriesSubtitle = this.FindByName<global::Xamarin.Forms.Label>("newestSeriesSubtitle");
-            newestSeriesGrid = this.FindByName<global::Selritro.Core.Views.Controls.AutoExpandableGridView>("newestSeriesGrid");
-            seeMoreNewSeries = this.FindByName<global::Xamarin.Forms.Button>("seeMoreNewSeries");
-            newestOneShotsTitle = this.FindByName<global::Xamarin.Forms.Label>("newestOneShotsTitle");
-            newestOneShotsSubtitle = this.FindByName<global::Xamarin.Forms.Label>("newestOneShotsSubtitle");
-            newestOneShotsGrid = this.FindByName<global::Selritro.Core.Views.Controls.AutoExpandableGridView>("newestOneShotsGrid");
-            seeMoreNewOneShots = this.FindByName<global::Xamarin.Forms.Button>("seeMoreNewOneShots");
-            nextReleasesTitle = this.FindByName<global::Xamarin.Forms.Label>("nextReleasesTitle");
-            nextReleasesSubtitle = this.FindByName<global::Xamarin.Forms.Label>("nextReleasesSubtitle");
-            nextReleasesGrid = this.FindByName<global::Selritro.Core.Views.Controls.AutoExpandableGridView>("nextReleasesGrid");
-            seeMoreNextReleases = this.FindByName<global::Xamarin.Forms.Button>("seeMoreNextReleases");
-            ongoingSeriesTitle = this.FindByName<global::Xamarin.Forms.Label>("ongoingSeriesTitle");
-            ongoingSeriesSubitle = this.FindByName<global::Xamarin.Forms.Label>("ongoingSeriesSubitle");
-            ongoingSeriesGrid = this.FindByName<global::Selritro.Core.Views.Controls.AutoExpandableGridView>("ongoingSeriesGrid");
-            seeMoreOngoingSeries = this.FindByName<global::Xamarin.Forms.Button>("seeMoreOngoingSeries");
-            bestSeriesSeparator = this.FindByName<global::Xamarin.Forms.BoxView>("bestSeriesSeparator");
-            bestSeriesTitle = this.FindByName<global::Xamarin.Forms.Label>("bestSeriesTitle");
-            bestSeriesSubtitle = this.FindByName<global::Xamarin.Forms.Label>("bestSeriesSubtitle");
-            bestSeriesGrid = this.FindByName<global::Selritro.Core.Views.Controls.AutoExpandableGridView>("bestSeriesGrid");
-            navBar = this.FindByName<global::Selritro.Core.Views.Controls.CustomNavBar>("navBar");
-        }
-
         // Grid item: a cover image filling its cell over a grey placeholder.
         DataTemplate CreateCoverItemTemplate()
         {

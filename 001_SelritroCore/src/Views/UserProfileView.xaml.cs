@@ -285,16 +285,16 @@ namespace Selritro.Core.Views
             }
         }
 
-        #endregion
-
-        #region Templates
-
         void UpdateNavBarOpacity(double value)
         {
             // Only the alpha changes; the existing RGB is kept, so value should run from 0 (clear)
             // to 1 (opaque).
             navBar.BackgroundColor = Color.FromRgba(navBar.BackgroundColor.R, navBar.BackgroundColor.G, navBar.BackgroundColor.B, value);
         }
+
+        #endregion
+
+        #region Templates
 
         DataTemplate CreateFirstCoverTemplate()
         {
