@@ -27,6 +27,7 @@ namespace Selritro.Core.Views
         // ################
 
         private readonly double headerHeight, parallaxSpace;
+        private readonly Color navBarBackgroundColor;
 
         // ################
         // CONSTRUCTORS, DECONSTRUCTORS
@@ -54,6 +55,13 @@ namespace Selritro.Core.Views
             navBar.BackgroundColor = navBarBackgroundColor.SetOpacity(0);
             navBar.TitleOpacity = 0;
             SetFullHideableNavBar(navBar, contentScroll);
+
+            // grid templates
+            newestSeriesGrid.ItemTemplate = CreateCoverItemTemplate();
+            newestOneShotsGrid.ItemTemplate = CreateCoverItemTemplate();
+            nextReleasesGrid.ItemTemplate = CreateCoverItemTemplate();
+            ongoingSeriesGrid.ItemTemplate = CreateCoverItemTemplate();
+            bestSeriesGrid.ItemTemplate = CreateCoverItemTemplate();
 
             // events
             if (Device.RuntimePlatform == Device.iOS)
@@ -299,6 +307,44 @@ namespace Selritro.Core.Views
                     navBar.TitleOpacityTo(OpacityStatus.Opaque);
                 }
             }
+        }
+
+        // Grid item: a cover image filling its cell over a grey placeholder.
+        DataTemplate CreateCoverItemTemplate()
+        {
+            // The factory runs once per grid item, so every cell gets its own Image and resources
+            // are looked up again for each item.
+            return new DataTemplate(() =>
+            {
+                var cover = new Image
+                {
+                    Aspect = Aspect.AspectFill,
+                    BackgroundColor = FindResource<Color>("CoverBackGrey")
+                };
+                // Binds to the item's SafeImage property; the converter turns that string into an
+                // image source, with "0" passed as its parameter.
+                cover.SetBinding(Image.SourceProperty, new Binding("SafeImage",
+                    converter: FindResource<IValueConverter>("ImageStringToUrlConverter"),
+                    converterParameter: "0"));
+                return cover;
+            });
+        }
+
+        /// <summary>
+        /// Page resources take precedence over application resources for the same key. A missing
+        /// key returns default(T): a null converter, or the default Color for the background. A
+        /// value of another type makes the cast throw InvalidCastException.
+        /// </summary>
+        T FindResource<T>(string key)
+        {
+            object value;
+            if (Resources != null && Resources.TryGetValue(key, out value))
+                return (T)value;
+            // Reached only when the page has no entry for the key, so the application dictionary
+            // acts as the fallback.
+            if (Application.Current != null && Application.Current.Resources != null && Application.Current.Resources.TryGetValue(key, out value))
+                return (T)value;
+            return default(T);
         }
     }
 }
