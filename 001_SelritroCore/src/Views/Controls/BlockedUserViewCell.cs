@@ -38,7 +38,7 @@ namespace Selritro.Core.Views.Controls
             {
                 WidthRequest = avatarSize,
                 HeightRequest = avatarSize,
-                BackgroundColor = (Color)Application.Current.Resources["CoverBackGrey"],
+                BackgroundColor = (Color)Application.Current.Resources[CommonSettings.COVER_BACKGROUND_GREY_KEY],
                 HorizontalOptions = LayoutOptions.Start,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -50,7 +50,7 @@ namespace Selritro.Core.Views.Controls
             publicName = new Label
             {
                 FontSize = 14,
-                TextColor = (Color)Application.Current.Resources["Title"],
+                TextColor = (Color)Application.Current.Resources[CommonSettings.TITLE_KEY],
                 Margin = new Thickness(0, 16, 10, 0),
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation
@@ -60,7 +60,7 @@ namespace Selritro.Core.Views.Controls
             nickname = new Label
             {
                 FontSize = 14,
-                TextColor = (Color)Application.Current.Resources["Subtitle"],
+                TextColor = (Color)Application.Current.Resources[CommonSettings.SUBTITLE_KEY],
                 Margin = new Thickness(0, 35, 10, 0),
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation
@@ -72,7 +72,7 @@ namespace Selritro.Core.Views.Controls
                 FontSize = 12,
                 Text = Strings.Strings.Unblock,
                 TextColor = Color.White,
-                BackgroundColor = (Color)Application.Current.Resources["Unblock"],
+                BackgroundColor = (Color)Application.Current.Resources[CommonSettings.UNBLOCK],
                 HeightRequest = 30,
                 Padding = new Thickness(10, 0),
                 VerticalOptions = LayoutOptions.Center,
