@@ -181,7 +181,7 @@ namespace Selritro.Core.ViewModel
                 {
                     // The showOwnedEditions argument is ignored; the mode comes from myBox, which
                     // must be set before this command runs.
-                    vm.Initialize(myBox.Properties.UserHasBoxEditions ? BoxEditions.Active : BoxEditions.None);
+                    vm.Initialize(myBox.Properties.UserHasBoxEditions ? BoxEditions.Owned : BoxEditions.All);
                 });
 
                 IsSilentlyBusy = false;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Rg.Plugins.Popup.Pages;
 using Selritro.Core.Common;
 using Selritro.Core.Models;
 using Selritro.Core.Services;
@@ -299,9 +298,9 @@ namespace Selritro.Core.ViewModel
                 switch ((CommonEnums.GlobalBoxStatus)(box.Properties?.Status ?? 0))
                 {
                     case CommonEnums.GlobalBoxStatus.Active:
-                        // Only a box that is still Preparing is editable, so it gets the active
-                        // view. Any other current-box status shows the closed view.
-                        if (box.CurrentBox.Status == CommonEnums.BoxStatus.Preparing)
+                        // Only a box that is still Active (being prepared) is editable, so it gets
+                        // the active view. Any other current-box status shows the closed view.
+                        if (box.CurrentBox.Status == CommonEnums.BoxStatus.Active)
                         {
                             ContentViewModel = ViewModelLocator.Instance.ActiveBoxViewModel;
                             contentStatus = CommonEnums.MyBoxContentStatus.Active;

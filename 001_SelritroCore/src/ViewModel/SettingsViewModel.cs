@@ -140,7 +140,7 @@ namespace Selritro.Core.ViewModel
 
         #region Command actions
         /// <summary>
-        /// An active or pending-first-payment restore both turn the subscription on; only the
+        /// A restored or already-Pro result both turn the subscription on; only the
         /// dialog text differs.
         /// </summary>
         private async Task RestoreSubscriptionCommandExecute()
@@ -150,12 +150,12 @@ namespace Selritro.Core.ViewModel
                 IsBusy = true;
                 var result = await billingService.RestoreSubscription();
 
-                if (result.Error == ESubscriptionRestoredError.NoError)
+                if (result.Error == ESubscriptionRestoredError.None)
                 {
-                    if (result.Status == ESubscriptionStatus.Active || result.Status == ESubscriptionStatus.PendingFirstPayment)
+                    if (result.Status == (int)ESubscriptionRestoredStatus.Restored || result.Status == (int)ESubscriptionRestoredStatus.AlreadyPro)
                     {
                         ActivateSubscription(true);
-                        if (result.Status == ESubscriptionStatus.Active)
+                        if (result.Status == (int)ESubscriptionRestoredStatus.Restored)
                             await dialogService.ShowDialogAsync(Strings.Strings.SubscriptionRestoredAlertTitle,
                                 string.Format(Strings.Strings.SubscriptionRestoredAlert, result.ExpirationDate.ToString("dd/MM/yyyy")),
                                 Strings.Strings.Ok);

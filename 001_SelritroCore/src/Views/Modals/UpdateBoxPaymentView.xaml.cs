@@ -104,24 +104,25 @@ namespace Selritro.Core.Views.Modals
 
         void Name_Unfocused(object sender, FocusEventArgs e)
         {
-            // Errors are shown as soon as the user leaves a field, not only when paying. The other
-            // three Unfocused handlers follow the same rule.
-            ViewModel.ValidateCardName(muteErrors: false);
+            // Errors are shown as soon as the user leaves a field, not only when paying; an empty
+            // field is flagged only when paying. The other three Unfocused handlers follow the
+            // same rule.
+            ViewModel.ValidateCardName(showEmptyError: false);
         }
 
         void CardNumber_Unfocused(object sender, FocusEventArgs e)
         {
-            ViewModel.ValidateCardNumber(muteErrors: false);
+            ViewModel.ValidateCardNumber(showEmptyError: false);
         }
 
         void ExpirationDate_Unfocused(object sender, FocusEventArgs e)
         {
-            ViewModel.ValidateCardExpiry(muteErrors: false);
+            ViewModel.ValidateCardExpiry(showEmptyError: false);
         }
 
         void Cvc_Unfocused(object sender, FocusEventArgs e)
         {
-            ViewModel.ValidateCardCvc(muteErrors: false);
+            ViewModel.ValidateCardCvc(showEmptyError: false);
         }
 
         /// <summary>
@@ -134,7 +135,7 @@ namespace Selritro.Core.Views.Modals
             {
                 statusBarService.SetColor(
                     (Color)Application.Current.Resources["DefaultStatusBarBackground"],
-                    foregroundMode: ViewModel.IsBusy ? CommonEnums.StatusBarForegroundMode.Light : CommonEnums.StatusBarForegroundMode.Dark);
+                    foreground: ViewModel.IsBusy ? CommonEnums.StatusBarForegroundMode.Light : CommonEnums.StatusBarForegroundMode.Dark);
             }
         }
 
