@@ -63,7 +63,7 @@ namespace Selritro.Core.Models
             {
                 // A zero or negative ReleaseDate counts as published. Otherwise the item is
                 // published once the date is at or before now; an equal value counts as published.
-                return (ReleaseDate > 0) ? ReleaseDate.CompareTo(DateTime.UtcNow.ToUnixDate()) <= 0 : true;
+                return (ReleaseDate > 0) ? ReleaseDate.CompareTo(CommonFunctions.ToUnixDate(DateTime.UtcNow)) <= 0 : true;
             }
         }
 

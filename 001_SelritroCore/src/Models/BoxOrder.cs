@@ -32,7 +32,7 @@ namespace Selritro.Core.Models
             {
                 // Months must be a comma list of twelve full names starting with January; the
                 // date's month minus one picks the entry.
-                return Strings.Strings.Months.Split(',')[BoxDate.FromUnixDate().Month - 1];
+                return Strings.Strings.Months.Split(',')[CommonFunctions.FromUnixDate(BoxDate).Month - 1];
             }
         }
 

@@ -31,7 +31,7 @@ namespace Selritro.Core.Models
             get
             {
                 // Same twelve-entry Months rule as BoxOrder.Month.
-                return Strings.Strings.Months.Split(',')[BoxDate.FromUnixDate().Month - 1];
+                return Strings.Strings.Months.Split(',')[CommonFunctions.FromUnixDate(BoxDate).Month - 1];
             }
         }
 
@@ -45,7 +45,7 @@ namespace Selritro.Core.Models
         public string FormattedShippingDate(bool shortForm = false)
         {
             var months = Strings.Strings.MonthAbbreviations.Split(',');
-            var date = ShippingDate.FromUnixDate();
+            var date = CommonFunctions.FromUnixDate(ShippingDate);
             return shortForm ?
                 $"{date.Day} {months[date.Month - 1].ToLowerInvariant()}." :
                 string.Format(Strings.Strings.FormattedDate, date.Day, $"{months[date.Month - 1].ToLowerInvariant()}.");

@@ -539,7 +539,7 @@ namespace Selritro.Core.ViewModel
                 // Months must be a comma-separated list of twelve names. A payment date in March
                 // (Month 3) picks index 2.
                 string[] monthStrings = Strings.Strings.Months.Split(',');
-                DateTime paymentDateObj = paymentDateRaw.FromUnixDate();
+                DateTime paymentDateObj = CommonFunctions.FromUnixDate(paymentDateRaw);
 
                 string formattedDate = string.Format(Strings.Strings.FormattedDate, paymentDateObj.Day, $"{monthStrings[paymentDateObj.Month - 1]}");
 

@@ -1,7 +1,8 @@
 namespace Selritro.Core.Common.CommonEnums
 {
     /// <summary>
-    /// Which message a Pro upsell popup shows; one member per gated feature.
+    /// Which message a Pro upsell popup shows; one member per gated feature, and Default for the
+    /// generic upsell layout.
     /// </summary>
     public enum ProPopupMessage
     {
@@ -10,6 +11,7 @@ namespace Selritro.Core.Common.CommonEnums
         MarkRead,
         AddEntireCollections,
         MyCollectionStatistics,
-        MyCollectionFilters
+        MyCollectionFilters,
+        Default
     }
 }

@@ -1,12 +1,26 @@
-using Xamarin.Forms;
-using Rg.Plugins.Popup.Services;
-using Rg.Plugins.Popup.Pages;
+using Selritro.Core.Common;
 using Selritro.Core.Effects;
+using Selritro.Core.Strings;
+using Selritro.Core.ViewModel;
+using Xamarin.Forms;
 
 namespace Selritro.Core.Views.Controls
 {
     public partial class ClosedBoxControlView : Grid
     {
+        /// <summary>
+        /// Defaults to ReadyForPayment and binds two-way, so a status set inside the view flows
+        /// back to the bound source; OnStatusChanged runs on each change.
+        /// </summary>
+        public static readonly BindableProperty StatusProperty =
+            BindableProperty.Create("Status", typeof(CommonEnums.BoxStatus), typeof(ClosedBoxControlView),
+                CommonEnums.BoxStatus.ReadyForPayment, BindingMode.TwoWay, null,
+                OnStatusChanged);
+
+        Grid contentPage;
+        ContentView header;
+        AbsoluteLayout payNow;
+
         /// <summary>
         /// Builds the layout in code: row 0 scrolls the box contents and choices, row 1 holds the
         /// pay bar, which is hidden when ShowPayNowZone is false.
@@ -14,6 +28,79 @@ namespace Selritro.Core.Views.Controls
         public ClosedBoxControlView()
         {
             InitializeComponent();
+
+            // The header follows the closed box's Status from the inherited binding context.
+            SetBinding(StatusProperty, new Binding(nameof(ClosedBoxViewModel.Status)));
+            SetHeader();
+        }
+
+        public CommonEnums.BoxStatus Status
+        {
+            get => (CommonEnums.BoxStatus)GetValue(StatusProperty);
+            set => SetValue(StatusProperty, value);
+        }
+
+        static void OnStatusChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            ((ClosedBoxControlView)bindable).SetHeader();
+        }
+
+        /// <summary>
+        /// A failed charge, missing stock or a discarded box shows the problem header; any other
+        /// status shows the box as ready, with its shipping date when the box is known.
+        /// </summary>
+        private void SetHeader()
+        {
+            string icon, title, description;
+            switch (Status)
+            {
+                case CommonEnums.BoxStatus.ErrorPayment:
+                case CommonEnums.BoxStatus.ErrorStock:
+                case CommonEnums.BoxStatus.Discarted:
+                    icon = "box_w_payment_error.png";
+                    title = Strings.Strings.BoxSomethingWrong;
+                    description = Strings.Strings.ProblemWithPayment;
+                    break;
+                default:
+                    var currentBox = (BindingContext as ClosedBoxViewModel)?.MyBox?.CurrentBox;
+                    icon = "box_w_ready_to_ship.png";
+                    title = Strings.Strings.BoxIsReady;
+                    description = currentBox != null
+                        ? $"{Strings.Strings.BoxIsReadyDescription} {currentBox.FormattedShippingDate(false)}"
+                        : Strings.Strings.BoxIsReadyDescription;
+                    break;
+            }
+
+            var headerLayout = new StackLayout
+            {
+                Spacing = 8,
+                Padding = new Thickness(16, 24)
+            };
+            headerLayout.Children.Add(new Image
+            {
+                Source = icon,
+                WidthRequest = 48,
+                HeightRequest = 48,
+                HorizontalOptions = LayoutOptions.Center
+            });
+            headerLayout.Children.Add(new Label
+            {
+                Text = title,
+                TextColor = GetResource<Color>("Title"),
+                FontSize = 22,
+                HorizontalTextAlignment = TextAlignment.Center,
+                FontFamily = Device.RuntimePlatform == Device.Android ? "sans-serif-medium" : null,
+                FontAttributes = Device.RuntimePlatform == Device.iOS ? FontAttributes.Bold : FontAttributes.None
+            });
+            headerLayout.Children.Add(new Label
+            {
+                Text = description,
+                TextColor = GetResource<Color>("Subtitle"),
+                FontSize = 16,
+                HorizontalTextAlignment = TextAlignment.Center
+            });
+
+            header.Content = headerLayout;
         }
 
         private void InitializeComponent()
@@ -127,14 +214,7 @@ namespace Selritro.Core.Views.Controls
             };
             boxItemsLayout.SetBinding(BindableLayout.ItemsSourceProperty, "BoxItems");
 
-            var boxItemsTemplate = new DataTemplate();
-            var boxItemsTemplateLoader = new BoxItemsTemplateLoader
-            {
-                parentValues = new object[] { boxItemsTemplate, boxItemsLayout, boxItemsScroll, boxContent, mainLayout, mainScroll, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)boxItemsTemplate).LoadTemplate = boxItemsTemplateLoader.LoadDataTemplate;
-            BindableLayout.SetItemTemplate(boxItemsLayout, boxItemsTemplate);
+            BindableLayout.SetItemTemplate(boxItemsLayout, CreateCoverTemplate());
 
             boxItemsScroll.Content = boxItemsLayout;
             boxContent.Children.Add(boxItemsScroll);
@@ -293,6 +373,35 @@ namespace Selritro.Core.Views.Controls
             payNow.Children.Add(payButton);
 
             Children.Add(payNow);
+        }
+
+        private DataTemplate CreateCoverTemplate()
+        {
+            return new DataTemplate(() =>
+            {
+                var cover = new Image
+                {
+                    WidthRequest = 90d,
+                    HeightRequest = 140d,
+                    BackgroundColor = GetResource<Color>("CoverBackGrey"),
+                    Aspect = Aspect.AspectFill
+                };
+                cover.SetBinding(Image.SourceProperty, new Binding("Image",
+                    converter: GetResource<IValueConverter>("ImageStringToUrlConverter"),
+                    converterParameter: "0"));
+
+                var tap = new TapGestureRecognizer();
+                // The command is looked up on contentPage's binding context, since each cover's
+                // context is a comic.
+                tap.SetBinding(TapGestureRecognizer.CommandProperty,
+                    new Binding("BindingContext.NavigateToComicDetailCommand", source: contentPage));
+                // The tapped comic's own binding context is passed as the parameter, so the
+                // command receives that comic.
+                tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+                cover.GestureRecognizers.Add(tap);
+
+                return cover;
+            });
         }
 
         /// <summary>

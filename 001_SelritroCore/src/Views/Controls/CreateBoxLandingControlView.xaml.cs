@@ -6,12 +6,17 @@ namespace Selritro.Core.Views.Controls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreateBoxLandingControlView : ScrollView
     {
+        ScrollView contentPage;
+        StackLayout contentStack;
+        CarouselView carousel;
+        IndicatorView carouselIndicator;
+        ButtonGroupView buttons;
+
         public CreateBoxLandingControlView()
         {
+            // InitializeComponent builds the layout and gives the carousel its slide template;
+            // FindColor starts its walk from the carousel field, which exists from then on.
             InitializeComponent();
-            // The template is assigned after InitializeComponent so that the carousel field from
-            // the XAML already exists and FindColor can start its walk from it.
-            carousel.ItemTemplate = CreateSlideTemplate();
         }
 
         DataTemplate CreateSlideTemplate()

@@ -45,13 +45,7 @@ namespace Selritro.Core.Views.Controls {
             carouselIndicator = new IndicatorView();
             carousel.IndicatorView = carouselIndicator;
 
-            var slideTemplate = new DataTemplate();
-            var slideTemplateLoader = new SlideTemplateLoader {
-                parentValues = new object[] { slideTemplate, carousel, slidesGrid, contentStack, this },
-                root = this
-            };
-            ((Xamarin.Forms.Internals.IDataTemplate)slideTemplate).LoadTemplate = slideTemplateLoader.LoadDataTemplate;
-            carousel.ItemTemplate = slideTemplate;
+            carousel.ItemTemplate = CreateSlideTemplate();
             slidesGrid.Children.Add(carousel);
 
             Grid.SetRow(carouselIndicator, 0);

@@ -38,6 +38,8 @@ namespace Selritro.Core.Views.Controls
 
         private readonly int tabPadding;
         private readonly BoxView selectedIndicator;
+        private readonly Color defaultTabColor;
+        private readonly Color selectedTabColor;
 
         private ObservableCollection<TabSetting> tabSettings;
         private bool fullWidthTabs;

@@ -61,7 +61,7 @@ namespace Selritro.Core.Views.Modals
                 var option = new MenuOption
                 {
                     Icon = "mopt_delete.png",
-                    Name = nameof(CommonEnums.MenuOptions.RemoveComic),
+                    Name = Selritro.Core.ViewModel.BoxOrderDetailViewModel.REMOVE_COMIC_MENU_OPTION,
                     Caption = Strings.Strings.RemoveComic
                 };
                 options.Add(option);
