@@ -1,5 +1,6 @@
 using Selritro.Core.Common;
 using Selritro.Core.Effects;
+using Selritro.Core.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -25,6 +26,26 @@ namespace Selritro.Core.Views.Controls
         /// construction.
         /// </summary>
         private Label yearPrice;
+
+        public SubscribeBView(SubscriptionViewModel viewModel)
+        {
+            // The plan and link buttons bind through BindingContext, so it is set before they are
+            // built.
+            BindingContext = viewModel;
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Copies the store prices from the view model into the two plan labels.
+        /// </summary>
+        public void RefreshPrices()
+        {
+            if (BindingContext is SubscriptionViewModel viewModel)
+            {
+                monthPrice.Text = viewModel.MonthPrice;
+                yearPrice.Text = viewModel.YearPrice;
+            }
+        }
 
         /// <summary>
         /// Children are added in display order, because a StackLayout stacks them top to bottom in

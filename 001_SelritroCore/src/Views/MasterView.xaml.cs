@@ -1,6 +1,5 @@
 #region
 
-using Microsoft.AppCenter.Crashes;
 using Selritro.Core.Common;
 using Selritro.Core.ViewModel;
 using Xamarin.Essentials;
