@@ -51,7 +51,7 @@ namespace Selritro.Core.Views.Controls
             int releaseSize = 93;
             cover = new Image
             {
-                BackgroundColor = (Color)Application.Current.Resources["CoverBackGrey"],
+                BackgroundColor = (Color)Application.Current.Resources[CommonSettings.COVER_BACKGROUND_GREY_KEY],
                 Aspect = Aspect.AspectFit,
                 GestureRecognizers = {
                     new TapGestureRecognizer
@@ -71,7 +71,7 @@ namespace Selritro.Core.Views.Controls
             {
                 Margin = new Thickness(titleLeftMargin, 0, 38, 0),
                 FontSize = 16,
-                TextColor = (Color)Application.Current.Resources["Title"],
+                TextColor = (Color)Application.Current.Resources[CommonSettings.TITLE_KEY],
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation
             };
@@ -82,7 +82,7 @@ namespace Selritro.Core.Views.Controls
             subtitle = new Label
             {
                 Margin = new Thickness(86, 0, 28, 0),
-                TextColor = (Color)Application.Current.Resources["DefaultText"],
+                TextColor = (Color)Application.Current.Resources[CommonSettings.DEFAULT_TEXT_KEY],
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation
             };
@@ -104,7 +104,7 @@ namespace Selritro.Core.Views.Controls
             price = new Label
             {
                 FontSize = 16,
-                TextColor = (Color)Application.Current.Resources["HighlightGreen"],
+                TextColor = (Color)Application.Current.Resources[CommonSettings.HIGHLIGHT_GREEN_KEY],
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation,
                 VerticalTextAlignment = TextAlignment.Center
@@ -112,7 +112,7 @@ namespace Selritro.Core.Views.Controls
             basePrice = new Label
             {
                 FontSize = 14,
-                TextColor = (Color)Application.Current.Resources["TextLightGray"],
+                TextColor = (Color)Application.Current.Resources[CommonSettings.TEXT_LIGHT_GRAY_KEY],
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation,
                 VerticalOptions = LayoutOptions.Center
@@ -151,7 +151,7 @@ namespace Selritro.Core.Views.Controls
             releaseDate = new Label
             {
                 FontSize = 16,
-                TextColor = (Color)Application.Current.Resources["Value"],
+                TextColor = (Color)Application.Current.Resources[CommonSettings.VALUE_KEY],
                 VerticalTextAlignment = TextAlignment.Center
             };
             releaseInfo = new StackLayout
@@ -251,14 +251,14 @@ namespace Selritro.Core.Views.Controls
                 int coverSize = 60;
                 nextBoxItemDay = new Label
                 {
-                    TextColor = (Color)Application.Current.Resources["BoxNextMonthRelease"],
+                    TextColor = (Color)Application.Current.Resources[CommonSettings.BOX_NEXT_MONTH_RELEASE_KEY],
                     FontSize = 22,
                     HorizontalOptions = LayoutOptions.Center,
                     FontFamily = Device.RuntimePlatform == "Android" ? "RobotoCondensed-Bold.ttf#RobotoCondensed-Bold" : "RobotoCondensed-Bold"
                 };
                 nextBoxItemMonth = new Label
                 {
-                    TextColor = (Color)Application.Current.Resources["BoxNextMonthRelease"],
+                    TextColor = (Color)Application.Current.Resources[CommonSettings.BOX_NEXT_MONTH_RELEASE_KEY],
                     FontSize = 13,
                     HorizontalOptions = LayoutOptions.Center
                 };
