@@ -153,16 +153,16 @@ namespace Selritro.Core.ViewModel
                 };
 
                 // Item types other than Collection and Comic fall through without navigating.
-                switch ((Enums.CollectionItemType)selectedItem.IdItemType)
+                switch ((Models.Enums.CollectionItemType)selectedItem.IdItemType)
                 {
-                    case Enums.CollectionItemType.Collection:
+                    case Models.Enums.CollectionItemType.Collection:
                         await NavigationService.PushAsync<SerieDetailViewModel>(vm => {
                             vm.SerieHeader = header;
                             vm.ForceLoad = true;
                         });
                         break;
 
-                    case Enums.CollectionItemType.Comic:
+                    case Models.Enums.CollectionItemType.Comic:
                         await NavigationService.PushAsync<ComicDetailViewModel>(vm => {
                             vm.ComicHeader = header;
                             vm.ForceLoad = true;

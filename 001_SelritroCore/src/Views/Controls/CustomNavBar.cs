@@ -159,10 +159,10 @@ namespace Selritro.Core.Views.Controls
         public void ModeTo(NavBarMode mode)
         {
             string id = MODE_ANIMATION + mode.ToString();
-            string contraryId = MODE_ANIMATION + (mode == NavBarMode.Opaque ? NavBarMode.Transparent : NavBarMode.Opaque).ToString();
+            string contraryId = MODE_ANIMATION + (mode == NavBarMode.Full ? NavBarMode.Lite : NavBarMode.Full).ToString();
             // A mode maps onto the matching OpacityStatus, and that value becomes the alpha target
             // for both the title and the background.
-            int opacityStatus = mode == NavBarMode.Opaque ? (int)OpacityStatus.Opaque : (int)OpacityStatus.Transparent;
+            int opacityStatus = mode == NavBarMode.Full ? (int)OpacityStatus.Opaque : (int)OpacityStatus.Transparent;
             double opacity = opacityStatus;
 
             // The animation runs when either the title or the background alpha is off target.
