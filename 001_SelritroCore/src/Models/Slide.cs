@@ -1,3 +1,5 @@
+using Xamarin.Forms;
+
 namespace Selritro.Core.Models
 {
     /// <summary>
@@ -10,5 +12,7 @@ namespace Selritro.Core.Models
         public string Title { get; set; }
 
         public string Image { get; set; }
+
+        public Color ImageBackgroundColor { get; set; }
     }
 }

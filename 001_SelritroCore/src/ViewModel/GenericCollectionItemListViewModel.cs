@@ -347,7 +347,7 @@ namespace Selritro.Core.ViewModel
                         await Share.RequestAsync(new ShareTextRequest
                         {
                             Uri = CommonSettings.SELRITRO_WEB + url,
-                            Title = string.Format(Strings.Strings.ShareReadComicsMonthTitle, readDate.ToMonthYearLong())
+                            Title = string.Format(Strings.Strings.ShareReadComicsMonthTitle, DateHelper.ToMonthYearLong(readDate))
                         });
 
                         var parameters = new System.Collections.Generic.Dictionary<string, string>

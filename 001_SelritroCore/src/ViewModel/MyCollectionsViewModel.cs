@@ -289,7 +289,7 @@ namespace Selritro.Core.ViewModel
                         });
                         break;
                     case MyCollectionFilterType.EditionStatus:
-                    case MyCollectionFilterType.Visibility:
+                    case MyCollectionFilterType.EditionVisibility:
                     case MyCollectionFilterType.OrderBy:
                         await NavigationService.PushAsync<MyCollectionSearchOptionsViewModel>((vm) =>
                         {
@@ -392,7 +392,7 @@ namespace Selritro.Core.ViewModel
                 },
                 new MyCollectionQuickFilter
                 {
-                    Id = (int)MyCollectionFilterType.Visibility,
+                    Id = (int)MyCollectionFilterType.EditionVisibility,
                     Title = Strings.Strings.Visibility,
                     Order = 7
                 },

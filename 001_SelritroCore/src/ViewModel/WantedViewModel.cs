@@ -219,7 +219,7 @@ namespace Selritro.Core.ViewModel
 			await ExecuteAndWaitForLoad(async delegate
 			{
 				// load data async, so no need to inform
-				var preload1 = await WebApiProvider.GetUserWishlistAsync(header.Id, pageNumber, (header.Id == CurrentUserLogged.Id) ? CurrentUserLogged.WishlistOrder : WishlistOrder.BySerieName);
+				var preload1 = await WebApiProvider.GetUserWishlistAsync(header.Id, pageNumber, (header.Id == CurrentUserLogged.Id) ? CurrentUserLogged.WishlistOrder : WishlistOrder.Alphabetical);
 				preloadData = preload1;
 			});
 
@@ -316,7 +316,7 @@ namespace Selritro.Core.ViewModel
 
 				await ExecuteInternetBoundAsync(async delegate
 				{
-					var collectionWithCount1 = await WebApiProvider.GetUserWishlistAsync(header.Id, pageNumber, (header.Id == CurrentUserLogged.Id) ? CurrentUserLogged.WishlistOrder : WishlistOrder.BySerieName);
+					var collectionWithCount1 = await WebApiProvider.GetUserWishlistAsync(header.Id, pageNumber, (header.Id == CurrentUserLogged.Id) ? CurrentUserLogged.WishlistOrder : WishlistOrder.Alphabetical);
 					collectionWithCount = collectionWithCount1;
 				});
 

@@ -30,7 +30,7 @@ namespace Selritro.Core.Views {
         void Comics_FlowColumnSizeChanged (object sender, DLToolkit.Forms.Controls.ColumnsChangedEventArgs e) {
             // Every row gets a fixed height derived from the current column width. This keeps the
             // grid even when the column count changes.
-            e.FixedHeight = (int)Controls.GenericCollectionItemView.CalculateHeight(e.ColumnWidth);
+            e.FixedHeight = (int)Controls.GenericCollectionItemView.CalculateHeight(e.ColumnWidth, false, false, false);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Selritro.Core.Views {
     void FlowListView_FlowColumnSizeChanged (object sender, ColumnsChangedEventArgs e) {
       // Every row gets the same fixed height, computed from the current column width, so cards
       // keep their gallery proportions when the column count changes.
-      e.FixedHeight = (int)Selritro.Core.Views.Controls.GenericCollectionItemView.CalculateHeight (Selritro.Core.Views.Controls.GenericCollectionItemView.CollectionItemViewType.Gallery, e.ColumnWidth);
+      e.FixedHeight = (int)Selritro.Core.Views.Controls.GenericCollectionItemView.CalculateHeight (Selritro.Core.Views.Controls.GenericCollectionItemView.CollectionItemViewType.Gallery, e.ColumnWidth, false, false, false);
     }
 
     void FlowListView_FlowItemAppearing (object sender, ItemVisibilityEventArgs e) {

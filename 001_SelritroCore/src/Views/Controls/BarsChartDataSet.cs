@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Xamarin.Forms;
 
 namespace Selritro.Core.Views.Controls
 {
@@ -10,6 +11,8 @@ namespace Selritro.Core.Views.Controls
         public List<double> Values { get; set; }
 
         public int Width { get; set; } = 12;
+
+        public Color Color { get; set; }
 
         public BarsChartDataSet()
         {

@@ -16,6 +16,27 @@ namespace Selritro.Core.Views.Controls
 
         private Xamarin.Forms.StackLayout categoriesContainer;
 
+        /// <summary>
+        /// Chips scroll sideways in one row; their colors start from the App.xaml category colors.
+        /// </summary>
+        public CategoriesControl()
+        {
+            Orientation = ScrollOrientation.Horizontal;
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Never;
+            FontSize = 14;
+            CategoryPadding = new Thickness(16, 0);
+            TextColor = (Color)Application.Current.Resources["CategoryText"];
+            CategoryBackgroundColor = (Color)Application.Current.Resources["CategoryBackground"];
+
+            categoriesContainer = new Xamarin.Forms.StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 8,
+                Padding = new Thickness(16, 0)
+            };
+            Content = categoriesContainer;
+        }
+
         public List<Category> ItemsSource
         {
             get => (List<Category>)GetValue(ItemsSourceProperty);
@@ -31,6 +52,10 @@ namespace Selritro.Core.Views.Controls
         public double FontSize { get; set; }
 
         public Thickness CategoryPadding { get; set; }
+
+        public Color TextColor { get; set; }
+
+        public Color CategoryBackgroundColor { get; set; }
 
         static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {

@@ -137,7 +137,7 @@ namespace Selritro.Core.Views.Controls
                             // Each card takes the commands, width and ShowIssues as they are now.
                             // Changing these later does not reach existing cards.
                             instance.Children.Add(
-                                new GenericCollectionItemView(item, viewType, instance.ItemTapCommand, instance.IOwnedTapCommand, instance.ItemWidthRequest,
+                                new GenericCollectionItemView(item, viewType, instance.ItemTapCommand, instance.IOwnedTapCommand, instance.ItemWidthRequest, false, false, false,
                                                               showIssues: instance.ShowIssues)
                                 {
                                     Margin = new Thickness(instance.FirstElementSpacing, 0, 0, 0)
@@ -146,7 +146,7 @@ namespace Selritro.Core.Views.Controls
                         else if (index == list.Count())
                         {
                             instance.Children.Add(
-                                new GenericCollectionItemView(item, viewType, instance.ItemTapCommand, instance.IOwnedTapCommand, instance.ItemWidthRequest,
+                                new GenericCollectionItemView(item, viewType, instance.ItemTapCommand, instance.IOwnedTapCommand, instance.ItemWidthRequest, false, false, false,
                                                               showIssues: instance.ShowIssues)
                                 {
                                     Margin = new Thickness(0, 0, instance.LastElementSpacing, 0)
@@ -155,7 +155,7 @@ namespace Selritro.Core.Views.Controls
                         else
                         {
                             instance.Children.Add(
-                                new GenericCollectionItemView(item, viewType, instance.ItemTapCommand, instance.IOwnedTapCommand, instance.ItemWidthRequest,
+                                new GenericCollectionItemView(item, viewType, instance.ItemTapCommand, instance.IOwnedTapCommand, instance.ItemWidthRequest, false, false, false,
                                                               showIssues: instance.ShowIssues)
                                 {
                                     Margin = new Thickness(0, 0, 0, 0)

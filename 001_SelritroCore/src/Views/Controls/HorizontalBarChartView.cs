@@ -62,7 +62,7 @@ namespace Selritro.Core.Views.Controls
         public static readonly BindableProperty ShowBottomLineProperty = BindableProperty.Create(nameof(ShowBottomLine), typeof(bool), typeof(HorizontalBarChartView), false, propertyChanged: null, coerceValue: null);
         public static readonly BindableProperty ItemSelectedCommandProperty = BindableProperty.Create(nameof(ItemSelectedCommand), typeof(ICommand), typeof(HorizontalBarChartView), null, propertyChanged: null, coerceValue: null);
         public static readonly BindableProperty LoadMoreItemsCommandProperty = BindableProperty.Create(nameof(LoadMoreItemsCommand), typeof(ICommand), typeof(HorizontalBarChartView), null, propertyChanged: null, coerceValue: null);
-        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(ObservableCollection<HorizontalBarEntry>), typeof(HorizontalBarChartView), null, propertyChanged: null, coerceValue: new BindableProperty.CoerceValueDelegate(DrawChart), createDefaultValue: null);
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(ObservableCollection<HorizontalBarEntry>), typeof(HorizontalBarChartView), null, propertyChanged: null, coerceValue: new BindableProperty.CoerceValueDelegate(DrawChart), defaultValueCreator: null);
         public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(HorizontalBarEntry), typeof(HorizontalBarChartView), null, propertyChanged: null, coerceValue: null);
 
         //

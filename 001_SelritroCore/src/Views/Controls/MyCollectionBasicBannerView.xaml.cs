@@ -81,7 +81,8 @@ namespace Selritro.Core.Views.Controls
                         VerticalTextAlignment = TextAlignment.Center,
                         FontSize = 18,
                         TextColor = ColorHelper.Theme("Title"),
-                    }.SetFontWeightMedium();
+                    };
+                    titleLabel.SetFontWeightMedium();
                     titleLabel.SetBinding(Label.TextProperty, "Title");
                     stackLayout.Children.Add(titleLabel);
 
@@ -156,7 +157,8 @@ namespace Selritro.Core.Views.Controls
                 TextColor = Color.White,
                 Text = Strings.Strings.BePro,
                 Command = new Command(() => ViewMoreCommandExecute()),
-            }.SetFontWeightMedium();
+            };
+            button.SetFontWeightMedium();
             // The star row takes whatever height is left after the fixed 238 row, here roughly 292
             // - 238 - 2 for the 1 padding on each side.
             Content.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });

@@ -23,7 +23,7 @@ namespace Selritro.Core.Views.Controls
         /// The accessory is chosen once at construction from the plan, so a plan change is not
         /// reflected until the view is rebuilt.
         /// </summary>
-        public MyCollectionDistributionView() : base(CommonSettings.CurrentUserLogged.IsUnlimited ? CommonEnums.MyCollectionWidgetAccessory.Filter : CommonEnums.MyCollectionWidgetAccessory.Locker)
+        public MyCollectionDistributionView() : base(CommonSettings.CurrentUserLogged.IsUnlimited ? CommonEnums.MyCollectionWidgetAccessory.None : CommonEnums.MyCollectionWidgetAccessory.ProIcon)
         {
             Margin = new Thickness(0);
             Content.RowSpacing = 24;

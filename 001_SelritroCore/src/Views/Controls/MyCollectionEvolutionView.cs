@@ -15,7 +15,7 @@ namespace Selritro.Core.Views.Controls
     {
         private readonly BarsChart chart;
         
-        public MyCollectionEvolutionView() : base(CommonSettings.CurrentUserLogged.IsUnlimited ? CommonEnums.MyCollectionWidgetAccessory.Filter : CommonEnums.MyCollectionWidgetAccessory.Locker)
+        public MyCollectionEvolutionView() : base(CommonSettings.CurrentUserLogged.IsUnlimited ? CommonEnums.MyCollectionWidgetAccessory.None : CommonEnums.MyCollectionWidgetAccessory.ProIcon)
         {
             Margin = new Thickness(0);
             Content.RowSpacing = 11;

@@ -11,7 +11,7 @@ namespace Selritro.Core.Views.Controls
 {
     /// <summary>
     /// Purchases widget: a monthly bar chart above a row of three totals. Users who are not
-    /// unlimited get fixed placeholder bars, dashes for the numbers, and a GoPremium accessory.
+    /// unlimited get fixed placeholder bars, dashes for the numbers, and the ProIcon accessory.
     /// </summary>
     public class MyCollectionPurchasesView : MyCollectionWidgetView
     {
@@ -19,7 +19,7 @@ namespace Selritro.Core.Views.Controls
 
         public MyCollectionPurchasesView()
             : base(CommonSettings.CurrentUserLogged.IsUnlimited
-                   ? CommonEnums.MyCollectionWidgetAccessory.None : CommonEnums.MyCollectionWidgetAccessory.GoPremium)
+                   ? CommonEnums.MyCollectionWidgetAccessory.None : CommonEnums.MyCollectionWidgetAccessory.ProIcon)
         {
             Margin = new Thickness(0);
             Content.RowSpacing = 11;

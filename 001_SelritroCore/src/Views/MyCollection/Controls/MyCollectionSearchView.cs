@@ -60,7 +60,8 @@ namespace Selritro.Core.Views.MyCollection.Controls
                 VerticalTextAlignment = TextAlignment.Center,
                 TextColor = ColorHelper.Theme("Title"),
                 Text = Strings.Strings.MyCollectionSearchComicsTitle
-            }.SetFontWeightMedium();
+            };
+            infolabel.SetFontWeightMedium();
 
             Grid.SetRow(infolabel, 1);
             Content.Children.Add(infolabel);

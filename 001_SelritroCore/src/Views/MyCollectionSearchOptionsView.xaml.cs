@@ -1,13 +1,5 @@
-[assembly: global::Xamarin.Forms.Xaml.XamlResourceIdAttribute("Selritro.Core.Views.MyCollection.MyCollectionSearchOptionsView.xaml", "Views/MyCollection/MyCollectionSearchOptionsView.xaml", typeof(global::Selritro.Core.Views.MyCollectionSearchOptionsView))]
-
 namespace Selritro.Core.Views {
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/MyCollection/MyCollectionSearchOptionsView.xaml")]
     public partial class MyCollectionSearchOptionsView : global::Selritro.Core.Views.Base.ContentPageBase<global::Selritro.Core.ViewModel.MyCollectionSearchOptionsViewModel> {
-        private global::Selritro.Core.Views.Base.ContentPageBase<global::Selritro.Core.ViewModel.MyCollectionSearchOptionsViewModel> contentPage;
-        private global::Xamarin.Forms.Grid contentGrid;
-        private global::Selritro.Core.Views.Controls.CustomNavBar navBar;
-        private global::Xamarin.Forms.ListView autoCompleteList;
-        
         public MyCollectionSearchOptionsView(global::Selritro.Core.ViewModel.Base.IViewModel vm) : 
                 base(vm) {
             this.InitializeComponent();
@@ -43,15 +35,6 @@ namespace Selritro.Core.Views {
                 this.autoCompleteList.SelectedItem = null;
                 this.ViewModel.SelectedItem = selectedUserSearch;
             }
-        }
-        
-        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-        private void InitializeComponent() {
-            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(MyCollectionSearchOptionsView));
-            this.contentPage = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Selritro.Core.Views.Base.ContentPageBase<global::Selritro.Core.ViewModel.MyCollectionSearchOptionsViewModel>>(this, "contentPage");
-            this.contentGrid = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.Grid>(this, "contentGrid");
-            this.navBar = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Selritro.Core.Views.Controls.CustomNavBar>(this, "navBar");
-            this.autoCompleteList = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "autoCompleteList");
         }
     }
 }
