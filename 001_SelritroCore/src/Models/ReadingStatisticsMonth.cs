@@ -45,6 +45,12 @@ namespace Selritro.Core.Models
 			}
 		}
 
+		/// <summary>
+		/// Capitalized month name and year, e.g. "March 2024", as the progress carousel shows it.
+		/// </summary>
+		[JsonIgnore]
+		public string MonthYear => string.Format("{0} {1}", MonthName(true), CommonFunctions.FromUnixDate(Date).Year);
+
 		[JsonProperty(PropertyName = "differencePrevMonth")]
 		public int DifferencePrevMonth { get; set; }
 

@@ -164,7 +164,7 @@ namespace Selritro.Core.ViewModel
             NavigateToMyCollectionsCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<MyCollectionsViewModel>()));
             NavigateToMyComicsCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<ComicMyCollectionViewModel>(vm => vm.Initialize(CommonEnums.WebApiId.AllComicsFromMyCollection))));
             NavigateToMyGalleryCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<MyDedicationsViewModel>(vm => vm.Initialize(CommonEnums.WebApiId.AllMyDedications, Strings.Strings.MyDedications, CurrentUserLogged.Id))));
-            NavigateToReadingListCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<ReadingListViewModel>()));
+            NavigateToReadingListCommand = new Command(async () => await NavigateAsync(() => NavigateToReadingList()));
             NavigateToReadingStatisticsCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<ReadingStatisticsViewModel>(vm => vm.ForceLoad = true)));
             NavigateToSubscribeCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushModalAsync<SubscriptionViewModel>()));
             ShowStatisticsProPopupCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushPopupAsync<ProPopupViewModel>(vm => vm.Initialize(CommonEnums.ProPopupMessage.MyCollectionStatistics))));
@@ -181,6 +181,21 @@ namespace Selritro.Core.ViewModel
                 IsSilentlyBusy = true;
                 await navigation();
                 IsSilentlyBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// The reading list is a Pro feature; free users get its Pro popup instead.
+        /// </summary>
+        private async Task NavigateToReadingList()
+        {
+            if (CurrentUserLogged.IsUnlimited)
+            {
+                await NavigationService.PushAsync<ReadingListViewModel>();
+            }
+            else
+            {
+                await NavigationService.PushPopupAsync<ProPopupViewModel>(vm => vm.Initialize(CommonEnums.ProPopupMessage.ReadingList));
             }
         }
 
