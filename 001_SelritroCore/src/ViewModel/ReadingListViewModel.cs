@@ -273,7 +273,8 @@ namespace Selritro.Core.ViewModel
 
         /// <summary>
         /// Opens the mark-read modal for the tapped comic. Once read, the list is fetched again,
-        /// since the row moves on to the next comic of its collection or leaves the list.
+        /// since the row moves on to the next comic of its collection or leaves the list. Free
+        /// users get the mark-read Pro popup instead.
         /// </summary>
         private async Task MarkReadCommandExecute(ReadingListComic comic)
         {
@@ -284,13 +285,21 @@ namespace Selritro.Core.ViewModel
 
             IsSilentlyBusy = true;
 
-            await comicService.MarkRead(new ComicReadHeader(comic, true), async (ComicReadResponse response) =>
+            // Marking read is a Pro feature, as on the comic page.
+            if (CurrentUserLogged.IsUnlimited)
             {
-                if (await Preload(true))
+                await comicService.MarkRead(new ComicReadHeader(comic, true), async (ComicReadResponse response) =>
                 {
-                    Device.BeginInvokeOnMainThread(() => Refresh());
-                }
-            });
+                    if (await Preload(true))
+                    {
+                        Device.BeginInvokeOnMainThread(() => Refresh());
+                    }
+                });
+            }
+            else
+            {
+                await NavigationService.PushPopupAsync<ProPopupViewModel>(vm => vm.Initialize(CommonEnums.ProPopupMessage.MarkRead));
+            }
 
             IsSilentlyBusy = false;
         }
