@@ -372,8 +372,8 @@ namespace Selritro.Core.ViewModel
         }
 
         /// <summary>
-        /// Removes the collection of the row whose menu was opened. The row goes from the list
-        /// once the server agrees, and it joins the comics not in the list.
+        /// Removes the collection of the row whose menu was opened. Once the server agrees, the
+        /// list is fetched again, so the row goes and the count of comics left out grows.
         /// </summary>
         private async Task RemoveSelectedComic()
         {
@@ -392,18 +392,12 @@ namespace Selritro.Core.ViewModel
                 removed = await WebApiProvider.RemoveFromReadingList(comic.IdEdition);
             });
 
-            if (removed)
-            {
-                ReadingList.Comics.Remove(comic);
-                ReadingList.PendingComics += comic.Pending;
-                RaiseReadingListInfoChanged();
-                if (ReadingList.Comics.Count == 0)
-                {
-                    ShowEmptyListState = true;
-                }
-            }
-
             IsSilentlyBusy = false;
+
+            if (removed && await Preload(true))
+            {
+                Refresh();
+            }
         }
 
         /// <summary>
