@@ -31,6 +31,7 @@ namespace Selritro.Core.ViewModel
         private MyCollectionHome preloadHome;
 
         private MyCollectionStadistics statistics;
+        private MyCollectionHome home;
         private ObservableCollection<MyCollectionSection> sections;
 
         #endregion
@@ -104,6 +105,7 @@ namespace Selritro.Core.ViewModel
         {
             preloadStatistics = null;
             preloadHome = null;
+            home = null;
             Statistics = null;
             Sections = null;
             ForceLoad = true;
@@ -139,6 +141,7 @@ namespace Selritro.Core.ViewModel
         public override void Load()
         {
             Statistics = preloadStatistics;
+            home = preloadHome;
             Sections = new ObservableCollection<MyCollectionSection>(BuildSections(preloadStatistics, preloadHome));
             OnModelLoaded(this);
 
@@ -150,6 +153,7 @@ namespace Selritro.Core.ViewModel
         public override void Refresh()
         {
             Statistics = preloadStatistics;
+            home = preloadHome;
             UpdateSections(BuildSections(preloadStatistics, preloadHome));
         }
 
@@ -165,7 +169,7 @@ namespace Selritro.Core.ViewModel
             NavigateToMyComicsCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<ComicMyCollectionViewModel>(vm => vm.Initialize(CommonEnums.WebApiId.AllComicsFromMyCollection))));
             NavigateToMyGalleryCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<MyDedicationsViewModel>(vm => vm.Initialize(CommonEnums.WebApiId.AllMyDedications, Strings.Strings.MyDedications, CurrentUserLogged.Id))));
             NavigateToReadingListCommand = new Command(async () => await NavigateAsync(() => NavigateToReadingList()));
-            NavigateToReadingStatisticsCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushAsync<ReadingStatisticsViewModel>(vm => vm.ForceLoad = true)));
+            NavigateToReadingStatisticsCommand = new Command(async () => await NavigateAsync(() => NavigateToReadingStatistics()));
             NavigateToSubscribeCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushModalAsync<SubscriptionViewModel>()));
             ShowStatisticsProPopupCommand = new Command(async () => await NavigateAsync(() => NavigationService.PushPopupAsync<ProPopupViewModel>(vm => vm.Initialize(CommonEnums.ProPopupMessage.MyCollectionStatistics))));
             ShareCommand = new Command(async () => await ShareCommandExecute());
@@ -197,6 +201,26 @@ namespace Selritro.Core.ViewModel
             {
                 await NavigationService.PushPopupAsync<ProPopupViewModel>(vm => vm.Initialize(CommonEnums.ProPopupMessage.ReadingList));
             }
+        }
+
+        /// <summary>
+        /// The library already holds the reading history, so the statistics page is handed it
+        /// instead of asking the server again; without it the page loads it itself.
+        /// </summary>
+        private async Task NavigateToReadingStatistics()
+        {
+            var readingStatistics = home?.ReadingList?.Statistics;
+            await NavigationService.PushAsync<ReadingStatisticsViewModel>(vm =>
+            {
+                if (readingStatistics?.MonthlyReadComicsCount != null)
+                {
+                    vm.Initialize(readingStatistics);
+                }
+                else
+                {
+                    vm.ForceLoad = true;
+                }
+            });
         }
 
         /// <summary>
