@@ -20,9 +20,9 @@ namespace Selritro.Core.DataTemplateSelectors
             var viewModel = (MySerieComicsCollectionViewModel)container.BindingContext;
             switch (viewModel.Mode)
             {
-                // Both read modes use the read layout; all other modes show owned comics.
-                case CommonEnums.SeriesComics.ReadComics:
-                case CommonEnums.SeriesComics.ReadComicsFromList:
+                // The read and unread tabs use the read layout; all other modes show owned comics.
+                case CommonEnums.SeriesComics.Read:
+                case CommonEnums.SeriesComics.Unread:
                     return ReadComicTemplate;
 
                 default:

@@ -221,10 +221,10 @@ namespace Selritro.Core.ViewModel
                     dateValue = customDate.Value;
                 }
 
-                // maximumDate keeps future read dates from being chosen; a cancelled picker
+                // maxDate keeps future read dates from being chosen; a cancelled picker
                 // returns null and leaves the selection unchanged.
                 var date = await datePickerService.Show(Strings.Strings.ChooseDate, dateValue, Strings.Strings.Accept, Strings.Strings.Cancel,
-                    maximumDate: DateTime.Now);
+                    maxDate: DateTime.Now);
                 if (date.HasValue)
                 {
                     CustomDate = date.Value;

@@ -80,7 +80,7 @@ namespace Selritro.Core.Views
                 }
             }
 
-            SetFullHideableNavBar(navBar, contentScroll, headerHeight);
+            SetFullHideableNavBar(navBar, contentScroll, headerHeight, null);
 
             // On Android the parallax effect is manually handled
             if (Device.RuntimePlatform == Device.iOS)

@@ -61,7 +61,7 @@ namespace Selritro.Core.Views
             // Ads are shown only to users without an unlimited account.
             adZone.IsVisible = adZone.ShowAd = !CommonSettings.CurrentUserLogged.IsUnlimited;
 
-            SetFullHideableNavBar(navBar, contentScroll, COLORED_NAV_BAR_THRESHOLD);
+            SetFullHideableNavBar(navBar, contentScroll, COLORED_NAV_BAR_THRESHOLD, null);
 
             // Scroll content events only needed on iOS
             if (Device.RuntimePlatform == Device.iOS)
@@ -280,12 +280,12 @@ namespace Selritro.Core.Views
                 // It is animated only when its state actually changes.
                 if (scrollY <= titleLowerThreshold)
                 {
-                    if (navBar.TitleOpacity != CommonEnums.OpacityStatus.Transparent)
+                    if (navBar.TitleOpacity != (int)CommonEnums.OpacityStatus.Transparent)
                         navBar.TitleOpacityTo(CommonEnums.OpacityStatus.Transparent);
                 }
                 else
                 {
-                    if (navBar.TitleOpacity != CommonEnums.OpacityStatus.Opaque)
+                    if (navBar.TitleOpacity != (int)CommonEnums.OpacityStatus.Opaque)
                         navBar.TitleOpacityTo(CommonEnums.OpacityStatus.Opaque);
                 }
 
@@ -307,17 +307,17 @@ namespace Selritro.Core.Views
             {
                 if (navBar.TranslationY == -CommonSettings.NavigationBarHeight)
                 {
-                    if (navBar.BackgroundColor.A != CommonEnums.OpacityStatus.Opaque)
+                    if (navBar.BackgroundColor.A != (int)CommonEnums.OpacityStatus.Opaque)
                     {
-                        navBar.BackgroundColor = navBar.BackgroundColor.SetOpacity(CommonEnums.OpacityStatus.Opaque);
-                        navBar.TitleOpacity = CommonEnums.OpacityStatus.Opaque;
+                        navBar.BackgroundColor = navBar.BackgroundColor.SetOpacity((int)CommonEnums.OpacityStatus.Opaque);
+                        navBar.TitleOpacity = (int)CommonEnums.OpacityStatus.Opaque;
                     }
                 }
             }
             else if (scrollY < COLORED_NAV_BAR_THRESHOLD)
             {
                 // Near the top, the bar returns to lite mode unless it is already transparent.
-                if (navBar.BackgroundColor.A != CommonEnums.OpacityStatus.Transparent)
+                if (navBar.BackgroundColor.A != (int)CommonEnums.OpacityStatus.Transparent)
                 {
                     navBar.ModeTo(CommonEnums.NavBarMode.Lite);
                 }
@@ -330,27 +330,27 @@ namespace Selritro.Core.Views
         /// </summary>
         private void ResetHeaderInfoVisibility()
         {
-            if (publisher.Opacity != CommonEnums.OpacityStatus.Opaque)
-                publisher.Opacity = CommonEnums.OpacityStatus.Opaque;
+            if (publisher.Opacity != (int)CommonEnums.OpacityStatus.Opaque)
+                publisher.Opacity = (int)CommonEnums.OpacityStatus.Opaque;
 
-            if (seriesTitle.Opacity != CommonEnums.OpacityStatus.Opaque)
-                seriesTitle.Opacity = CommonEnums.OpacityStatus.Opaque;
+            if (seriesTitle.Opacity != (int)CommonEnums.OpacityStatus.Opaque)
+                seriesTitle.Opacity = (int)CommonEnums.OpacityStatus.Opaque;
 
-            if (publishingFormat.Opacity != CommonEnums.OpacityStatus.Opaque)
-                publishingFormat.Opacity = CommonEnums.OpacityStatus.Opaque;
+            if (publishingFormat.Opacity != (int)CommonEnums.OpacityStatus.Opaque)
+                publishingFormat.Opacity = (int)CommonEnums.OpacityStatus.Opaque;
 
-            if (wantItButton.IsVisible && wantItButton.Opacity != CommonEnums.OpacityStatus.Opaque)
-                wantItButton.Opacity = CommonEnums.OpacityStatus.Opaque;
+            if (wantItButton.IsVisible && wantItButton.Opacity != (int)CommonEnums.OpacityStatus.Opaque)
+                wantItButton.Opacity = (int)CommonEnums.OpacityStatus.Opaque;
 
-            if (userSeriesStatus.IsVisible && userSeriesStatus.Opacity != CommonEnums.OpacityStatus.Opaque)
-                userSeriesStatus.Opacity = CommonEnums.OpacityStatus.Opaque;
+            if (userSeriesStatus.IsVisible && userSeriesStatus.Opacity != (int)CommonEnums.OpacityStatus.Opaque)
+                userSeriesStatus.Opacity = (int)CommonEnums.OpacityStatus.Opaque;
 
             if (serieStatusIndicator.TranslationX != 0)
                 serieStatusIndicator.TranslateTo(0, 0, 100);
 
-            if (Device.RuntimePlatform == Device.iOS && navBar.TitleOpacity != CommonEnums.OpacityStatus.Transparent)
+            if (Device.RuntimePlatform == Device.iOS && navBar.TitleOpacity != (int)CommonEnums.OpacityStatus.Transparent)
             {
-                navBar.TitleOpacity = CommonEnums.OpacityStatus.Transparent;
+                navBar.TitleOpacity = (int)CommonEnums.OpacityStatus.Transparent;
             }
         }
 

@@ -70,12 +70,12 @@ namespace Selritro.Core.Views.Controls
                     {
                         Command = new Command(() =>
                         {
-                            // Owned opens the owned list and Missing opens the missing list.
+                            // All opens the owned list and Missing opens the missing list.
                             // ComingSoon has no list to open, so the tap is ignored.
                             if (Category != SeriesSampleComics.ComingSoon)
                             {
                                 SeeMoreComicsCommand?.Execute(
-                                    Category == SeriesSampleComics.Owned ? SeriesComics.Owned : SeriesComics.Missing
+                                    Category == SeriesSampleComics.All ? SeriesComics.Owned : SeriesComics.Missing
                                 );
                             }
                         })
@@ -101,7 +101,7 @@ namespace Selritro.Core.Views.Controls
                     if (Category != SeriesSampleComics.ComingSoon)
                     {
                         SeeMoreComicsCommand?.Execute(
-                            Category == SeriesSampleComics.Owned ? SeriesComics.Owned : SeriesComics.Missing
+                            Category == SeriesSampleComics.All ? SeriesComics.Owned : SeriesComics.Missing
                         );
                     }
                 })
@@ -160,9 +160,9 @@ namespace Selritro.Core.Views.Controls
                     // list.
                     instance.comicStack.Children.Clear();
 
-                    // Owned shows a total-count tile followed by plain covers. Missing and
+                    // All shows a total-count tile followed by plain covers. Missing and
                     // ComingSoon use the taller tiles from BuildComicView instead.
-                    if (instance.Category == SeriesSampleComics.Owned)
+                    if (instance.Category == SeriesSampleComics.All)
                     {
                         instance.title.Text = Strings.Strings.ComicInThisSerie;
 
@@ -220,7 +220,7 @@ namespace Selritro.Core.Views.Controls
 
                         instance.title.Text = instance.Category == SeriesSampleComics.Missing ? Strings.Strings.YouAreMissingMany : Strings.Strings.ComingSoon;
                         // ComingSoon hides More, since the title and button taps do nothing for
-                        // that category. The Owned branch never changes IsVisible, so a view that
+                        // that category. The All branch never changes IsVisible, so a view that
                         // once showed ComingSoon keeps the button hidden.
                         instance.seeMoreButton.IsVisible = instance.Category == SeriesSampleComics.ComingSoon ? false : true;
                     }

@@ -85,7 +85,7 @@ namespace Selritro.Core.Views.Controls
 
             // Binds Owned to the item's Owned property so the strip colour follows the data
             // without rebinding.
-            SetBinding(OwnedProperty, nameof(Owned));
+            this.SetBinding(OwnedProperty, nameof(Owned));
         }
 
         public static readonly BindableProperty OwnedProperty =

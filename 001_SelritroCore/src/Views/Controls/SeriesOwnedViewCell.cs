@@ -116,7 +116,7 @@ namespace Selritro.Core.Views.Controls
 
                 // One-shots have no completion bar or status; the centred one-shot label takes
                 // their place.
-                hBar.IsVisible = !(item.TypeId == (int)CommonEnums.TypeIdEnum.OneShot);
+                hBar.IsVisible = !(item.TypeId == (int)Models.Enums.CollectionItemType.Comic);
                 oneShot.IsVisible = !hBar.IsVisible;
                 status.IsVisible = hBar.IsVisible;
 
@@ -124,7 +124,7 @@ namespace Selritro.Core.Views.Controls
                 {
                     // Incomplete series draw the bar in a lighter colour; every other status uses
                     // the owned colour.
-                    hBar.BarForegroundColor = item.Status == (int)CommonEnums.CollectionStatusEnum.NoComplete ? (Color)Xamarin.Forms.Application.Current.Resources["OwnedStatusForegroundLight"] : (Color)Xamarin.Forms.Application.Current.Resources["Owned"];
+                    hBar.BarForegroundColor = item.Status == (int)Models.Enums.MySeriesItemStatus.NotComplete ? (Color)Xamarin.Forms.Application.Current.Resources["OwnedStatusForegroundLight"] : (Color)Xamarin.Forms.Application.Current.Resources["Owned"];
                     hBar.Percentage = item.PercentOwned;
                 }
             }

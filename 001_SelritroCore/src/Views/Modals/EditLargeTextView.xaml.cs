@@ -11,6 +11,8 @@ namespace Selritro.Core.Views.Modals
 	public partial class EditLargeTextView : Base.ContentPageBase<EditLargeTextViewModel>
 	{
 		private bool warningAnimationPlayed;
+		private Color charCountDefaultColor;
+		private Color charCountExceededColor;
 
 		public EditLargeTextView(IViewModel vm) : base(vm)
 		{

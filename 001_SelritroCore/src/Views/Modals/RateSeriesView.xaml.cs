@@ -6,7 +6,6 @@ using Selritro.Core.Views.Base;
 using Selritro.Core.ViewModel.Base;
 using Selritro.Core.Views.Controls;
 using Selritro.Core.DataTemplateSelectors;
-using static Selritro.Core.Strings.Strings;
 using Selritro.Core.Effects;
 
 namespace Selritro.Core.Views.Modals
@@ -72,7 +71,7 @@ namespace Selritro.Core.Views.Modals
                     // applies, because string.Format does not return null.
                     this.commentView = new CommentView()
                     {
-                        Title = string.Format(ReviewingComic, this.ViewModel.Header.SerieTitle) ?? "",
+                        Title = string.Format(Strings.Strings.ReviewingComic, this.ViewModel.Header.SerieTitle) ?? "",
                         DoneCommand = this.ViewModel.FinishReviewCommand,
                         MaxLength = this.ViewModel.Header.ComicId > 0 ? 1000 : 2000
                     };
@@ -108,8 +107,8 @@ namespace Selritro.Core.Views.Modals
             {
                 this.thanksReviewView = new ThanksView
                 {
-                    Title = ThanksForReview,
-                    Caption = YourReviewHelps,
+                    Title = Strings.Strings.ThanksForReview,
+                    Caption = Strings.Strings.YourReviewHelps,
                     Image = "review_thanks.png",
                     DoneCommand = this.ViewModel.GoBackCommand
                 };
@@ -159,7 +158,7 @@ namespace Selritro.Core.Views.Modals
                 var titleLabel = new Label
                 {
                     FontSize = 16,
-                    Text = YouHaveRatedWith,
+                    Text = Strings.Strings.YouHaveRatedWith,
                     TextColor = (Color) Application.Current.Resources["DefaultText"],
                     HorizontalTextAlignment = TextAlignment.Center,
                     VerticalTextAlignment = TextAlignment.Center
@@ -278,7 +277,7 @@ namespace Selritro.Core.Views.Modals
                     FontSize = 16,
                     TextColor = (Color) Application.Current.Resources["DefaultText"],
                     HorizontalTextAlignment = TextAlignment.Center,
-                    Text = ShareYourExperience
+                    Text = Strings.Strings.ShareYourExperience
                 };
                 AbsoluteLayout.SetLayoutBounds(descriptionLabel, new Rectangle(0, 16, 1, AbsoluteLayout.AutoSize));
                 AbsoluteLayout.SetLayoutFlags(descriptionLabel, AbsoluteLayoutFlags.WidthProportional);
@@ -292,7 +291,7 @@ namespace Selritro.Core.Views.Modals
                     BackgroundColor = Color.White,
                     BorderColor = (Color) Application.Current.Resources["RateSeriesReview"],
                     TextColor = (Color) Application.Current.Resources["RateSeriesReview"],
-                    Text = LeaveAComment,
+                    Text = Strings.Strings.LeaveAComment,
                     FontAttributes = Device.RuntimePlatform == Device.Android
                         ? FontAttributes.None
                         : FontAttributes.Bold,
@@ -313,7 +312,7 @@ namespace Selritro.Core.Views.Modals
                     FontSize = 14,
                     TextColor = (Color) Application.Current.Resources["HighlightRed"],
                     HorizontalTextAlignment = TextAlignment.Center,
-                    Text = HelpOtherUsers
+                    Text = Strings.Strings.HelpOtherUsers
                 };
                 AbsoluteLayout.SetLayoutBounds(helpLabel, new Rectangle(0, 114, 1, AbsoluteLayout.AutoSize));
                 AbsoluteLayout.SetLayoutFlags(helpLabel, AbsoluteLayoutFlags.WidthProportional);
