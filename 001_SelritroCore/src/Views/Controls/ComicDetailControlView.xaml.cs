@@ -201,6 +201,7 @@ namespace Selritro.Core.Views.Controls
                             }
                         }
                     }
+                    BindableLayout.SetItemTemplate(reviews, new DataTemplate(LoadDataTemplate));
                     BindableLayout.SetItemsSource(reviews, item.Reviews);
                 }
                 
@@ -338,6 +339,21 @@ namespace Selritro.Core.Views.Controls
         private string GetFormattedDate(DateTime date)
         {
             return DateTime.Now.Year == date.Year ? DateHelper.ToDayMonth(date) : DateHelper.ToDate(date);
+        }
+
+        /// <summary>
+        /// Builds a new review view on every call, so no instance is shared between items.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            var comicReviewView = new ComicReviewView();
+            comicReviewView.SetValue(ComicReviewView.ShowIssueNumberProperty, false);
+            comicReviewView.MaxLines = 3;
+            // Both commands are read from the page's BindingContext, not from the review view's
+            // own.
+            comicReviewView.SetBinding(ComicReviewView.UserTapCommandProperty, new Binding("BindingContext.NavigateToUserProfileCommand", source: contentPage));
+            comicReviewView.SetBinding(ComicReviewView.ItemTapCommandProperty, new Binding("BindingContext.NavigateToAllReviewsCommand", source: contentPage));
+            return comicReviewView;
         }
     }
 }
