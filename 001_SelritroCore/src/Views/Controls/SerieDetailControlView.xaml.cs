@@ -63,8 +63,8 @@ namespace Selritro.Core.Views.Controls
                 SerieHeader SerieHeader = vm.Serie;
 
                 // The box widget is created only when the user has the bag shop enabled and the
-                // box is not hidden; otherwise the container keeps whatever it held.
-                if (vm.CurrentUserLogged.IsBagShopEnabled && vm.BoxStatus != BoxState.Hidden)
+                // series can go in the box; otherwise the container keeps whatever it held.
+                if (vm.CurrentUserLogged.IsBagShopEnabled && vm.BoxStatus != CommonEnums.BoxUserEditionStatus.NotAvailable)
                 {
                     SerieDetailBoxWidgetView boxWidget = new SerieDetailBoxWidgetView();
                     // Bindings use the page's binding context as source so the widget follows
@@ -171,7 +171,7 @@ namespace Selritro.Core.Views.Controls
                 userNickname.Text = CommonSettings.CurrentUserLogged.NickName;
                 // RatedAt is a server UTC time converted to local; without a rating the prompt
                 // text is shown instead.
-                ratingDate.Text = vm.Serie.UserStatus.RatedAt != null ? $"{Strings.Strings.RatedAt} {DateHelper.ToLocalDate(vm.Serie.UserStatus.RatedAt.Value, isServerUtcDate: true)}" : Strings.Strings.WhatDidYouThink;
+                ratingDate.Text = vm.Serie.UserStatus.RatedAt != null ? $"{Strings.Strings.RatedAt} {DateHelper.ToLocalDate(vm.Serie.UserStatus.RatedAt.Value)}" : Strings.Strings.WhatDidYouThink;
 
                 seriesOwners.IsVisible = SerieHeader.SeriesOwners != null && SerieHeader.SeriesOwners.Count > 0;
                 if (seriesOwners.IsVisible)
@@ -216,6 +216,7 @@ namespace Selritro.Core.Views.Controls
                         ratingCategories.RateDrawingAvg = SerieHeader.RateStatistics.RateDrawingAvg;
                         ratingCategories.RatePublishingAvg = SerieHeader.RateStatistics.RatePublishingAvg;
                     }
+                    BindableLayout.SetItemTemplate(reviewsList, CreateReviewTemplate());
                     BindableLayout.SetItemsSource(reviewsList, SerieHeader.Reviews);
                     moreReviews.Command = vm.NavigateToAllReviewsCommand;
                 }
@@ -225,9 +226,9 @@ namespace Selritro.Core.Views.Controls
                     readingListIcon.WidthRequest = 18;
                     readingListIcon.Source = "reading_list.png";
                     readingListIcon.SetBinding(IsVisibleProperty, new Binding("InReadingList", BindingMode.Default, null, null, null, BindingContext));
-                    // Caption colour is the read colour when the serie is Owned or nothing is
-                    // unread, and the light gray only for a non-owned serie with unread issues.
-                    unreadCountCaption.TextColor = vm.UserSeriesStatus == SerieDetailViewModel.SerieUserStatusEnum.Owned ? (Color)Application.Current.Resources["MarkRead"] : vm.UnreadIssues > 0 ? (Color)Application.Current.Resources["TextLightGray"] : (Color)Application.Current.Resources["MarkRead"];
+                    // Caption colour is the read colour when the serie is Collecting or nothing is
+                    // unread, and the light gray only for a serie not being collected with unread issues.
+                    unreadCountCaption.TextColor = vm.UserSeriesStatus == UserSeriesStatus.Collecting ? (Color)Application.Current.Resources["MarkRead"] : vm.UnreadIssues > 0 ? (Color)Application.Current.Resources["TextLightGray"] : (Color)Application.Current.Resources["MarkRead"];
                 }
                 else
                 {
@@ -242,7 +243,7 @@ namespace Selritro.Core.Views.Controls
                 // overwrite them when issues are owned.
                 ownedPieChart.Percentage = vm.OwnedPercentage;
                 ownedReadPieChart.Percentage = vm.OwnedReadPercentage;
-                if (vm.UserSeriesStatus == SerieDetailViewModel.SerieUserStatusEnum.Owned)
+                if (vm.UserSeriesStatus == UserSeriesStatus.Collecting)
                 {
                     ownedPieChart.InnerColor = (Color)Application.Current.Resources["OwnedProgressBackground"];
                     ownedPieChart.ForegroundColor = (Color)Application.Current.Resources["Owned"];
@@ -343,7 +344,7 @@ namespace Selritro.Core.Views.Controls
                     }
                     else
                     {
-                        if (vm.UserSeriesStatus == SerieDetailViewModel.SerieUserStatusEnum.Owned)
+                        if (vm.UserSeriesStatus == UserSeriesStatus.Collecting)
                         {
                             indicatorForeground = (Color)Application.Current.Resources["Owned"];
                             indicatorBackground = (Color)Application.Current.Resources["OwnedProgressBackground"];
@@ -368,7 +369,7 @@ namespace Selritro.Core.Views.Controls
                     {
                         completedIcon.IsVisible = completedCaption.IsVisible = false;
                     }
-                    if (vm.UserSeriesStatus == SerieDetailViewModel.SerieUserStatusEnum.Owned)
+                    if (vm.UserSeriesStatus == UserSeriesStatus.Collecting)
                     {
                         indicatorForeground = (Color)Application.Current.Resources["Owned"];
                         indicatorBackground = (Color)Application.Current.Resources["OwnedProgressBackground"];
@@ -436,6 +437,183 @@ namespace Selritro.Core.Views.Controls
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows how many owned issues are left to read. Unlimited users get the count in the
+        /// caption, coloured as in LoadBindingContext; basic users get the number in its own
+        /// label, or a check once nothing is left, and the caption keeps only the words.
+        /// </summary>
+        public void OnUnreadIssuesChanged()
+        {
+            if (unreadComicsCount != null)
+            {
+                unreadComicsCount.Text = vm.UnreadIssues.ToString();
+                unreadComicsCount.IsVisible = vm.UnreadIssues > 0;
+                allComicsRead.IsVisible = vm.UnreadIssues == 0;
+                unreadCountCaption.Text = vm.UnreadIssues == 0 ? Strings.Strings.AllComicsRead : Strings.Strings.ToRead;
+            }
+            else
+            {
+                // For example, 4 unread issues read "4 to read".
+                unreadCountCaption.Text = vm.UnreadIssues == 0 ? Strings.Strings.AllComicsRead : $"{vm.UnreadIssues} {Strings.Strings.ToRead.ToLower()}";
+                unreadCountCaption.TextColor = vm.UserSeriesStatus == UserSeriesStatus.Collecting ? (Color)Application.Current.Resources["MarkRead"] : vm.UnreadIssues > 0 ? (Color)Application.Current.Resources["TextLightGray"] : (Color)Application.Current.Resources["MarkRead"];
+            }
+        }
+
+        /// <summary>
+        /// Recolours the owned chart for the new status: collecting, or a completed serie, uses
+        /// the owned colours and any other status the stopped ones, as OnOwnedIssuesChanged does.
+        /// The unread caption follows the status too.
+        /// </summary>
+        public void OnUserSeriesStatusChanged(UserSeriesStatus status)
+        {
+            if (status == UserSeriesStatus.Collecting || vm.IsCompleted)
+            {
+                ownedPieChart.ForegroundColor = (Color)Application.Current.Resources["Owned"];
+                ownedPieChart.InnerColor = (Color)Application.Current.Resources["OwnedProgressBackground"];
+            }
+            else
+            {
+                ownedPieChart.ForegroundColor = (Color)Application.Current.Resources["ProgressStoppedForeground"];
+                ownedPieChart.InnerColor = (Color)Application.Current.Resources["ProgressStoppedBackground"];
+            }
+            OnUnreadIssuesChanged();
+        }
+
+        /// <summary>
+        /// Shows from which issue the user collects the serie, only while something is owned and
+        /// a starting issue is set. The owned and total counts already leave out the earlier
+        /// issues, since the view model computes them.
+        /// </summary>
+        public void OnCollectFromChanged()
+        {
+            collectFromInfo.IsVisible = vm.OwnedIssues > 0 && vm.MySerie != null && vm.MySerie.StartAt.HasValue;
+            if (collectFromInfo.IsVisible)
+            {
+                // For example, a serie collected from issue 5 reads "Collect from #5".
+                collectFromInfo.Text = $"{Strings.Strings.CollectFrom} #{vm.MySerie.StartAt.Value}";
+            }
+        }
+
+        /// <summary>
+        /// Rebuilds the row of the serie's comics. While something is owned it shows the whole
+        /// serie with its total; otherwise it shows the issues with their owned toggles. A missing
+        /// or empty list hides the row.
+        /// </summary>
+        public void OnComicsChanged()
+        {
+            var comics = vm.Comics?.ToList();
+            comicsContainer.IsVisible = comics != null && comics.Count > 0;
+            if (comicsContainer.IsVisible)
+            {
+                // The initializer assigns in order, so Category and the commands are set before
+                // ItemsSource builds the row.
+                comicsContainer.Content = new CollectionComicsView
+                {
+                    Category = vm.OwnedIssues > 0 ? CommonEnums.SeriesSampleComics.All : CommonEnums.SeriesSampleComics.Missing,
+                    TotalIssues = vm.TotalIssues,
+                    ItemTapCommand = vm.ItemSelectedCommand,
+                    IOwnedTapCommand = vm.IOwnedTapCommand,
+                    SeeMoreComicsCommand = vm.SeeComicsInSerieCommand,
+                    ItemsSource = comics
+                };
+            }
+        }
+
+        /// <summary>
+        /// Builds the read progress shown when comics of the serie were read but none is owned: a
+        /// small read chart with the percentage in its centre and a caption beside it. It goes
+        /// right after rateLangInfo, which sits at index 1 while nothing is owned; it starts
+        /// hidden and OnReadIssuesChanged fills and shows it.
+        /// </summary>
+        private void BuildReadProgressMessage()
+        {
+            readProgressChart = new SimplePieChart
+            {
+                WidthRequest = 48,
+                HeightRequest = 48,
+                StrokeWidth = 4,
+                ForegroundColor = (Color)Application.Current.Resources["ReadProgressChart"],
+                InnerColor = (Color)Application.Current.Resources["ReadProgressBackgroundLight"],
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+
+            readProgressPercentage = new Label
+            {
+                FontSize = 12,
+                FontAttributes = FontAttributes.Bold,
+                TextColor = (Color)Application.Current.Resources["ReadProgress"],
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+
+            readProgressCaption = new Label
+            {
+                FontSize = 15,
+                TextColor = (Color)Application.Current.Resources["Title"],
+                VerticalTextAlignment = TextAlignment.Center
+            };
+            Grid.SetColumn(readProgressCaption, 1);
+
+            readProgressMessage = new Grid
+            {
+                Padding = new Thickness(16, 12),
+                ColumnSpacing = 16,
+                IsVisible = false
+            };
+            readProgressMessage.ColumnDefinitions.Add(new ColumnDefinition { Width = 48 });
+            readProgressMessage.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            readProgressMessage.Children.Add(readProgressChart);
+            readProgressMessage.Children.Add(readProgressPercentage);
+            readProgressMessage.Children.Add(readProgressCaption);
+
+            Children.Insert(Children.IndexOf(rateLangInfo) + 1, readProgressMessage);
+        }
+
+        /// <summary>
+        /// Basic users have no read chart, so the unread count gets a number of its own before
+        /// the caption, with a check icon that takes its place once nothing is left to read.
+        /// OnUnreadIssuesChanged fills both.
+        /// </summary>
+        private void BuildUnreadComicsCount()
+        {
+            unreadComicsCount = new Label
+            {
+                FontSize = 14,
+                FontAttributes = FontAttributes.Bold,
+                TextColor = (Color)Application.Current.Resources["MarkRead"],
+                VerticalTextAlignment = TextAlignment.Center
+            };
+
+            allComicsRead = new Image
+            {
+                Source = "check.png",
+                WidthRequest = 16,
+                HeightRequest = 16,
+                VerticalOptions = LayoutOptions.Center,
+                IsVisible = false
+            };
+
+            // Both go between the reading list icon and the caption.
+            unreadInfo.Children.Insert(1, allComicsRead);
+            unreadInfo.Children.Insert(1, unreadComicsCount);
+        }
+
+        DataTemplate CreateReviewTemplate ()
+        {
+            // The template is a factory, so each review in the list gets its own view instance.
+            return new DataTemplate (() => {
+                var review = new ComicReviewView ();
+                review.SetValue (ComicReviewView.ShowIssueNumberProperty, false);
+                review.MaxLines = 3;
+                // These bind to contentPage's BindingContext because each review's own
+                // BindingContext is its review item.
+                review.SetBinding (ComicReviewView.UserTapCommandProperty, new Binding ("BindingContext.NavigateToUserProfileCommand", source: contentPage));
+                review.SetBinding (ComicReviewView.ItemTapCommandProperty, new Binding ("BindingContext.NavigateToAllReviewsCommand", source: contentPage));
+                return review;
+            });
         }
     }
 }
