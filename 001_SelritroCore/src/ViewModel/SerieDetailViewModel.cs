@@ -9,7 +9,6 @@ using Selritro.Core.Strings;
 using Selritro.Core.Services;
 using Selritro.Core.ViewModel.Base;
 using Xamarin.Forms;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 
 namespace Selritro.Core.ViewModel
