@@ -5,21 +5,18 @@ namespace Selritro.Core.Effects
     public class EditorBorderlessEffect : RoutingEffect
     {
         /// <summary>
-        /// Resolves to the platform effect registered under this id.
+        /// Painted by the platform effect as the editor's rounded background.
         /// </summary>
-        public EditorBorderlessEffect() : base(EffectIds.EditorBorderlessEffect)
-        {
-
-        }
+        public Color BackgroundColor { get; set; }
 
         /// <summary>
         /// Starts at zero on every side unless set.
         /// </summary>
         public Thickness Padding { get; set; }
 
-        /// <summary>
-        /// Background of the native editor once its border is removed.
-        /// </summary>
-        public Color BackgroundColor { get; set; }
+        public EditorBorderlessEffect() : base(EffectIds.EditorBorderlessEffect)
+        {
+
+        }
     }
 }
