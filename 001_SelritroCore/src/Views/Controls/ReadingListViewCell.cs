@@ -40,7 +40,7 @@ namespace Selritro.Core.Views.Controls
             {
                 WidthRequest = coverWidth,
                 HeightRequest = coverHeight,
-                BackgroundColor = (Color)Application.Current.Resources["CoverBackGrey"],
+                BackgroundColor = (Color)Application.Current.Resources[ResourceKeys.CoverBackGrey],
                 Aspect = Aspect.AspectFill,
                 Margin = new Thickness(coverMarginStart, 0, 0, 0)
             };
@@ -53,7 +53,7 @@ namespace Selritro.Core.Views.Controls
             title = new Label
             {
                 FontSize = 16,
-                TextColor = (Color)Application.Current.Resources["CoverTitleGrey"],
+                TextColor = (Color)Application.Current.Resources[ResourceKeys.CoverTitleGrey],
                 Margin = new Thickness(wholeMarginStart, 0, optionsSize + coverMarginStart, 0),
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation,
@@ -70,7 +70,7 @@ namespace Selritro.Core.Views.Controls
             number = new Label
             {
                 FontSize = 20,
-                TextColor = (Color)Application.Current.Resources["ReadingListIssueNumber"],
+                TextColor = (Color)Application.Current.Resources[ResourceKeys.ReadingListIssueNumber],
                 Margin = new Thickness(wholeMarginStart, 0, 10, 0),
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation,
@@ -85,7 +85,7 @@ namespace Selritro.Core.Views.Controls
             pendingComics = new Label
             {
                 FontSize = 14,
-                TextColor = (Color)Application.Current.Resources["ReadingListIssuePending"],
+                TextColor = (Color)Application.Current.Resources[ResourceKeys.ReadingListIssuePending],
                 Margin = new Thickness(wholeMarginStart, 0, 10, 0),
                 MaxLines = 1,
                 LineBreakMode = LineBreakMode.TailTruncation
