@@ -406,4 +406,13 @@ namespace Selritro.Core.Common.CommonEnums
         Full = 0,
         Lite
     }
+
+    /// <summary>
+    /// Outcome of a barcode search, compared with its match count: a single match opens its own
+    /// page, so no results page follows.
+    /// </summary>
+    public enum SearchResults
+    {
+        OWN = 1
+    }
 }
