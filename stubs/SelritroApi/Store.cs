@@ -82,6 +82,44 @@ namespace SelritroApi
         public Edition? EditionById(int id) => Data.Series.FirstOrDefault(s => s.Id == id);
         public Publisher? PublisherById(int id) => Data.Publishers.FirstOrDefault(p => p.Id == id);
         public Language? LanguageById(int id) => Data.Languages.FirstOrDefault(l => l.Id == id);
+        public Author? AuthorById(int id) => Data.Authors.FirstOrDefault(a => a.Id == id);
+        public Shop? ShopById(int id) => Data.Shops.FirstOrDefault(s => s.Id == id);
+
+        /// <summary>An edition's comics in issue order (numbered issues first, then by release).</summary>
+        public IEnumerable<Comic> EditionComics(int editionId) =>
+            Data.Comics.Where(c => c.SeriesId == editionId).OrderBy(c => c.Index ?? double.MaxValue).ThenBy(c => c.ReleaseDate).ThenBy(c => c.Id);
+
+        /// <summary>All editions of one work (Edition.SerieId).</summary>
+        public IEnumerable<Edition> SerieEditions(int serieId) => Data.Series.Where(e => e.SerieId == serieId);
+
+        public int OwnedIn(User user, int editionId) => EditionComics(editionId).Count(c => user.Comic(c.Id)?.Owned == true);
+
+        /// <summary>Users who own a comic of the edition and have not hidden it.</summary>
+        public IEnumerable<User> EditionOwners(int editionId) =>
+            Data.Users.Where(u => OwnedIn(u, editionId) > 0 && u.Edition(editionId)?.Hidden != true);
+
+        /// <summary>The first release of an edition (its publication date).</summary>
+        public DateOnly FirstRelease(int editionId) => EditionComics(editionId).Select(c => c.ReleaseDate).DefaultIfEmpty(Today).Min();
+
+        /// <summary>
+        /// Whether the viewer may see another user's collection: not blocked either way, and a private profile
+        /// only to accepted followers.
+        /// </summary>
+        public bool Visible(User owner, User viewer)
+        {
+            if (owner.Id == viewer.Id)
+            {
+                return true;
+            }
+            if (Data.Blocks.Any(b => (b.UserId == owner.Id && b.BlockedId == viewer.Id) || (b.UserId == viewer.Id && b.BlockedId == owner.Id)))
+            {
+                return false;
+            }
+            return !owner.Settings.PrivacyPrivateProfile || Follows(viewer, owner);
+        }
+
+        public bool Follows(User follower, User followed) =>
+            Data.Follows.Any(f => f.FollowerId == follower.Id && f.FollowedId == followed.Id && f.Accepted);
 
         public User? UserByEmail(string email) =>
             Data.Users.FirstOrDefault(u => string.Equals(u.Email, email.Trim(), StringComparison.OrdinalIgnoreCase));
@@ -227,6 +265,63 @@ namespace SelritroApi
         }
 
         static string NewToken() => Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+
+        #endregion
+
+        #region Collection rules
+
+        public static string Day(DateOnly date) => date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// Owning a comic takes it off the wishlist and puts its edition in the library (collecting); giving up
+        /// the last one leaves the edition out of the library (MySerie null) and off the reading list.
+        /// </summary>
+        public void SetOwned(User user, Comic comic, bool owned)
+        {
+            var entry = user.ComicEntry(comic.Id);
+            entry.Owned = owned;
+            if (owned)
+            {
+                entry.Wanted = false;
+                user.EditionEntry(comic.SeriesId);
+            }
+            else if (OwnedIn(user, comic.SeriesId) == 0)
+            {
+                user.ReadingList.Remove(comic.SeriesId);
+            }
+        }
+
+        /// <summary>Marks a comic read on a day (null: unknown) and, when given, rates it.</summary>
+        public void SetRead(User user, Comic comic, DateOnly? day, int? rate)
+        {
+            var entry = user.ComicEntry(comic.Id);
+            entry.Read = true;
+            entry.ReadDate = day.HasValue ? Day(day.Value) : null;
+            if (rate is > 0)
+            {
+                SetRate(user, comic, rate.Value);
+            }
+        }
+
+        public void SetRate(User user, Comic comic, int rate)
+        {
+            var entry = user.ComicEntry(comic.Id);
+            entry.Rate = rate is >= 1 and <= 5 ? rate : null;
+            entry.RatedAt = entry.Rate.HasValue ? Day(Today) : null;
+        }
+
+        /// <summary>All users' rates of a comic.</summary>
+        public List<int> ComicRates(int comicId) =>
+            Data.Users.Select(u => u.Comic(comicId)?.Rate).Where(r => r.HasValue).Select(r => r!.Value).ToList();
+
+        /// <summary>All users' non-zero rates of an edition in one category.</summary>
+        public List<int> EditionRates(int editionId, Func<UserEdition, int> category) =>
+            Data.Users.Select(u => u.Edition(editionId)).Where(e => e != null).Select(e => category(e!)).Where(r => r > 0).ToList();
+
+        /// <summary>The next comic to read of each edition of the reading list: the first owned, unread one.</summary>
+        public IEnumerable<Comic> NextToRead(User user) =>
+            user.ReadingList.Select(id => EditionComics(id).FirstOrDefault(c => user.Comic(c.Id) is { Owned: true, Read: false }))
+                .Where(c => c != null).Select(c => c!);
 
         #endregion
 

@@ -62,6 +62,35 @@ namespace SelritroApi.Routes
         public static IResult Error(int status, string error, string description) =>
             Results.Json(new ApiError(error, description), statusCode: status);
 
+        /// <summary>Items per page of every paged route (the app asks page 1, 2, … until morePages is false).</summary>
+        public const int PageSize = 20;
+
+        /// <summary>
+        /// Models/Base/IEnumerableWithCount.cs: one page of a list computed from the store; count is the whole
+        /// list's size.
+        /// </summary>
+        public static object Page<T>(IEnumerable<T> all, int page, Func<T, object> shape)
+        {
+            var list = all.ToList();
+            var (items, morePages) = Slice(list, page);
+            return new { count = list.Count, morePages, items = items.Select(shape).ToList() };
+        }
+
+        /// <summary>Page n (from 1) of a list, and whether more follow.</summary>
+        public static (List<T> Items, bool MorePages) Slice<T>(List<T> list, int page)
+        {
+            page = Math.Max(1, page);
+            return (list.Skip((page - 1) * PageSize).Take(PageSize).ToList(), page * PageSize < list.Count);
+        }
+
+        public static IResult NotFound(string what) => Error(StatusCodes.Status404NotFound, "not_found", $"{what} does not exist.");
+
+        /// <summary>Models/ApiResult.cs: a refusal the app reads from a 200 body.</summary>
+        public static IResult Refused(string error, string description) =>
+            Results.Json(new { success = false, data = (object?)null, error, error_description = description });
+
+        public static IResult Success(object? data) => Results.Json(new { success = true, data });
+
         /// <summary>Unix seconds, as the app's FromUnixDate reads them.</summary>
         public static double UnixSeconds(DateOnly date) =>
             new DateTimeOffset(date.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero).ToUnixTimeSeconds();

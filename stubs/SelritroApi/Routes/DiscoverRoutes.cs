@@ -1,5 +1,6 @@
 // Stand-in for the app's web API on this machine: the home page (GET /discover → Models/Discovery.cs), its
-// comic groups computed from the store for the signed-in user.
+// comic groups computed from the store for the signed-in user, a group's full list (/discover/list), the
+// reading-list widget (/mycollection/readinglist/discover and /next) and the verify-e-mail card.
 namespace SelritroApi.Routes
 {
     public static class DiscoverRoutes
@@ -16,9 +17,8 @@ namespace SelritroApi.Routes
 
         /// <summary>
         /// 5000 is WebApiId.AllMyNews (NavigationService opens it as the MyNews list) and 5001 WebApiId.AllWanted.
-        /// The others use 5101+, clear of WebApiId's values; the ids DiscoverTemplateSelector gives special
-        /// templates (HighlightedBanner, FiftyPercentOffComic, CurrentReadingList, VerifyEmailInformation) have no
-        /// value in the app, so no group here uses them: the banner and box go in bannerTop and boxStatus.
+        /// The others use 5101+, clear of WebApiId's values. The groups DiscoverTemplateSelector draws with its own
+        /// templates (WebApiId 7000–7003) are added by /discover itself: see SpecialGroups.
         /// </summary>
         public static readonly IReadOnlyList<Group> Groups = new List<Group>
         {
@@ -51,6 +51,42 @@ namespace SelritroApi.Routes
                 .OrderByDescending(c => c.ReleaseDate).ThenBy(c => c.Id);
         }
 
+        // WebApiId values DiscoverTemplateSelector gives their own templates.
+        const int HighlightedBanner = 7000, FiftyPercentOffComic = 7001, CurrentReadingList = 7002, VerifyEmailInformation = 7003;
+
+        /// <summary>
+        /// The groups drawn by their own templates: the verify-e-mail card while the e-mail is not verified (the
+        /// card prints the header's name, the address), the banner (drawn from bannerTop), the reading-list widget
+        /// while the user has a reading list (its items: the next comic of each edition) and the box widget
+        /// (drawn from boxStatus) while the bag shop is on. Position: the index in Groups each follows (-1: first).
+        /// </summary>
+        static IEnumerable<(int Position, CollectionHeaderDto Header)> SpecialGroups(Store store, User user)
+        {
+            if (!user.EmailVerified)
+            {
+                yield return (-1, new CollectionHeaderDto { Id = VerifyEmailInformation, Name = user.Email });
+            }
+            if (store.Data.BannerTop != null)
+            {
+                yield return (-1, new CollectionHeaderDto { Id = HighlightedBanner, Name = store.Data.BannerTop.Title });
+            }
+            if (user.ReadingList.Count > 0)
+            {
+                yield return (0, new CollectionHeaderDto
+                {
+                    Id = CurrentReadingList,
+                    Name = "Your reading list",
+                    ShowTitle = true,
+                    Items = store.NextToRead(user).Select(c => Shapes.ComicItem(store, c, user)).ToList(),
+                    EmptyMessage = "Nothing left to read in your reading list."
+                });
+            }
+            if (store.Data.Features.IsBagShopEnabled)
+            {
+                yield return (3, new CollectionHeaderDto { Id = FiftyPercentOffComic, Name = "Your box" });
+            }
+        }
+
         public static CollectionHeaderDto Header(Store store, User user, Group group)
         {
             var comics = group.Comics(store, user).ToList();
@@ -78,7 +114,8 @@ namespace SelritroApi.Routes
                     var user = http.Me();
                     return Results.Json(new DiscoveryDto
                     {
-                        Groups = Groups.Select(g => Header(store, user, g)).ToList(),
+                        Groups = Groups.Select((g, i) => (Position: i, Header: Header(store, user, g)))
+                            .Concat(SpecialGroups(store, user)).OrderBy(g => g.Position).Select(g => g.Header).ToList(),
                         BannerTop = store.Data.BannerTop,
                         // No box has been made yet in this store: BoxSummaryStatus.NotCreated.
                         BoxStatus = new BoxStatusSummaryDto { Status = 0 },
@@ -87,6 +124,72 @@ namespace SelritroApi.Routes
                         // An issue of a collected edition came out in the last 7 days and is not owned yet.
                         NewReleases = MyNews(store, user).Any(c => c.ReleaseDate <= store.Today && c.ReleaseDate > store.Today.AddDays(-7))
                     });
+                }
+            });
+
+            // "See more" of a group → IEnumerableWithCount<CollectionItem>.
+            authorized.MapGet("/discover/list", (HttpContext http, Store store, int catid, int page) =>
+            {
+                lock (store.Sync)
+                {
+                    var user = http.Me();
+                    var group = Groups.FirstOrDefault(g => g.Id == catid);
+                    return group == null
+                        ? Api.NotFound($"Discover group {catid}")
+                        : Results.Json(Api.Page(group.Comics(store, user), page, c => Shapes.ComicItem(store, c, user)));
+                }
+            });
+
+            // The reading-list widget: the next comic to read of each edition in the list → IEnumerable<CollectionItem>.
+            authorized.MapGet("/mycollection/readinglist/discover", (HttpContext http, Store store) =>
+            {
+                lock (store.Sync)
+                {
+                    var user = http.Me();
+                    return Results.Json(store.NextToRead(user).Select(c => Shapes.ComicItem(store, c, user)).ToList());
+                }
+            });
+
+            // The very next comic → ApiResult<ReadingListComic>; refused when nothing is left to read.
+            authorized.MapGet("/mycollection/readinglist/next", (HttpContext http, Store store) =>
+            {
+                lock (store.Sync)
+                {
+                    var user = http.Me();
+                    var comic = store.NextToRead(user).FirstOrDefault();
+                    if (comic == null)
+                    {
+                        return Api.Refused("reading_list_empty", "There is nothing left to read in the reading list.");
+                    }
+                    var edition = store.EditionById(comic.SeriesId)!;
+                    var entry = user.Edition(edition.Id);
+                    return Api.Success(new
+                    {
+                        idedition = edition.Id,
+                        idcomic = comic.Id,
+                        issueNumber = Shapes.IssueNumber(comic.IssueNumber),
+                        pending = store.EditionComics(edition.Id).Count(c => user.Comic(c.Id) is { Owned: true, Read: false }),
+                        title = edition.Title,
+                        image = comic.Image,
+                        isreviewed = !string.IsNullOrEmpty(entry?.Review),
+                        pegi = comic.Pegi ?? edition.Pegi,
+                        rate = entry?.Rate ?? 0
+                    });
+                }
+            });
+
+            // → the address the mail went to (no mail is sent here; the request is counted).
+            authorized.MapPost("/user/sendverificationmail", (HttpContext http, Store store) =>
+            {
+                lock (store.Sync)
+                {
+                    var user = http.Me();
+                    if (user.EmailVerified)
+                    {
+                        return Api.Error(400, "email_already_verified", "The e-mail address is already verified.");
+                    }
+                    user.VerificationMailsSent++;
+                    return Results.Json(user.Email);
                 }
             });
         }
