@@ -172,7 +172,7 @@ namespace SelritroApi
         /// <summary>Models/Review.cs for a comic review (relatedId is the comic) or an edition review.</summary>
         public static object Review(Store store, User author, int relatedId, int rate, string review, string? date, string? issueNumber) => new
         {
-            id = $"{author.Id}-{relatedId}",
+            id = $"{(issueNumber == null ? 's' : 'c')}{author.Id}-{relatedId}",
             userId = author.Id,
             relatedId,
             username = author.Nickname,
@@ -235,7 +235,7 @@ namespace SelritroApi
                 imgUrl = comic?.Image ?? edition?.Image,
                 pegi = comic?.Pegi ?? edition?.Pegi ?? 0,
                 siteName = review.SiteName,
-                cDate = (store.ParseDate(review.Date) ?? store.Today).ToString("yyyy-MM-dd'T'00:00:00"),
+                cDate = Api.DateTime(store.ParseDate(review.Date) ?? store.Today),
                 idRelated = comic?.Id ?? edition?.Id ?? 0,
                 idItemType = comic != null ? 1 : 0
             };
@@ -313,14 +313,14 @@ namespace SelritroApi
                 review = entry?.Review,
                 myComic = entry?.Owned == true ? MyComic(store, user, comic) : null,
                 readed = entry?.Read == true,
-                readedAt = store.ParseDate(entry?.ReadDate)?.ToString("yyyy-MM-dd'T'00:00:00"),
+                readedAt = store.ParseDate(entry?.ReadDate) is { } read ? Api.DateTime(read) : null,
                 inReadingList = user.ReadingList.Contains(comic.SeriesId)
             };
         }
 
-        /// <summary>Models/MySerie.cs: null while the user owns nothing of the edition.</summary>
+        /// <summary>Models/MySerie.cs: null while the user owns nothing of the edition (defaults until first changed).</summary>
         public static object? MySerie(Store store, User user, int editionId) =>
-            store.OwnedIn(user, editionId) > 0 && user.Edition(editionId) is { } e
+            store.OwnedIn(user, editionId) > 0 && (user.Edition(editionId) ?? new UserEdition()) is var e
                 ? new { collecting = e.Collecting, startAt = e.StartAt, hidden = e.Hidden }
                 : null;
 

@@ -95,6 +95,9 @@ namespace SelritroApi.Routes
         public static double UnixSeconds(DateOnly date) =>
             new DateTimeOffset(date.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero).ToUnixTimeSeconds();
 
+        /// <summary>A day as the ISO date-time Newtonsoft reads into a DateTime.</summary>
+        public static string DateTime(DateOnly date) => Store.Day(date) + "T00:00:00";
+
         /// <summary>The app's PartialDate number: yyyyMMdd.</summary>
         public static int PubDate(DateOnly date) => date.Year * 10000 + date.Month * 100 + date.Day;
     }
