@@ -241,11 +241,10 @@ namespace SelritroApi
             };
         }
 
-        /// <summary>Models/Dedication.cs, with the photo's owner (Models/DedicationDetail.cs) when asked.</summary>
-        public static object Dedication(Store store, GalleryPhoto photo, bool withUser)
+        /// <summary>Models/Dedication.cs.</summary>
+        public static object Dedication(Store store, GalleryPhoto photo)
         {
             var author = store.AuthorById(photo.AuthorId);
-            var owner = store.UserById(photo.UserId);
             var comic = store.ComicById(photo.ComicId);
             return new
             {
@@ -254,9 +253,18 @@ namespace SelritroApi
                 photo = photo.Photo,
                 author = author == null ? null : new { id = author.Id, name = author.Name },
                 description = photo.Description,
-                pegi = comic?.Pegi ?? store.EditionById(comic?.SeriesId ?? 0)?.Pegi ?? 0,
-                user = withUser && owner != null ? new { id = owner.Id, nickname = owner.Nickname, avatar = owner.Avatar } : null
+                pegi = comic?.Pegi ?? store.EditionById(comic?.SeriesId ?? 0)?.Pegi ?? 0
             };
+        }
+
+        /// <summary>Models/DedicationDetail.cs: a Dedication and the user whose photo it is.</summary>
+        public static object DedicationDetail(Store store, GalleryPhoto photo)
+        {
+            var node = System.Text.Json.JsonSerializer.SerializeToNode(Dedication(store, photo))!.AsObject();
+            node["user"] = store.UserById(photo.UserId) is { } owner
+                ? System.Text.Json.JsonSerializer.SerializeToNode(new { id = owner.Id, nickname = owner.Nickname, avatar = owner.Avatar })
+                : null;
+            return node;
         }
 
         /// <summary>Models/ListBase.cs.</summary>
@@ -291,7 +299,7 @@ namespace SelritroApi
                 place = entry.Place,
                 idGrade = entry.Grade,
                 placesList = user.Comics.Select(c => c.Place).Where(p => !string.IsNullOrEmpty(p)).Distinct().OrderBy(p => p),
-                signaturesList = store.Data.Gallery.Where(g => g.UserId == user.Id && g.ComicId == comic.Id).Select(g => Dedication(store, g, false)),
+                signaturesList = store.Data.Gallery.Where(g => g.UserId == user.Id && g.ComicId == comic.Id).Select(g => Dedication(store, g)),
                 hidden = entry.Hidden
             };
         }

@@ -45,7 +45,7 @@ namespace SelritroApi.Routes
                     publishers = Api.Page(EditionsBy(store, author).Select(e => e.PublisherId).Distinct().Select(store.PublisherById).Where(p => p != null).OrderBy(p => p!.Name),
                         1, p => Shapes.PublisherItem(store, p!)),
                     allEditions = Api.Page(EditionsBy(store, author), 1, e => Shapes.EditionItem(store, e, user)),
-                    gallery = Api.Page(Gallery(store, author, user), 1, g => Shapes.Dedication(store, g, true))
+                    gallery = Api.Page(Gallery(store, author, user), 1, g => Shapes.DedicationDetail(store, g))
                 })));
 
             authorized.MapGet("/author/{id:int}/comics/owned", (HttpContext http, Store store, int id, int page) =>
@@ -53,7 +53,7 @@ namespace SelritroApi.Routes
 
             // → IEnumerableWithCount<DedicationDetail>.
             authorized.MapGet("/author/{id:int}/gallery", (HttpContext http, Store store, int id, int page) =>
-                With(http, store, id, (user, author) => Results.Json(Api.Page(Gallery(store, author, user), page, g => Shapes.Dedication(store, g, true)))));
+                With(http, store, id, (user, author) => Results.Json(Api.Page(Gallery(store, author, user), page, g => Shapes.DedicationDetail(store, g)))));
 
             // → AuthorEditionsDetail: the editions and the languages they come in (the language filter's choices).
             authorized.MapGet("/author/{id:int}/editions", (HttpContext http, Store store, int id, int page) =>

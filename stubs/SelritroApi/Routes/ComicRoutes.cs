@@ -43,7 +43,7 @@ namespace SelritroApi.Routes
                 moreEditions = store.SerieEditions(edition.SerieId).Where(e => e.Id != edition.Id).Select(e => Shapes.Edition(store, e)).ToList(),
                 minPrice = comic.Offers.Select(o => o.Price).DefaultIfEmpty(0).Min(),
                 gallery = store.Data.Gallery.Where(g => g.ComicId == comic.Id && store.UserById(g.UserId) is { } owner && store.Visible(owner, user))
-                    .Select(g => Shapes.Dedication(store, g, false)).ToList(),
+                    .Select(g => Shapes.Dedication(store, g)).ToList(),
                 rateStatistics = Shapes.RateStatistics(store.ComicRates(comic.Id)),
                 serieRateStatistics = Shapes.SerieRateStatistics(store, edition.Id),
                 authors = Shapes.Authors(store, new[] { comic }),
