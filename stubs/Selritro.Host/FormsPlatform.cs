@@ -98,7 +98,7 @@ namespace Selritro.Host
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotSupportedException("The app keeps no isolated storage.");
+            return new FolderStorage(Path.Combine(Path.GetTempPath(), "selritro-host", "storage"));
         }
 
         public void OpenUriAction(Uri uri)
@@ -120,6 +120,42 @@ namespace Selritro.Host
                     timer.Dispose();
                 }
             }, null), null, interval, interval);
+        }
+    }
+
+    /// <summary>
+    /// The application's storage (Forms keeps its image cache there) as a folder of this machine.
+    /// </summary>
+    public sealed class FolderStorage : IIsolatedStorageFile
+    {
+        private readonly string root;
+
+        public FolderStorage(string root)
+        {
+            this.root = root;
+            Directory.CreateDirectory(root);
+        }
+
+        public Task CreateDirectoryAsync(string path)
+        {
+            Directory.CreateDirectory(Path.Combine(root, path));
+            return Task.CompletedTask;
+        }
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Path.Combine(root, path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Path.Combine(root, path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Path.Combine(root, path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access)
+        {
+            return Task.FromResult<Stream>(new FileStream(Path.Combine(root, path), mode, access));
+        }
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            return Task.FromResult<Stream>(new FileStream(Path.Combine(root, path), mode, access, share));
         }
     }
 

@@ -248,16 +248,20 @@ namespace Selritro.Host
                 return;
             }
 
+            SendAppearing(page);
+            PageShown?.Invoke(this, Innermost(page));
+        }
+
+        private static void SendAppearing(Page page)
+        {
             ((IPageController)page).SendAppearing();
 
             // A MasterDetailPage does not pass appearing on to its pages; the renderer does.
             if (page is MasterDetailPage masterDetail)
             {
-                Appear(masterDetail.Master);
-                Appear(masterDetail.Detail);
+                SendAppearing(masterDetail.Master);
+                SendAppearing(masterDetail.Detail);
             }
-
-            PageShown?.Invoke(this, Innermost(page));
         }
 
         private static void Disappear(Page page)

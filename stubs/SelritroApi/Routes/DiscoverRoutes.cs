@@ -77,7 +77,7 @@ namespace SelritroApi.Routes
                     Id = CurrentReadingList,
                     Name = "Your reading list",
                     ShowTitle = true,
-                    Items = store.NextToRead(user).Select(c => Shapes.ComicItem(store, c, user)).ToList(),
+                    Items = store.NextToRead(user).Select(c => ReadingListItem(store, c, user)).ToList(),
                     EmptyMessage = "Nothing left to read in your reading list."
                 });
             }
@@ -146,7 +146,7 @@ namespace SelritroApi.Routes
                 lock (store.Sync)
                 {
                     var user = http.Me();
-                    return Results.Json(store.NextToRead(user).Select(c => Shapes.ComicItem(store, c, user)).ToList());
+                    return Results.Json(store.NextToRead(user).Select(c => ReadingListItem(store, c, user)).ToList());
                 }
             });
 
@@ -192,6 +192,16 @@ namespace SelritroApi.Routes
                     return Results.Json(user.Email);
                 }
             });
+        }
+
+        /// <summary>
+        /// A reading-list entry: the next comic of an edition, counting the owned comics of it still to read.
+        /// </summary>
+        static CollectionItemDto ReadingListItem(Store store, Comic comic, User user)
+        {
+            var item = Shapes.ComicItem(store, comic, user);
+            item.IssuesCount = store.EditionComics(comic.SeriesId).Count(c => user.Comic(c.Id) is { Owned: true, Read: false });
+            return item;
         }
     }
 }
