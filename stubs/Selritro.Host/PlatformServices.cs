@@ -134,6 +134,18 @@ namespace Selritro.Host
             return value == null ? default : JsonConvert.DeserializeObject<T>(value);
         }
 
+        /// <summary>
+        /// Forgets everything, as a new install does.
+        /// </summary>
+        public void Clear()
+        {
+            lock (values)
+            {
+                values.Clear();
+                Save();
+            }
+        }
+
         public void SecureStoreDelete(string key)
         {
             lock (values)

@@ -2,6 +2,7 @@
 // phone, then creates and starts the real App, pointed at the web API on this machine.
 using System;
 using System.IO;
+using Rg.Plugins.Popup.Services;
 using Selritro.Core;
 using Selritro.Core.Common;
 using Selritro.Core.Services;
@@ -82,6 +83,9 @@ namespace Selritro.Host
         public App StartApp(int targetPage = 1, string targetId = null, Action<Page> pageShown = null)
         {
             Renderer?.Detach();
+
+            // A new start has no popups on screen.
+            PopupNavigation.SetInstance(new PopupNavigationStack());
             App = new App(targetPage, targetId);
             Renderer = new RendererStandIn(App);
             if (pageShown != null)

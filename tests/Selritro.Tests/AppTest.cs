@@ -12,19 +12,15 @@ using Xunit;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// The web-API stand-in in its own process, on a free port of this machine, seeded afresh.
+    /// The web-API stand-in in its own process on this machine, seeded afresh.
     /// </summary>
     public sealed class ApiServer : IDisposable
     {
         private readonly Process process;
 
-        public ApiServer(int tokenSeconds = 3600)
+        public ApiServer(string url, int tokenSeconds)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Url = $"http://127.0.0.1:{port}";
+            Url = url;
 
             // The API's build output sits beside this one: stubs/SelritroApi/bin/<Configuration>/<tfm>.
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
@@ -33,13 +29,12 @@ namespace Selritro.Tests
             start.Environment["SELRITRO_API_TOKEN_SECONDS"] = tokenSeconds.ToString();
             process = Process.Start(start);
             string line;
-            while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("listening on"))
+            while ((line = process.StandardOutput.ReadLine()) != null && !line.Contains("Now listening on"))
             {
             }
 
             Assert.NotNull(line);
-            process.OutputDataReceived += (s, e) => { };
-            process.BeginOutputReadLine();
+            Task.Run(() => process.StandardOutput.ReadToEnd());
         }
 
         public string Url { get; }
@@ -54,16 +49,22 @@ namespace Selritro.Tests
 
     /// <summary>
     /// A test starts the API stand-in and the real App through the host stand-in, then drives the
-    /// pages' view models and commands as a user's taps would, on the host's UI loop.
+    /// pages' view models and commands as a user's taps would, on the host's UI loop. As on a
+    /// phone, the host and the app's services live as long as the process, so every test shares
+    /// one host and one API address; the API is started afresh for each test.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
-        private readonly string settingsPath = Path.Combine(Path.GetTempPath(), "selritro-tests", Guid.NewGuid() + ".json");
+        private static readonly string ApiUrl = FreeLoopbackUrl();
+        private static readonly SelritroHost SharedHost = new SelritroHost(ApiUrl, Path.Combine(Path.GetTempPath(), "selritro-tests", Guid.NewGuid() + ".json"));
 
         protected AppTest(int tokenSeconds = 3600)
         {
-            Api = new ApiServer(tokenSeconds);
-            Host = new SelritroHost(Api.Url, settingsPath);
+            Api = new ApiServer(ApiUrl, tokenSeconds);
+            Host = SharedHost;
+            Host.Settings.Clear();
+            Host.Dialogs.Shown.Clear();
+            Host.Toasts.Shown.Clear();
         }
 
         protected ApiServer Api { get; }
@@ -115,9 +116,16 @@ namespace Selritro.Tests
 
         public void Dispose()
         {
-            Host.Renderer?.Detach();
             Api.Dispose();
-            File.Delete(settingsPath);
+        }
+
+        private static string FreeLoopbackUrl()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return $"http://127.0.0.1:{port}";
         }
     }
 }
