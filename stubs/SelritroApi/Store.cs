@@ -279,6 +279,10 @@ namespace SelritroApi
         public void SetOwned(User user, Comic comic, bool owned)
         {
             var entry = user.ComicEntry(comic.Id);
+            if (owned && !entry.Owned)
+            {
+                entry.AddedAt = Day(Today);
+            }
             entry.Owned = owned;
             if (owned)
             {

@@ -1,0 +1,140 @@
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Selritro.Core.Common;
+using Selritro.Core.Common.CommonEnums;
+using Selritro.Core.Models;
+using Selritro.Core.Models.Enums;
+using Selritro.Core.ViewModel;
+using Selritro.Core.Views;
+using Selritro.Core.Views.Modals;
+using Selritro.Core.Views.Popups;
+using Xamarin.Essentials;
+using Xunit;
+using AppStrings = Selritro.Core.Strings.Strings;
+
+namespace Selritro.Tests
+{
+    /// <summary>
+    /// J12–J14: my collection, the wishlist, the reading list and what hangs from it (pending comics, progress,
+    /// statistics, the reading objective). Seed: ana owns Starfall Rangers #1–#4 (read #1–#3) and The Clockwork
+    /// Garden #1–#4 (read #1), wants Starfall #5 and Night Market #1, reads editions 1 and 3 in that order.
+    /// </summary>
+    public class MyLibraryTests : AppTest
+    {
+        private async Task SignIn(string user, string password)
+        {
+            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
+            var login = Get<LoginViewModel>();
+            login.UserName = user;
+            login.Password = password;
+            await Tap(login.SignInWithUsernameCommand);
+            Assert.IsType<DiscoverView>(Host.CurrentPage);
+        }
+
+        /// <summary>The test's own subscription for a user, before signing in (the API stand-in's test route).</summary>
+        private async Task MakePro(string nickname)
+        {
+            using var client = new HttpClient();
+            (await client.PostAsync($"{Api.Url}/testing/pro?nickname={nickname}", null)).EnsureSuccessStatusCode();
+        }
+
+        /// <summary>The view model of the page on top (pages of view models that are not singletons get their own).</summary>
+        private T Shown<T>() where T : class
+        {
+            return Assert.IsType<T>(Host.CurrentPage.BindingContext);
+        }
+
+        private async Task ClosePopup()
+        {
+            Assert.IsType<ProPopupView>(Host.CurrentPage);
+            await Tap(Get<ProPopupViewModel>().CloseCommand);
+        }
+
+        [Fact]
+        public void MyCollectionShowsCountsAndKeepsFiltersForPro() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<DiscoverViewModel>().NavigateToComicLibraryCommand);
+            var hub = Get<MyCollectionViewModel>();
+            Assert.IsType<MyCollectionView>(Host.CurrentPage);
+            Assert.Equal(8, hub.Statistics.Comics);
+            Assert.Equal(2, hub.Statistics.Collections);
+            Assert.Contains(hub.Sections, s => s.Type == MyCollectionSectionType.BasicBanner);
+            await Tap(hub.ShowStatisticsProPopupCommand);
+            await ClosePopup();
+
+            await Tap(hub.NavigateToMyCollectionsCommand);
+            var series = Get<MyCollectionsViewModel>();
+            Assert.IsType<MyCollectionsView>(Host.CurrentPage);
+            Assert.Equal(new[] { "Starfall Rangers", "The Clockwork Garden" }, series.Collections.Select(c => c.Title));
+            await Tap(series.SearchTitleCommand);
+            await ClosePopup();
+            await Tap(series.GoBackCommand);
+
+            await Tap(hub.NavigateToMyComicsCommand);
+            var comics = Get<ComicMyCollectionViewModel>();
+            Assert.IsType<ComicMyCollectionView>(Host.CurrentPage);
+            Assert.Equal(8, comics.MyCollection.Count);
+            await Tap(comics.FilterSelectedCommand, comics.QuickFilters.First());
+            await ClosePopup();
+        });
+
+        [Fact]
+        public void ProFiltersMyComicsByASuggestedAuthorAndMySeriesByStatus() => Run(async () =>
+        {
+            await MakePro("ana");
+            await SignIn("ana", "ana12345");
+            await Tap(Get<DiscoverViewModel>().NavigateToComicLibraryCommand);
+            var hub = Get<MyCollectionViewModel>();
+            Assert.Contains(hub.Sections, s => s.Type == MyCollectionSectionType.ReadingStatistics);
+
+            await Tap(hub.NavigateToMyComicsCommand);
+            var comics = Get<ComicMyCollectionViewModel>();
+            await Tap(comics.FilterSelectedCommand, comics.QuickFilters.Single(f => f.Id == -1));
+            Assert.IsType<MyCollectionFilterView>(Host.CurrentPage);
+            await Tap(Shown<MyCollectionFilterViewModel>().FilterSelectedCommand, (int)MyCollectionFilterType.Author);
+            var selector = Shown<MyCollectionSearchSelectorViewModel>();
+            Assert.IsType<MyCollectionSearchSelectorView>(Host.CurrentPage);
+            selector.TextToSearch = "ram";
+            await Task.Delay(CommonSettings.MILISECONDS_TO_WAIT_SEARCH + 200);
+            await Settle();
+            var priya = Assert.Single(selector.MySuggestions);
+            Assert.Equal("Priya Raman", priya.Label);
+            await Tap(selector.SuggestSelectedCommand, priya);
+            await Tap(selector.SearchCommand);
+            Assert.IsType<ComicMyCollectionView>(Host.CurrentPage);
+            Assert.Equal(new[] { "#1", "#2", "#3", "#4" }, comics.MyCollection.Select(c => c.IssueNumber).OrderBy(n => n));
+            Assert.All(comics.MyCollection, c => Assert.Equal("The Clockwork Garden", c.Title));
+            await Tap(comics.GoBackCommand);
+
+            // To buy: still collecting and missing an issue already out (Starfall #5); the garden is complete.
+            await Tap(hub.NavigateToMyCollectionsCommand);
+            var series = Get<MyCollectionsViewModel>();
+            await Tap(series.FilterSelectedCommand, series.QuickFilters.Single(f => f.Id == (int)MyCollectionFilterType.EditionStatus));
+            var options = Shown<MyCollectionSearchOptionsViewModel>();
+            Assert.IsType<MyCollectionSearchOptionsView>(Host.CurrentPage);
+            options.SelectedItem = options.Options.Single(o => o.Value == "5");
+            await Tap(options.SearchCommand);
+            Assert.IsType<MyCollectionsView>(Host.CurrentPage);
+            Assert.Equal(new[] { "Starfall Rangers" }, series.Collections.Select(c => c.Title));
+        });
+
+        [Fact]
+        public void WishlistChangesOrderAndIsShared() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<DiscoverViewModel>().NavigateToWantedCommand);
+            var wanted = Shown<WantedViewModel>();
+            Assert.IsType<WantedView>(Host.CurrentPage);
+            Assert.Equal(new[] { 5, 14 }, wanted.CollectionItemList.Select(c => c.Id));
+
+            await Tap(wanted.ChangeOrderCommand, (int)WishlistOrder.Alphabetical);
+            Assert.Equal(new[] { 14, 5 }, wanted.CollectionItemList.Select(c => c.Id));
+            Assert.Equal(WishlistOrder.Alphabetical, Host.Settings.SecureStoreRead<UserLogged>(CommonSettings.SETTING_USER_DATA).WishlistOrder);
+
+            await Tap(wanted.ShareCommand);
+            Assert.EndsWith("/ana/wanted", Share.Requests.Last().Uri);
+        });
+    }
+}
