@@ -136,5 +136,147 @@ namespace Selritro.Tests
             await Tap(wanted.ShareCommand);
             Assert.EndsWith("/ana/wanted", Share.Requests.Last().Uri);
         });
+
+        [Fact]
+        public void AnotherUsersWishlistKeepsItsOwnOrderAndPrivacy() => Run(async () =>
+        {
+            await SignIn("bencomics", "benpass1");
+            // As the profile's Wanted link opens it.
+            await Get<Selritro.Core.Services.INavigationService>().PushAsync<WantedViewModel>(vm => vm.Header = new WantedHeader { Id = 1, NickName = "ana" });
+            await Settle();
+            var wanted = Shown<WantedViewModel>();
+            Assert.Equal(new[] { 14, 5 }, wanted.CollectionItemList.Select(c => c.Id));
+            Assert.Null(wanted.ShareAction);
+            await Tap(wanted.ShareCommand);
+            Assert.Empty(Share.Requests.Where(r => r.Uri.EndsWith("/ana/wanted")));
+
+            await Tap(wanted.GoBackCommand);
+            await Get<Selritro.Core.Services.INavigationService>().PushAsync<WantedViewModel>(vm => vm.Header = new WantedHeader { Id = 3, NickName = "chloe_d" });
+            await Settle();
+            Assert.Null(Shown<WantedViewModel>().CollectionItemList);
+            Assert.NotEmpty(Host.Dialogs.Shown);
+        });
+
+        [Fact]
+        public void ReadingListIsReorderedTrimmedAndRefilledFromPending() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<DiscoverViewModel>().NavigateToReadingListCommand);
+            var list = Get<ReadingListViewModel>();
+            Assert.IsType<ReadingListView>(Host.CurrentPage);
+            Assert.Equal(new[] { "#4", "#2" }, list.ReadingList.Comics.Select(c => c.IssueNumber));
+            Assert.False(list.ShowAddMoreComicsButton);
+            await Tap(list.MarkReadCommand, list.ReadingList.Comics[0]);
+            await ClosePopup();
+
+            list.ReadingList.Comics.Move(1, 0);
+            await Tap(list.ReorderListCommand);
+            await Tap(list.GoBackCommand);
+            await Tap(Get<DiscoverViewModel>().NavigateToReadingListCommand);
+            Assert.Equal(new[] { 3, 1 }, list.ReadingList.Comics.Select(c => c.IdEdition));
+
+            await Tap(list.ShowComicMenuCommand, list.ReadingList.Comics[0]);
+            await Tap(list.OptionSelectedCommand, ReadingListViewModel.REMOVE_MENU_OPTION);
+            Assert.Equal(new[] { 1 }, list.ReadingList.Comics.Select(c => c.IdEdition));
+            Assert.Equal(3, list.ReadingList.PendingComics);
+
+            await Tap(list.NavigateToPendingCommand);
+            var pending = Get<ReadingListPendingViewModel>();
+            Assert.IsType<ReadingListPendingView>(Host.CurrentPage);
+            var garden = Assert.Single(pending.PendingComicsList);
+            Assert.Equal(3, garden.Pending);
+            garden.IsSelected = true;
+            await Tap(pending.SelectItemCommand, garden);
+            await Tap(pending.AddToReadingListCommand);
+            Assert.IsType<ReadingListView>(Host.CurrentPage);
+            Assert.Equal(new[] { 1, 3 }, list.ReadingList.Comics.Select(c => c.IdEdition));
+            Assert.False(list.ShowAddMoreComicsButton);
+        });
+
+        [Fact]
+        public void PendingComicsAreSetAsReadOnlyWhenSelectedAndConfirmed() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<DiscoverViewModel>().NavigateToReadingListCommand);
+            var list = Get<ReadingListViewModel>();
+            await Tap(list.ShowComicMenuCommand, list.ReadingList.Comics[1]);
+            await Tap(list.OptionSelectedCommand, ReadingListViewModel.REMOVE_MENU_OPTION);
+            await Tap(list.NavigateToPendingCommand);
+            var pending = Get<ReadingListPendingViewModel>();
+
+            await Tap(pending.SetAsReadCommand);
+            Assert.Empty(Host.Dialogs.Shown);
+
+            var garden = pending.PendingComicsList.Single();
+            garden.IsSelected = true;
+            await Tap(pending.SelectItemCommand, garden);
+            Host.Dialogs.QueueAnswer(MessageBoxResult.No);
+            await Tap(pending.SetAsReadCommand);
+            Assert.Single(Host.Dialogs.Shown);
+            Assert.Single(pending.PendingComicsList);
+
+            await Tap(pending.SetAsReadCommand);
+            Assert.Empty(pending.PendingComicsList);
+            await Tap(pending.GoBackCommand);
+            Assert.Equal(0, list.ReadingList.PendingComics);
+            Assert.Equal(1, list.ReadingList.UnreadCount);
+        });
+
+        [Fact]
+        public void ReadingObjectiveTakesACustomNumberAboveZeroOrElseThePreset() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            Host.StartApp((int)AppPages.ReadingList);
+            await Settle();
+            var list = Get<ReadingListViewModel>();
+            Assert.IsType<ReadingListView>(Host.CurrentPage);
+
+            await Tap(list.EditReadingObjectiveCommand);
+            var objective = Get<EditReadingObjectiveViewModel>();
+            Assert.IsType<EditReadingObjectiveView>(Host.CurrentPage);
+            objective.CustomReadingObjective = "0";
+            await Tap(objective.SetCommand, 10);
+            await Tap(objective.SaveReadingObjectiveCommand);
+            Assert.IsType<ReadingListView>(Host.CurrentPage);
+            Assert.Equal(10, Host.Settings.SecureStoreRead<UserLogged>(CommonSettings.SETTING_USER_DATA).ReadingObjective);
+
+            await Tap(list.EditReadingObjectiveCommand);
+            objective.CustomReadingObjective = "15";
+            await Tap(objective.SaveReadingObjectiveCommand);
+            Assert.Equal(string.Format(AppStrings.ReadingObjectiveProgressTitle, list.ReadThisMonth, 15), list.ReadingObjectiveMotivationalTitle);
+            Assert.Contains(AppStrings.ReadingObjectiveSet, Host.Toasts.Shown);
+
+            await Restart();
+            Assert.Equal(15, CommonSettings.CurrentUserLogged.ReadingObjective);
+        });
+
+        [Fact]
+        public void ProgressAndStatisticsOpenAMonthsReadComics() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<DiscoverViewModel>().NavigateToReadingListCommand);
+            await Tap(Get<ReadingListViewModel>().NavigateToReadingProgressCommand);
+            var progress = Shown<ReadingProgressViewModel>();
+            Assert.Equal(12, progress.Months.Count);
+            var read = progress.Months.FindIndex(m => m.ReadComicsCount > 0);
+            progress.SelectMonth(read);
+            await Tap(progress.NavigateToReadComicsListCommand);
+            var month = Shown<GenericCollectionItemListViewModel>();
+            Assert.Single(month.CollectionItemList);
+            await Tap(month.NavBarActionCommand);
+            Assert.Matches(@"/ana/read/\d{4}-\d{2}$", Share.Requests.Last().Uri);
+
+            Host.StartApp((int)AppPages.ReadingStatistics);
+            await Settle();
+            var statistics = Shown<ReadingStatisticsViewModel>();
+            Assert.Equal(12, statistics.ChartBars.Count);
+            await Tap(statistics.LoadMoreItemsCommand);
+            await Tap(statistics.LoadMoreItemsCommand);
+            Assert.Equal(36, statistics.ChartBars.Count);
+            var january = statistics.ChartBars.Select(b => (ReadingStatisticsMonth)b.TagData).Single(m => m.ReadComicsCount > 0 && m.MonthYear.EndsWith("2024"));
+            await Tap(statistics.SelectedMonthCommand, january);
+            await Tap(statistics.NavigateToReadComicsListCommand);
+            Assert.Equal(10, Assert.Single(Shown<GenericCollectionItemListViewModel>().CollectionItemList).Id);
+        });
     }
 }

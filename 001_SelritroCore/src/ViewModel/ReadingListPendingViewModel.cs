@@ -342,6 +342,8 @@ namespace Selritro.Core.ViewModel
 
                     if (success)
                     {
+                        // The reading list counts the comics left out of it, so it must reload.
+                        mailboxService.Add("REFRESH_READING_LIST", true);
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             // Only rows whose ids are still in comicsToAdd are removed, and the
