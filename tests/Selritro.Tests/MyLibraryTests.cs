@@ -1,5 +1,7 @@
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text.Json;
 using System.Threading.Tasks;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonEnums;
@@ -45,6 +47,14 @@ namespace Selritro.Tests
             return Assert.IsType<T>(Host.CurrentPage.BindingContext);
         }
 
+        /// <summary>GET /me as the API stand-in now answers it for the signed-in user.</summary>
+        private async Task<JsonElement> ServerMe()
+        {
+            using var client = new HttpClient();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Host.Settings.SecureStoreRead<LoginData>(CommonSettings.SETTING_LOGIN_DATA).Access_token);
+            return JsonDocument.Parse(await client.GetStringAsync($"{Api.Url}/v1.18/me")).RootElement;
+        }
+
         private async Task ClosePopup()
         {
             Assert.IsType<ProPopupView>(Host.CurrentPage);
@@ -63,6 +73,10 @@ namespace Selritro.Tests
             Assert.Contains(hub.Sections, s => s.Type == MyCollectionSectionType.BasicBanner);
             await Tap(hub.ShowStatisticsProPopupCommand);
             await ClosePopup();
+            await Tap(hub.NavigateToReadingListCommand);
+            await ClosePopup();
+            await Tap(hub.ShareCommand);
+            Assert.EndsWith("/ana/collection", Share.Requests.Last().Uri);
 
             await Tap(hub.NavigateToMyCollectionsCommand);
             var series = Get<MyCollectionsViewModel>();
@@ -246,8 +260,7 @@ namespace Selritro.Tests
             Assert.Equal(string.Format(AppStrings.ReadingObjectiveProgressTitle, list.ReadThisMonth, 15), list.ReadingObjectiveMotivationalTitle);
             Assert.Contains(AppStrings.ReadingObjectiveSet, Host.Toasts.Shown);
 
-            await Restart();
-            Assert.Equal(15, CommonSettings.CurrentUserLogged.ReadingObjective);
+            Assert.Equal(15, (await ServerMe()).GetProperty("readingObjective").GetInt32());
         });
 
         [Fact]
