@@ -152,7 +152,7 @@ namespace Selritro.Tests
         });
 
         [Fact]
-        public void AnotherUsersWishlistKeepsItsOwnOrderAndPrivacy() => Run(async () =>
+        public void AnotherUsersWishlistIsAlphabeticalUnsharedAndPrivateWhenHidden() => Run(async () =>
         {
             await SignIn("bencomics", "benpass1");
             // As the profile's Wanted link opens it.
@@ -161,8 +161,9 @@ namespace Selritro.Tests
             var wanted = Shown<WantedViewModel>();
             Assert.Equal(new[] { 14, 5 }, wanted.CollectionItemList.Select(c => c.Id));
             Assert.Null(wanted.ShareAction);
+            var shared = Share.Requests.Count;
             await Tap(wanted.ShareCommand);
-            Assert.Empty(Share.Requests.Where(r => r.Uri.EndsWith("/ana/wanted")));
+            Assert.Equal(shared, Share.Requests.Count);
 
             await Tap(wanted.GoBackCommand);
             await Get<Selritro.Core.Services.INavigationService>().PushAsync<WantedViewModel>(vm => vm.Header = new WantedHeader { Id = 3, NickName = "chloe_d" });

@@ -27,7 +27,8 @@ namespace SelritroApi.Routes
 
         /// <summary>
         /// Models/ReadingListComic.cs: the next comic to read of an edition, with how many owned comics of it are
-        /// left to read (pending) and its place in the reading list (readorder, 0 when it is not in it).
+        /// left to read (pending), its place in the reading list (readorder, 0 when it is not in it), the comic's rate and
+        /// whether the edition is reviewed (the mark-read modal's series step).
         /// </summary>
         public static object ReadingListComic(Store store, User user, Edition edition, Comic next, int pending) => new
         {
@@ -40,7 +41,7 @@ namespace SelritroApi.Routes
             image = next.Image,
             isreviewed = !string.IsNullOrEmpty(user.Edition(edition.Id)?.Review),
             pegi = next.Pegi ?? edition.Pegi,
-            rate = user.Edition(edition.Id)?.Rate ?? 0
+            rate = user.Comic(next.Id)?.Rate ?? 0
         };
 
         /// <summary>Rows for editions that still have owned comics to read.</summary>
