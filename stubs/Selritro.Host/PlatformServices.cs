@@ -94,12 +94,13 @@ namespace Selritro.Host
 
         public string GetValueOrDefaultForGroup(string key, string defaultValue)
         {
-            return values.TryGetValue(key, out var value) ? value : defaultValue;
+            return Read(key) ?? defaultValue;
         }
 
         public T GetValueOrDefaultForGroup<T>(string key)
         {
-            return values.TryGetValue(key, out var value) ? JsonConvert.DeserializeObject<T>(value) : default;
+            var value = Read(key);
+            return value != null ? JsonConvert.DeserializeObject<T>(value) : default;
         }
 
         public void AddOrUpdateValueForGroup(string key, string value)
@@ -120,7 +121,7 @@ namespace Selritro.Host
 
         public string SecureStoreRead(string key)
         {
-            return values.TryGetValue("secure:" + key, out var value) ? value : null;
+            return Read("secure:" + key);
         }
 
         public bool SecureStoreSave<T>(string key, T value)
@@ -152,6 +153,17 @@ namespace Selritro.Host
             {
                 values.Remove("secure:" + key);
                 Save();
+            }
+        }
+
+        /// <summary>
+        /// Push registration writes from a background thread while the app reads, as a phone's settings allow.
+        /// </summary>
+        private string Read(string key)
+        {
+            lock (values)
+            {
+                return values.TryGetValue(key, out var value) ? value : null;
             }
         }
 
@@ -327,10 +339,18 @@ namespace Selritro.Host
     }
 
     /// <summary>
-    /// Push is a push service: tags are recorded, nothing is registered anywhere.
+    /// Push is a push service: the hub's tags are recorded, no hub is reached. As the Android head's push service
+    /// does once the hub has registered the device, subscribing registers the device's id with the back end and
+    /// unsubscribing unregisters it, through the app's NotificationRegistration. Both are called off the UI thread
+    /// and finish before they return.
     /// </summary>
     public sealed class HostNotificationService : INotificationService
     {
+        /// <summary>
+        /// The platform id NotificationRegistration sends (hid), numbered as the app's store ids: Android 1.
+        /// </summary>
+        private const int AndroidHid = 1;
+
         public object RegistrationID { get; set; } = "host-registration";
 
         public List<string> Tags { get; } = new List<string>();
@@ -339,11 +359,23 @@ namespace Selritro.Host
         {
             Tags.Clear();
             Tags.AddRange(tags);
+            Registration().RegisterAsync(RegistrationID as string).GetAwaiter().GetResult();
         }
 
         public void Unsubscribe()
         {
             Tags.Clear();
+            var settings = DependencyService.Get<ISettingsService>();
+            var loginData = settings.SecureStoreRead<Selritro.Core.Models.LoginData>(Selritro.Core.Common.CommonSettings.SETTING_LOGIN_DATA);
+            if (loginData != null)
+            {
+                Registration().UnregisterAsync(loginData, RegistrationID as string).GetAwaiter().GetResult();
+            }
+        }
+
+        private static NotificationRegistration Registration()
+        {
+            return new NotificationRegistration(DependencyService.Get<ISettingsService>(), AndroidHid);
         }
     }
 

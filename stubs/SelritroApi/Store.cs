@@ -264,6 +264,11 @@ namespace SelritroApi
             }
         }
 
+        /// <summary>The user of a known, unrevoked refresh token (push registration names the device's user so).</summary>
+        public User? UserForRefreshToken(string? refreshToken) =>
+            !string.IsNullOrEmpty(refreshToken) && refreshTokens.TryGetValue(refreshToken, out var token) && !token.Revoked
+                ? UserById(token.UserId) : null;
+
         static string NewToken() => Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
         #endregion
