@@ -17,6 +17,7 @@ namespace Selritro.Host
         private readonly HashSet<NavigationPage> watchedNavigationPages = new HashSet<NavigationPage>();
         private readonly HashSet<MasterDetailPage> watchedMasterDetailPages = new HashSet<MasterDetailPage>();
         private readonly Queue<string> actionSheetAnswers = new Queue<string>();
+        private bool droppingModals;
 
         /// <summary>
         /// Raised with each page as it comes on screen.
@@ -40,14 +41,24 @@ namespace Selritro.Host
             };
             app.ModalPopped += (s, e) =>
             {
-                Disappear(e.Modal);
-                Appear(TopPage());
+                if (!droppingModals)
+                {
+                    Disappear(e.Modal);
+                    Appear(TopPage());
+                }
             };
             app.PropertyChanging += (s, e) =>
             {
-                if (e.PropertyName == nameof(Application.MainPage) && app.MainPage != null && !HasModal())
+                if (e.PropertyName == nameof(Application.MainPage) && app.MainPage != null)
                 {
-                    Disappear(app.MainPage);
+                    if (HasModal())
+                    {
+                        DropModals();
+                    }
+                    else
+                    {
+                        Disappear(app.MainPage);
+                    }
                 }
             };
             app.PropertyChanged += (s, e) =>
@@ -133,6 +144,22 @@ namespace Selritro.Host
                     return page;
                 }
             }
+        }
+
+        /// <summary>
+        /// A new MainPage gets a new platform on Android, which holds no modal pages: the modal on screen
+        /// disappears and the stack is emptied (with no platform behind it, Forms pops at once).
+        /// </summary>
+        private void DropModals()
+        {
+            Disappear(TopPage());
+            droppingModals = true;
+            while (HasModal())
+            {
+                app.MainPage.Navigation.PopModalAsync(false);
+            }
+
+            droppingModals = false;
         }
 
         private bool HasModal()

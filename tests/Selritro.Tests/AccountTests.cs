@@ -93,5 +93,110 @@ namespace Selritro.Tests
             Assert.True(KeptUser.Settings.PushMyNews);
             Assert.True(KeptUser.Settings.PrivacyPrivateProfile);
         });
+        [Fact]
+        public void ProfileIsEditedAndTheAccountDeletedWithItsPassword() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+
+            // As the own profile's main button hands its loaded user over (the profile page is J18's).
+            await Get<Selritro.Core.Services.INavigationService>().PushModalAsync<EditProfileViewModel>(vm =>
+                vm.PreloadData = new UserDetail { Id = 1, Name = "Ana García", Bio = "Space operas and quiet gardens.", Avatar = "/users/1.jpg" });
+            await Settle();
+            var edit = Current<EditProfileViewModel>();
+            edit.User.Name = "";
+            await Tap(edit.UpdateProfileCommand);
+            Assert.Contains(Host.Dialogs.Shown, d => d.EndsWith(AppStrings.UserNameEmptyError));
+            Assert.Equal("Ana García", edit.User.Name);
+
+            edit.User.Name = "Ana G. Ruiz";
+            edit.User.Bio = "";
+            await Tap(edit.UpdateProfileCommand);
+            Assert.IsType<DiscoverView>(Host.CurrentPage);
+            Assert.Equal("Ana G. Ruiz", KeptUser.Name);
+
+            await Tap(Get<MasterViewModel>().NavigateToSettingsCommand);
+            await Tap(Current<SettingsViewModel>().NavigationCommand, 1);
+            await Tap(Current<SettingsViewModel>().DeleteAccountCommand);
+            var delete = Current<DeleteAccountViewModel>();
+            delete.Password = "ana1234";
+            await Tap(delete.DeleteAccountCommand);
+            Assert.Contains(Host.Dialogs.Shown, d => d.EndsWith(AppStrings.DeleteAccountPasswordError));
+            Assert.IsType<DeleteAccountView>(Host.CurrentPage);
+
+            delete.Password = "ana12345";
+            await Tap(delete.DeleteAccountCommand);
+            Assert.IsType<StartupView>(Host.CurrentPage);
+            await SignIn("ana", "ana12345");
+            Assert.Contains(Host.Dialogs.Shown, d => d.Contains(AppStrings.LoginError));
+        });
+        private bool AdShown(Page page) => Descendants(page).OfType<AdZoneView>().Any(ad => ad.IsVisible && ad.Content is AdView);
+
+        [Fact]
+        public void ProIsBoughtOnlyWhenTheStorePays() => Run(async () =>
+        {
+            InAppBillingStandIn.Prices[CommonSettings.PRODUCT_PRO_YEARLY] = "24,99 €";
+            await SignIn("bencomics", "benpass1");
+            Assert.True(AdShown(Host.CurrentPage));
+            await Tap(Get<MasterViewModel>().NavigateToSubscriptionCommand);
+            var pro = Get<SubscriptionViewModel>();
+            Assert.IsType<SubscriptionView>(Host.CurrentPage);
+            Assert.Equal("24,99 €", pro.YearPrice);
+
+            // The store answers unpaid: nothing is bought, the plans stay, the user is not Pro.
+            await Tap(pro.SubscribeCommand);
+            Assert.False(pro.ShowSuccessScreen);
+            Assert.False(KeptUser.IsUnlimited);
+            await Tap(pro.NavigateToDiscoverCommand);
+            await Tap(Get<MasterViewModel>().NavigateToSettingsCommand);
+            await Tap(Current<SettingsViewModel>().RestoreSubscriptionCommand);
+            Assert.Contains(Host.Dialogs.Shown, d => d.EndsWith(AppStrings.SubscriptionNotRestoredErrorStoreNoPruchasesFound));
+            await Tap(Current<SettingsViewModel>().GoBackCommand);
+
+            // A purchase the store does pay: the server checks it against the preorder and makes the user Pro.
+            InAppBillingStandIn.NextPurchase = new InAppBillingPurchase
+            {
+                Id = "GPA.1", ProductId = CommonSettings.PRODUCT_PRO_YEARLY, PurchaseToken = "store-token-1",
+                TransactionIdentifier = "GPA.1", IsAcknowledged = false, State = PurchaseState.Purchased
+            };
+            await Tap(Get<MasterViewModel>().NavigateToSubscriptionCommand);
+            await Tap(pro.SubscribeCommand);
+            Assert.True(pro.ShowSuccessScreen);
+            Assert.True(KeptUser.IsUnlimited);
+            Assert.True(InAppBillingStandIn.OwnedPurchases.Single().IsAcknowledged);
+            await Tap(pro.NavigateToDiscoverCommand);
+            Assert.IsType<DiscoverView>(Host.CurrentPage);
+            Assert.False(AdShown(Host.CurrentPage));
+
+            await Tap(Get<MasterViewModel>().NavigateToSettingsCommand);
+            await Tap(Current<SettingsViewModel>().RestoreSubscriptionCommand);
+            Assert.Contains(Host.Dialogs.Shown, d => d.StartsWith(AppStrings.SubscriptionActiveAlertTitle));
+            await Tap(Current<SettingsViewModel>().GoBackCommand);
+
+            // Pro users may enter a raffle.
+            await Tap(Get<MasterViewModel>().NavigateToRafflesCommand);
+            await Tap(Get<RafflesViewModel>().ChangeParticipationCommand, Get<RafflesViewModel>().Raffles.ActiveRaffles.Single(r => r.ID == 1));
+            await Tap(Get<RafflesViewModel>().GoBackCommand);
+            await Tap(Get<MasterViewModel>().NavigateToRafflesCommand);
+            Assert.True(Get<RafflesViewModel>().Raffles.ActiveRaffles.Single(r => r.ID == 1).IsParticipating);
+        });
+
+        [Fact]
+        public void RafflesAreListedAndOnlyProUsersEnter() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<MasterViewModel>().NavigateToRafflesCommand);
+            var raffles = Get<RafflesViewModel>();
+            Assert.IsType<RafflesView>(Host.CurrentPage);
+            Assert.Equal(new[] { 2, 1 }, raffles.Raffles.ActiveRaffles.Select(r => r.ID));
+            Assert.True(raffles.Raffles.ActiveRaffles[0].AlreadyHasIt);
+            Assert.Equal("bencomics", raffles.Raffles.LastMonthRaffles.Single().Winner.NickName);
+
+            await Tap(raffles.ChangeParticipationCommand, raffles.Raffles.ActiveRaffles[1]);
+            await Tap(raffles.GoBackCommand);
+            await Tap(Get<MasterViewModel>().NavigateToRafflesCommand);
+            Assert.False(raffles.Raffles.ActiveRaffles[1].IsParticipating);
+            await Tap(raffles.NavigateToSubscriptionCommand);
+            Assert.IsType<SubscriptionView>(Host.CurrentPage);
+        });
     }
 }
