@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Plugin.InAppBilling;
 using Selritro.Core.Common;
+using Selritro.Core.Common.CommonFunctions;
 using Selritro.Core.Models;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views;
@@ -197,6 +198,39 @@ namespace Selritro.Tests
             Assert.False(raffles.Raffles.ActiveRaffles[1].IsParticipating);
             await Tap(raffles.NavigateToSubscriptionCommand);
             Assert.IsType<SubscriptionView>(Host.CurrentPage);
+        });
+        private static async Task WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+            {
+                await Task.Delay(50);
+            }
+
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void StartAsksConsentAndRenewsPushAfterADay() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            var today = RefreshedOn;
+            Host.Consent.Calls.Clear();
+
+            // A registration older than a day is renewed at start, with the kept login; the consent is asked.
+            Host.Settings.AddOrUpdateValueForGroup(CommonSettings.SETTING_LASTDATE_NOTIFICATION_REFRESHED,
+                CommonFunctions.GetEpochDateSeconds(DateTimeOffset.Now.Date.AddDays(-3)));
+            Host.Notifications.Tags.Clear();
+            await Restart();
+            Assert.IsType<DiscoverView>(Host.CurrentPage);
+            Assert.Equal(new[] { "AskUserForPermissions" }, Host.Consent.Calls);
+            await WaitFor(() => RefreshedOn == today);
+            Assert.Equal(new[] { "USERID_1" }, Host.Notifications.Tags);
+
+            // Renewed today: the next start leaves it.
+            Host.Notifications.Tags.Clear();
+            await Restart();
+            await Task.Delay(500);
+            Assert.Empty(Host.Notifications.Tags);
         });
     }
 }
