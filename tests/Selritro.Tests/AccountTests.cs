@@ -232,5 +232,26 @@ namespace Selritro.Tests
             await Task.Delay(500);
             Assert.Empty(Host.Notifications.Tags);
         });
+        [Fact]
+        public void ARefusedTokenRenewalSignsOut() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            var login = Host.Settings.SecureStoreRead<LoginData>(CommonSettings.SETTING_LOGIN_DATA);
+
+            // The account is deleted on another device, which ends its tokens; this phone's token is due for renewal.
+            using (var other = new System.Net.Http.HttpClient())
+            {
+                other.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", login.Access_token);
+                var reply = await other.PostAsync(Api.Url + CommonSettings.WEB_API_POST_ME_DELETEACCOUNT,
+                    new System.Net.Http.StringContent("\"ana12345\"", System.Text.Encoding.UTF8, "application/json"));
+                Assert.Equal("true", await reply.Content.ReadAsStringAsync());
+            }
+
+            login.CreatedAt = DateTime.Now.AddHours(-2);
+            Host.Settings.SecureStoreSave(CommonSettings.SETTING_LOGIN_DATA, login);
+            await Restart();
+            Assert.IsType<StartupView>(Host.CurrentPage);
+            Assert.Null(Host.Settings.SecureStoreRead<LoginData>(CommonSettings.SETTING_LOGIN_DATA));
+        });
     }
 }
