@@ -57,7 +57,7 @@ namespace Selritro.Tests
         }
 
         [Fact]
-        public void SettingsAreSavedAndSignOutUnregisters() => Run(async () =>
+        public void SettingsAreSavedAndSignOutForgetsTheLogin() => Run(async () =>
         {
             await SignIn("ana", "ana12345");
             Assert.Equal(new[] { "USERID_1" }, Host.Notifications.Tags);
