@@ -77,6 +77,17 @@ namespace SelritroApi.Routes
             }
         }
 
+        /// <summary>Models/EmptyInfo.cs: what the results page shows when nothing was found.</summary>
+        static object? Empty(int count, string title, string message) => count == 0 ? new { title, message } : null;
+
+        /// <summary>A page of results (IEnumerableWithCount), with the empty-info when there are none.</summary>
+        static object Found<T>(IEnumerable<T> all, int page, Func<T, object> shape, string title, string message)
+        {
+            var list = all.ToList();
+            var (items, morePages) = Api.Slice(list, page);
+            return new { count = list.Count, morePages, items = items.Select(shape).ToList(), emptyInfo = Empty(list.Count, title, message) };
+        }
+
         static readonly Dictionary<int, string> TypeLabels = new() { [0] = "Series", [1] = "Comics", [3] = "Publishers", [4] = "Authors" };
 
         static object Facet(IEnumerable<int?> keys, Func<int, string?> label) =>
@@ -128,6 +139,7 @@ namespace SelritroApi.Routes
                         count = results.Count,
                         morePages,
                         items = items.Select(h => h.Item()).ToList(),
+                        emptyInfo = Empty(results.Count, "No results", $"Nothing matches \"{q}\"."),
                         didYouMean = hits.Count == 0 ? DidYouMean(store, q ?? "") : null,
                         redirectedSearchTo = (string?)null,
                         facetLang = Facet(hits.Where(h => OfType(h) && OfPublisher(h)).Select(h => h.LanguageId), id => store.LanguageById(id)?.Name),
@@ -146,7 +158,7 @@ namespace SelritroApi.Routes
                     var terms = Terms(q);
                     var users = store.Data.Users.Where(u => Matches(terms, u.Nickname, u.Name)
                         && !store.Data.Blocks.Any(b => (b.UserId == u.Id && b.BlockedId == me.Id) || (b.UserId == me.Id && b.BlockedId == u.Id)));
-                    return Results.Json(Api.Page(users.OrderBy(u => u.Nickname), page, u => Shapes.UserItem(u)));
+                    return Results.Json(Found(users.OrderBy(u => u.Nickname), page, u => Shapes.UserItem(u), "No users", $"No user matches \"{q}\"."));
                 }
             });
 
@@ -158,18 +170,19 @@ namespace SelritroApi.Routes
                     var me = http.Me();
                     var terms = Terms(q);
                     var lists = store.Data.Lists.Where(l => (!l.IsPrivate || l.OwnerId == me.Id) && Matches(terms, l.Title, l.Description));
-                    return Results.Json(Api.Page(lists.OrderBy(l => l.Title), page, l => Shapes.ListItem(store, l)));
+                    return Results.Json(Found(lists.OrderBy(l => l.Title), page, l => Shapes.ListItem(store, l), "No lists", $"No list matches \"{q}\"."));
                 }
             });
 
-            // → IEnumerableWithCount<CollectionItem>: the comics printed with this barcode.
+            // → IEnumerableWithCount<CollectionItem>: the comics printed with this barcode (an empty-info when none).
             authorized.MapGet("/search/barcode", (HttpContext http, Store store, string? q) =>
             {
                 lock (store.Sync)
                 {
                     var user = http.Me();
                     var code = (q ?? "").Trim();
-                    return Results.Json(Api.Page(store.Data.Comics.Where(c => c.Barcodes.Contains(code)), 1, c => Shapes.ComicItem(store, c, user)));
+                    return Results.Json(Found(store.Data.Comics.Where(c => c.Barcodes.Contains(code)), 1, c => Shapes.ComicItem(store, c, user),
+                        "Unknown barcode", $"No comic has the barcode {code} yet."));
                 }
             });
         }
