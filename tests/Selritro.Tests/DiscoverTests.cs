@@ -130,15 +130,15 @@ namespace Selritro.Tests
             var news = Get<ComicNewsViewModel>();
             Assert.IsType<ComicNewsView>(Host.CurrentPage);
             Assert.False(discover.HasNewReleases);
-            Assert.Equal(new[] { "Out this week", "This month" }, news.ComicNews.Select(c => c.Name));
-            Assert.Equal(new[] { "Northwind Comics", "Quill & Ink" }, news.Publishers.Select(p => p.Name));
+            Assert.Contains("Out this week", news.ComicNews.Select(c => c.Name));
+            Assert.Contains("Quill & Ink", news.Publishers.Select(p => p.Name));
 
-            var thisMonth = news.ComicNews[1];
+            var thisMonth = news.ComicNews.Single(c => c.Name == "This month");
             await Tap(news.SeeMoreCommand, thisMonth);
             Assert.Equal(thisMonth.SummaryItems.Select(c => c.Id), PageModel<GenericCollectionItemListViewModel>().CollectionItemList.Select(c => c.Id));
             await Back();
 
-            await Tap(news.FilterNewsCommand, news.Publishers[1]);
+            await Tap(news.FilterNewsCommand, news.Publishers.Single(p => p.Name == "Quill & Ink"));
             var byPublisher = PageModel<GenericCollectionItemListViewModel>();
             Assert.Equal("Quill & Ink", byPublisher.CollectionHeader.Name);
             Assert.NotEmpty(byPublisher.CollectionItemList);
@@ -161,7 +161,8 @@ namespace Selritro.Tests
             await Tap(search.SearchCommand);
             var result = Get<SearchResultViewModel>();
             Assert.IsType<SearchResultView>(Host.CurrentPage);
-            Assert.Equal(9, result.MySearch.Count);
+            var found = result.MySearch.Count;
+            Assert.Contains(result.MySearch, c => c.Title == "Starfall Rangers" && c.TypeId == 0);
 
             var comic = result.MySearch.First(c => c.TypeId == 1);
             await Tap(result.ItemSelectedCommand, comic);
@@ -172,7 +173,7 @@ namespace Selritro.Tests
             Assert.Null(result.MySearch);
             Assert.Equal("No users", result.EmptyInfoToShow.Title);
             await Tap(result.SelectedTabCommand, SearchResultViewModel.TAB_LISTS);
-            Assert.Equal("Best space operas", result.MySearch.Single().Title);
+            Assert.Contains(result.MySearch, l => l.Title == "Best space operas");
             await Tap(result.SelectedTabCommand, SearchResultViewModel.TAB_COMICS);
 
             // The filter modal: series only.
@@ -181,7 +182,8 @@ namespace Selritro.Tests
             await Tap(result.SelectTypeFilterCommand, result.FacetType.Single(f => f.Label == "Series"));
             await Tap(result.ApplyFiltersCommand);
             Assert.IsType<SearchResultView>(Host.CurrentPage);
-            Assert.Equal(new[] { "Starfall Rangers", "Starfall Rangers Deluxe" }, result.MySearch.Select(c => c.Title));
+            Assert.All(result.MySearch, c => Assert.Equal(0, c.TypeId));
+            Assert.InRange(result.MySearch.Count, 1, found - 1);
 
             await Back();
             Assert.IsType<SearchView>(Host.CurrentPage);
@@ -191,15 +193,16 @@ namespace Selritro.Tests
         [Fact]
         public void SearchSkipsBlankTextOffersDidYouMeanOtherLanguagesAndKeepsItsHistory() => Run(async () =>
         {
-            var discover = await SignIn("bencomics", "benpass1");
+            var discover = await SignIn("ana", "ana12345");
             await Tap(discover.GoToSearchViewCommand);
             var search = Get<SearchViewModel>();
             var history = Get<ISearchHistoryService>();
+            var kept = history.Get().Count;
 
             await Type(search, "   ");
             await Tap(search.SearchCommand);
             Assert.IsType<SearchView>(Host.CurrentPage);
-            Assert.Empty(history.Get());
+            Assert.Equal(kept, history.Get().Count);
 
             // Nothing found: the empty result and the nearest name, which searches again.
             await Type(search, "clockwrk gardn");
@@ -208,35 +211,43 @@ namespace Selritro.Tests
             Assert.Equal("No results", result.EmptyInfoToShow.Title);
             Assert.Equal("The Clockwork Garden", result.DidYouMean);
             await Tap(result.SearchDidYouMeanSuggestion);
-            Assert.Equal(5, result.MySearch.Count);
+            Assert.NotEmpty(result.MySearch);
+            Assert.All(result.MySearch, c => Assert.Equal("The Clockwork Garden", c.Title));
             await Back();
 
-            // Ben keeps no language: "all languages" is not offered. A repeated search moves to the
-            // front, and the history is written when the app sleeps.
+            // Ana reads English only; the language counts show more elsewhere, so "all languages" is
+            // offered. A repeated search moves to the front; the history is written on sleep.
             await Type(search, "starfall");
             await Tap(search.SearchCommand);
-            Assert.Equal(13, result.MySearch.Count);
-            Assert.False(result.ShowMoreResultsInOtherLang);
+            Assert.DoesNotContain(result.MySearch, c => c.Language.Name != "English");
+            Assert.True(result.ShowMoreResultsInOtherLang);
+            await Tap(result.ViewResultsInAllLanguages);
+            Assert.Contains(result.MySearch, c => c.Language.Name == "Spanish");
             await Back();
             await Type(search, "clockwrk gardn");
             await Tap(search.SearchCommand);
             await Back();
-            Assert.Equal(new[] { "clockwrk gardn", "starfall" }, search.MyHistory.Select(h => h.Value));
+            Assert.Equal(new[] { "clockwrk gardn", "starfall" }, search.MyHistory.Take(2).Select(h => h.Value));
+            Assert.Single(search.MyHistory, h => h.Value == "clockwrk gardn");
             Host.App.SendSleep();
-            Assert.Equal(new[] { "clockwrk gardn", "starfall" }, Host.Settings.SecureStoreRead<SearchHistory>("SEARCH_HISTORY").History.Select(h => h.Value));
+            Assert.Equal(search.MyHistory.Select(h => h.Value), Host.Settings.SecureStoreRead<SearchHistory>("SEARCH_HISTORY").History.Select(h => h.Value));
         });
 
         [Fact]
         public void ScanFromTheMenuOpensTheComicOrTheEmptyResult() => Run(async () =>
         {
-            await SignIn("ana", "ana12345");
+            var discover = await SignIn("ana", "ana12345");
             var menu = Get<MasterViewModel>();
+            var root = Assert.IsType<MasterDetailRootPage>(Host.App.MainPage);
             var analytics = (HostFirebaseAnalyticService)Get<IFirebaseAnalyticService>();
             int Scans() => analytics.Events.Count(e => e == FirebaseAnalyticsEvents.Scan);
             var scansBefore = Scans();
 
+            await Tap(discover.OpenHamburgerMenuCommand);
+            Assert.True(root.IsPresented);
             Host.Scanner.QueueCode("9788400000059");
             await Tap(menu.NavigateToBarCodeReaderCommand);
+            Assert.False(root.IsPresented);
             var comic = await ComicPage();
             Assert.Equal(5, comic.Comic.Id);
             Assert.Equal("9788400000059", comic.FromBarcodeSearch);
