@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonEnums;
@@ -109,6 +110,10 @@ namespace Selritro.Tests
             var discover = await SignIn("bencomics", "benpass1");
             Assert.True(discover.IsVerifyMailVisible);
             Assert.Equal("ben@example.com", discover.Groups.First().Name);
+
+            // "Change it" opens the web account page, signed in.
+            await Tap(discover.ChangeMailCommand);
+            Assert.EndsWith("ReturnUrl=" + WebUtility.UrlEncode(CommonSettings.SELRITRO_WEB_USER_ACCOUNT), Xamarin.Essentials.Browser.OpenedUrls.Last());
 
             await Tap(discover.SendVerificationMailCommand);
             Assert.Equal(new[] { "ben@example.com" }, Host.Toasts.Shown);
