@@ -95,6 +95,9 @@ namespace Selritro.Host
 
             Renderer.Show(App.MainPage);
             App.SendStart();
+
+            // The head restores the scan counter and preloads the interstitial; nothing in the app does.
+            DependencyService.Get<IBarCodeScanWithAdsService>().RestoreService();
             return App;
         }
 
