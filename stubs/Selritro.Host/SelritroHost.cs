@@ -50,6 +50,8 @@ namespace Selritro.Host
             DependencyService.RegisterSingleton<IInAppReceiptService>(new HostInAppReceiptService());
 
             CommonSettings.WEB_API_URI = apiUrl;
+            // Stripe's payment-method route is a stand-in on the same server.
+            CommonSettings.STRIPE_API_BASE = apiUrl;
         }
 
         public UiLoop Loop { get; }

@@ -757,6 +757,12 @@ namespace Selritro.Core.Common
         /// before the first use.
         /// </summary>
         public static string STRIPE_API_KEY = "YOUR_STRIPE_PUBLISHABLE_KEY";
+
+        /// <summary>
+        /// Base address of Stripe's API that Stripe.net calls. Settable so that the host can point
+        /// the card tokenization at another server.
+        /// </summary>
+        public static string STRIPE_API_BASE { get; set; } = "https://api.stripe.com";
         #endregion
 
     }

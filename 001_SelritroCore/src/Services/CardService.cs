@@ -40,6 +40,7 @@ namespace Selritro.Core.Services
                 try
                 {
                     StripeConfiguration.ApiKey = CommonSettings.STRIPE_API_KEY;
+                    StripeConfiguration.StripeClient = new StripeClient(CommonSettings.STRIPE_API_KEY, apiBase: CommonSettings.STRIPE_API_BASE);
 
                     var options = new PaymentMethodCreateOptions()
                     {
