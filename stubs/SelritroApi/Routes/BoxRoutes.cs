@@ -46,6 +46,16 @@ namespace SelritroApi
     /// <summary>A card tokenized by the Stripe stand-in: what a payment method shows (brand and last digits).</summary>
     public record Card(string Id, string Brand, string Last4);
 
+    /// <summary>A box in force at start (seed "boxes"): its editions, address, shipping mode and card.</summary>
+    public class SeedBox
+    {
+        public int UserId { get; set; }
+        public List<BoxSubscription> Editions { get; set; } = new();
+        public BoxAddress? Address { get; set; }
+        public int ShippingMode { get; set; }
+        public Card? Card { get; set; }
+    }
+
     /// <summary>An edition subscribed to in a box.</summary>
     public class BoxSubscription
     {
@@ -114,6 +124,26 @@ namespace SelritroApi.Routes
         public static void Map(WebApplication app, RouteGroupBuilder authorized)
         {
             var book = new BoxBook();
+            var seed = app.Services.GetRequiredService<Store>();
+            foreach (var seeded in seed.Data.Boxes)
+            {
+                var box = new UserBox { Id = book.NextId++, Created = true, Start = seed.Today.AddDays(-14), ShippingMode = seeded.ShippingMode };
+                box.Editions.AddRange(seeded.Editions);
+                if (seeded.Address != null)
+                {
+                    var province = seed.Data.Provinces.First(p => p.IdProvince == seeded.Address.IdProvince);
+                    seeded.Address.Id = book.NextId++;
+                    seeded.Address.IdCountry = province.IdCountry;
+                    seeded.Address.ProvinceName = province.Name;
+                    seeded.Address.CountryName = "Spain";
+                    box.Address = seeded.Address;
+                }
+                if (seeded.Card != null)
+                {
+                    box.Payment = book.Cards[$"pm_seed{seeded.UserId}"] = seeded.Card with { Id = $"pm_seed{seeded.UserId}" };
+                }
+                book.Boxes[seeded.UserId] = box;
+            }
 
             authorized.MapGet("/shop/provinces", (Store store) =>
             {
