@@ -233,6 +233,7 @@ namespace Selritro.Tests
             // The month ends: the box closes and billing declines the charge.
             await ApiCall("/testing/mybox/close?user=bencomics");
             var myBox = await OpenMyBox("bencomics", "benpass1");
+            Assert.Equal(BoxSummaryStatus.ErrorPayment, Get<DiscoverViewModel>().BoxStatus.Status);
             Assert.Equal(MyBoxContentStatus.Closed, myBox.Status);
             var closed = Assert.IsType<ClosedBoxViewModel>(myBox.ContentViewModel);
             Assert.True(closed.ShowPayNowZone);

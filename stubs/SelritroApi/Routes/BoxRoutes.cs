@@ -123,7 +123,7 @@ namespace SelritroApi.Routes
 
         public static void Map(WebApplication app, RouteGroupBuilder authorized)
         {
-            var book = new BoxBook();
+            var book = app.Services.GetRequiredService<BoxBook>();
             var seed = app.Services.GetRequiredService<Store>();
             foreach (var seeded in seed.Data.Boxes)
             {
@@ -454,6 +454,26 @@ namespace SelritroApi.Routes
                     return Results.Json(result);
                 }
             });
+        }
+
+        /// <summary>
+        /// Models/BoxStatusSummary.cs for Discover's box widget: not created (0), active (1), closed and paid,
+        /// ready to ship (2), or its charge declined (3).
+        /// </summary>
+        public static BoxStatusSummaryDto Summary(Store store, BoxBook book, User user)
+        {
+            var box = Box(book, user);
+            if (box == null || !box.Created)
+            {
+                return new BoxStatusSummaryDto { Status = 0 };
+            }
+            return new BoxStatusSummaryDto
+            {
+                Status = box.Status switch { BoxActive => 1, BoxErrorPayment => 3, _ => 2 },
+                ComicCount = Items(store, box).Count,
+                BoxDate = Api.UnixSeconds(box.Start),
+                ShippingDate = Api.UnixSeconds(box.Closing.AddDays(3))
+            };
         }
 
         #region Rules

@@ -58,7 +58,7 @@ namespace SelritroApi.Routes
         /// The groups drawn by their own templates: the verify-e-mail card while the e-mail is not verified (the
         /// card prints the header's name, the address), the banner (drawn from bannerTop), the reading-list widget
         /// while the user has a reading list (its items: the next comic of each edition) and the box widget
-        /// (drawn from boxStatus) while the bag shop is on. Position: the index in Groups each follows (-1: first).
+        /// (drawn from boxStatus, the user's box in BoxRoutes) while the bag shop is on. Position: the index in Groups each follows (-1: first).
         /// </summary>
         static IEnumerable<(int Position, CollectionHeaderDto Header)> SpecialGroups(Store store, User user)
         {
@@ -107,7 +107,7 @@ namespace SelritroApi.Routes
 
         public static void Map(RouteGroupBuilder authorized)
         {
-            authorized.MapGet("/discover", (HttpContext http, Store store) =>
+            authorized.MapGet("/discover", (HttpContext http, Store store, BoxBook boxes) =>
             {
                 lock (store.Sync)
                 {
@@ -117,8 +117,7 @@ namespace SelritroApi.Routes
                         Groups = Groups.Select((g, i) => (Position: i, Header: Header(store, user, g)))
                             .Concat(SpecialGroups(store, user)).OrderBy(g => g.Position).Select(g => g.Header).ToList(),
                         BannerTop = store.Data.BannerTop,
-                        // No box has been made yet in this store: BoxSummaryStatus.NotCreated.
-                        BoxStatus = new BoxStatusSummaryDto { Status = 0 },
+                        BoxStatus = BoxRoutes.Summary(store, boxes, user),
                         // Someone waits for the user to accept a follow request.
                         NewActivities = store.Data.Follows.Any(f => f.FollowedId == user.Id && !f.Accepted),
                         // An issue of a collected edition came out in the last 7 days and is not owned yet.
