@@ -557,7 +557,7 @@ namespace SelritroApi.Routes
                     var url = $"{http.Request.Scheme}://{http.Request.Host}/sca/{pending.Id}";
                     return new { status = PaymentAuthenticationRequested, errorCode = 0, errorMessage = (string?)null, actionUrl = url, data = (object?)null };
                 default:
-                    if (pay && box is { Status: BoxClosed })
+                    if (pay && box is { Status: BoxClosed, OrderStatus: not OrderPaid })
                     {
                         box.Status = BoxErrorPayment;
                     }
