@@ -216,7 +216,7 @@ namespace SelritroApi.Routes
                     {
                         addedToBox = added,
                         edition = EditionShape(store, edition, box, 0),
-                        issuesInBox = added ? Items(store, box!).Where(c => c.SeriesId == id).Select(BoxItem).ToList() : null
+                        issuesInBox = added ? Items(store, box!).Where(c => c.SeriesId == id).Select(c => BoxItem(store, c)).ToList() : null
                     });
                 }
             });
@@ -240,7 +240,7 @@ namespace SelritroApi.Routes
                     {
                         box.Editions.Add(new BoxSubscription { EditionId = id });
                     }
-                    return Results.Json(new { success = true, newItems = Items(store, box).Where(c => c.SeriesId == id).Select(BoxItem).ToList() });
+                    return Results.Json(new { success = true, newItems = Items(store, box).Where(c => c.SeriesId == id).Select(c => BoxItem(store, c)).ToList() });
                 }
             });
 
@@ -403,7 +403,9 @@ namespace SelritroApi.Routes
                 {
                     return Results.Json(new { error = new { type = "card_error", code = "invalid_number", message = "Your card number is incorrect." } }, statusCode: 402);
                 }
-                var brand = number.StartsWith('4') ? "Visa" : number.StartsWith("34") || number.StartsWith("37") ? "American express" : number[0] is '2' or '5' ? "Master card" : "Card";
+                // Stripe's brand code, and the name the box's payment description shows.
+                var (code, brand) = number.StartsWith('4') ? ("visa", "Visa") : number.StartsWith("34") || number.StartsWith("37") ? ("amex", "American express")
+                    : number[0] is '2' or '5' ? ("mastercard", "Master card") : ("unknown", "Card");
                 var card = new Card(BoxBook.NewId("pm_"), brand, number[^4..]);
                 lock (store.Sync)
                 {
@@ -417,7 +419,7 @@ namespace SelritroApi.Routes
                     created = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                     livemode = false,
                     billing_details = new { name = form["billing_details[name]"].ToString() },
-                    card = new { brand = brand.ToLowerInvariant(), last4 = card.Last4, exp_month = int.TryParse(form["card[exp_month]"], out var m) ? m : 0, exp_year = int.TryParse(form["card[exp_year]"], out var y) ? y : 0 }
+                    card = new { brand = code, last4 = card.Last4, exp_month = int.TryParse(form["card[exp_month]"], out var m) ? m : 0, exp_year = int.TryParse(form["card[exp_year]"], out var y) ? y : 0 }
                 });
             });
 
@@ -474,6 +476,18 @@ namespace SelritroApi.Routes
                 BoxDate = Api.UnixSeconds(box.Start),
                 ShippingDate = Api.UnixSeconds(box.Closing.AddDays(3))
             };
+        }
+
+        /// <summary>
+        /// Models/BoxEditionStatus.cs for the series page's box widget: in the user's box (3, with its comics in
+        /// the current box), open to add to a box in force (2), open but no box yet (1), or finished (0).
+        /// </summary>
+        public static object EditionBox(Store store, BoxBook book, User user, Edition edition)
+        {
+            var box = Box(book, user);
+            var inBox = box?.Editions.Any(s => s.EditionId == edition.Id) == true;
+            var status = inBox ? 3 : edition.Closed ? 0 : box is { Created: true } ? 2 : 1;
+            return new { status, issues = inBox ? Items(store, box!).Where(c => c.SeriesId == edition.Id).Select(c => BoxItem(store, c)).ToList() : new List<object>() };
         }
 
         #region Rules
@@ -623,7 +637,7 @@ namespace SelritroApi.Routes
                     userHasBoxEditions = Available(store, box, user, ModeOwned).Any()
                 },
                 currentBox = CurrentBox(store, box),
-                nextBoxItems = NextItems(store, box).Select(BoxItem).ToList(),
+                nextBoxItems = NextItems(store, box).Select(c => BoxItem(store, c)).ToList(),
                 suggestions = suggestions.Count > 0 ? suggestions : null,
                 previousBoxOrder = box.OrderId == null ? null : new
                 {
@@ -651,7 +665,7 @@ namespace SelritroApi.Routes
                 shippingDate = Api.UnixSeconds(box.Closing.AddDays(3)),
                 paymentDate = Api.UnixSeconds(box.Closing.AddDays(1)),
                 deadlineDate = Api.UnixSeconds(box.Closing.AddDays(-2)),
-                items = items.Select(BoxItem).ToList(),
+                items = items.Select(c => BoxItem(store, c)).ToList(),
                 subtotal,
                 discount,
                 shippingCost = shipping,
@@ -669,8 +683,8 @@ namespace SelritroApi.Routes
             var (subtotal, discount, shipping, total) = Totals(items, box);
             return new
             {
-                boxItems = items.Select(BoxItem).ToList(),
-                nextBoxItems = NextItems(store, box).Select(BoxItem).ToList(),
+                boxItems = items.Select(c => BoxItem(store, c)).ToList(),
+                nextBoxItems = NextItems(store, box).Select(c => BoxItem(store, c)).ToList(),
                 subtotal,
                 discount,
                 shippingCost = shipping,
@@ -679,11 +693,11 @@ namespace SelritroApi.Routes
             };
         }
 
-        /// <summary>Models/BoxItem.cs: a comic at the box's price.</summary>
-        static object BoxItem(Comic comic) => new
+        /// <summary>Models/BoxItem.cs: a comic (its edition's title and number) at the box's price.</summary>
+        static object BoxItem(Store store, Comic comic) => new
         {
             id = comic.Id,
-            title = comic.Title,
+            title = store.EditionById(comic.SeriesId)?.Title,
             subtitle = "#" + comic.IssueNumber,
             image = comic.Image,
             price = Price(comic),

@@ -13,7 +13,7 @@ namespace SelritroApi.Routes
                 .Distinct().Where(u => store.Visible(u, viewer)).OrderBy(u => u.Nickname);
 
         /// <summary>Models/SerieHeader.cs.</summary>
-        static object Detail(Store store, Edition edition, User user)
+        static object Detail(Store store, Edition edition, User user, BoxBook boxes)
         {
             var comics = store.EditionComics(edition.Id).ToList();
             // Main authors write or pencil; the others only ink or colour.
@@ -41,8 +41,7 @@ namespace SelritroApi.Routes
                 url = Shapes.WebPath("series", edition.Id, edition.Title),
                 externalReviews = store.Data.ExternalReviews.Where(r => r.EditionId == edition.Id).Select(r => Shapes.ExternalReview(store, r)).ToList(),
                 rateStatistics = Shapes.SerieRateStatistics(store, edition.Id),
-                // No box here: BoxUserEditionStatus.NotAvailable.
-                box = new { status = 0, issues = Array.Empty<object>() },
+                box = BoxRoutes.EditionBox(store, boxes, user, edition),
                 mainAuthors = Shapes.Authors(store, comics, Main),
                 otherAuthors = Shapes.Authors(store, comics, w => !Main(w))
             };
@@ -66,7 +65,7 @@ namespace SelritroApi.Routes
             #region Reads
 
             authorized.MapGet("/series/{id:int}", (HttpContext http, Store store, int id) =>
-                With(http, store, id, (user, edition) => Results.Json(Detail(store, edition, user))));
+                With(http, store, id, (user, edition) => Results.Json(Detail(store, edition, user, http.RequestServices.GetRequiredService<BoxBook>()))));
 
             authorized.MapGet("/series/refresh", (HttpContext http, Store store, int id) =>
                 With(http, store, id, (user, edition) => Results.Json(Shapes.SeriesRefresh(store, user, edition))));
