@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonEnums;
-using Selritro.Core.Models;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views;
 using Selritro.Core.Views.Modals;
@@ -90,6 +89,7 @@ namespace Selritro.Tests
 
             await Tap(create.RemoveEditionCommand, create.Editions.First(e => e.Title == "Night Market"));
             Assert.Equal(1, create.EditionsCount);
+            Host.Dialogs.Shown.Clear();
             await Tap(create.NextStepCommand);
             Assert.Equal(BoxCreationStep.Address, create.CurrentStep);
 
@@ -115,8 +115,8 @@ namespace Selritro.Tests
             await Tap(create.NextStepCommand);
             Assert.Equal(BoxCreationStep.Payment, create.CurrentStep);
 
-            // Card mistakes: each shows its message and nothing is tokenized or charged.
-            Host.Dialogs.Shown.Clear();
+            // Card mistakes: each shows its message; none of the mistakes so far was sent (a refusal or decline
+            // would show a dialog).
             create.CardName = "Ana";
             create.CardNumber = "4242 4242 4242 4241";
             create.CardExpiry = "01/20";
