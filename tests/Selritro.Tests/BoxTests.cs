@@ -222,6 +222,7 @@ namespace Selritro.Tests
             await Tap(myBox.ContentViewModel.NavigateToBoxSettingsCommand);
             await Tap(settings.ShowStatusMenuCommand, settings.Editions.First(e => e.Id == 6));
             await Tap(settings.ActivateEditionCommand);
+            Assert.Equal(BoxItemStatus.Active, settings.Editions.First(e => e.Id == 6).Status);
             await Tap(settings.OptionSelectedCommand, MyBoxSettingsViewModel.CANCEL_BOX_MENU_OPTION);
             Assert.IsType<MyBoxView>(Host.CurrentPage);
             Assert.Equal(MyBoxContentStatus.Create, myBox.Status);
