@@ -35,7 +35,8 @@ namespace SelritroApi.Routes
                 reviews = Shapes.ComicReviews(store, comic, user).Take(3).ToList(),
                 image = comic.Image,
                 pegi = comic.Pegi ?? edition.Pegi,
-                issueNumber = Shapes.IssueNumber(comic.IssueNumber),
+                // The bare number ("5"), which the app prefixes with '#'; null marks a one-shot (IsOneShot).
+                issueNumber = edition.Closed && store.EditionComics(edition.Id).Count() == 1 ? null : comic.IssueNumber,
                 myComic = user.Comic(comic.Id)?.Owned == true ? Shapes.MyComic(store, user, comic) : null,
                 comingSoonInfo = comic.ReleaseDate > store.Today ? $"Out on {comic.ReleaseDate:d MMMM yyyy}" : null,
                 url = Shapes.WebPath("comic", comic.Id, $"{edition.Title} {comic.IssueNumber}"),
