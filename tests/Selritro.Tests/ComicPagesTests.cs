@@ -112,5 +112,85 @@ namespace Selritro.Tests
                 Assert.IsType<ComicDetailView>(Host.CurrentPage);
             }
         });
+
+        /// <summary>Signs in, opens a comic of the reading-list group and taps its series.</summary>
+        private async Task<SerieDetailViewModel> OpenSeries(int comicId)
+        {
+            var comic = await OpenComic(7002, comicId);
+            await Tap(comic.NavigateToSeriesDetailCommand);
+            Assert.IsType<SerieDetailView>(Host.CurrentPage);
+            return Page<SerieDetailViewModel>();
+        }
+
+        [Fact]
+        public void SeriesPageCollectsWishesRatesMarksReadAndRemoves() => Run(async () =>
+        {
+            // Starfall Rangers: issues 1–4 owned, 1–3 read; 5 out, 6 coming soon.
+            var series = await OpenSeries(4);
+            Assert.Equal("Starfall Rangers", series.Serie.Title);
+            Assert.Equal((4, 3, 6), (series.OwnedIssues, series.ReadIssues, series.TotalIssues));
+
+            await Tap(series.IHaveItCommand);
+            Assert.IsType<ProPopupView>(Host.CurrentPage);
+            await Tap(Page<ProPopupViewModel>().CloseCommand);
+            await Tap(series.IWantItCommand);
+            await Tap(series.IOwnedTapCommand, series.Comics.Single(c => c.Id == 5));
+            Assert.Equal(5, series.OwnedIssues);
+            await Tap(series.StopCollectingSerieCommand);
+            await Tap(series.OptionSelectedCommand, SerieDetailViewModel.MAKE_PRIVATE_MENU_OPTION);
+            var status = (await Server.RefreshSeriesAsync(1)).UserStatus;
+            Assert.True(status.Wanted);
+            Assert.Equal(5, status.OwnedIssues);
+            Assert.Equal((false, true), (status.MySerie.Collecting, status.MySerie.Hidden));
+
+            // Collect from: a number of an issue of the edition.
+            await Tap(series.OptionSelectedCommand, SerieDetailViewModel.COLLECT_FROM_MENU_OPTION);
+            var collectFrom = Page<CollectFromViewModel>();
+            collectFrom.CollectFrom = "two";
+            await Tap(collectFrom.SaveCollectFromCommand);
+            Assert.Contains(AppStrings.CollectingFromFormatError, Host.Dialogs.Shown.Last());
+            collectFrom.CollectFrom = "9";
+            await Tap(collectFrom.SaveCollectFromCommand);
+            Assert.Contains(string.Format(AppStrings.CollectingFromError, 9), Host.Dialogs.Shown.Last());
+            collectFrom.CollectFrom = "2";
+            await Tap(collectFrom.SaveCollectFromCommand);
+            Assert.IsType<SerieDetailView>(Host.CurrentPage);
+            Assert.Equal(2, series.MySerie.StartAt);
+
+            // Rate (leaving the steps at once) and review.
+            await Tap(series.RateSeriesCommand, 3.0);
+            Assert.IsType<RateSeriesView>(Host.CurrentPage);
+            await Tap(Page<RateSeriesViewModel>().GoBackCommand);
+            await Tap(series.NavigateToCommentViewCommand);
+            await Tap(Page<EditLargeTextViewModel>().DoneCommand, "Space opera done right.");
+
+            // Pro (the test's own call): mark read what I have.
+            CommonSettings.CurrentUserLogged.IsUnlimited = true;
+            Host.Dialogs.QueueAnswer(MessageBoxResult.Yes);
+            await Tap(series.OptionSelectedCommand, SerieDetailViewModel.MARK_ALL_READ_MENU_OPTION);
+            Assert.Equal(5, series.ReadIssues);
+
+            // My comics: owned tab, then missing, newest first.
+            await Tap(series.SeeOwnedComicsCommand);
+            var issues = Page<MySerieComicsCollectionViewModel>();
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, issues.MyCollections.Select(c => c.Id));
+            await Tap(issues.SelectedTabCommand, "All");
+            await Tap(issues.ChangeOrderCommand, (int)ListOrder.Descending);
+            Assert.Equal(new[] { 6, 5, 4, 3, 2, 1 }, issues.MyCollections.Select(c => c.Id));
+            await Tap(issues.GoBackCommand);
+
+            // Private: ana is not among the owners others see.
+            await Tap(series.NavigateToSerieOwnersListCommand);
+            Assert.Equal("bencomics", Assert.Single(Page<OwnersListViewModel>().UserList).NickName);
+            await Tap(Page<OwnersListViewModel>().GoBackCommand);
+            await Tap(series.NavigateToAllReviewsCommand);
+            Assert.Contains(Page<ComicReviewsViewModel>().ReviewsList, r => r.Comment == "Space opera done right." && r.Rate == 3);
+            await Tap(Page<ComicReviewsViewModel>().GoBackCommand);
+            Assert.Equal((3, "Space opera done right."), (series.MyRate, series.MyReview));
+
+            await Tap(series.OptionSelectedCommand, SerieDetailViewModel.REMOVE_MENU_OPTION);
+            Assert.Equal(0, series.OwnedIssues);
+            Assert.Equal(0, (await Server.RefreshSeriesAsync(1)).UserStatus.OwnedIssues);
+        });
     }
 }
