@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Selritro.Core.Common;
@@ -191,6 +192,79 @@ namespace Selritro.Tests
             await Tap(series.OptionSelectedCommand, SerieDetailViewModel.REMOVE_MENU_OPTION);
             Assert.Equal(0, series.OwnedIssues);
             Assert.Equal(0, (await Server.RefreshSeriesAsync(1)).UserStatus.OwnedIssues);
+        });
+
+        [Fact]
+        public void MarkReadAndRateSeriesModalsSendDateRateAndSteps() => Run(async () =>
+        {
+            // Pro (the test's own call). Starfall Rangers #4: owned, not read, not rated.
+            var comic = await OpenComic(7002, 4);
+            CommonSettings.CurrentUserLogged.IsUnlimited = true;
+            await Tap(comic.IReadItCommand);
+            var markRead = Page<MarkReadViewModel>();
+            Assert.Equal(DateReadAt.ThisMonth, markRead.SelectedDate);
+            var day = DateTime.Today.AddDays(-20);
+            Host.DatePicker.QueueAnswer(day);
+            await Tap(markRead.SelectCustomDateCommand);
+            Assert.Equal(DateReadAt.Custom, markRead.SelectedDate);
+            markRead.Rate = 4;
+            await Tap(markRead.MarkReadCommand);
+            Assert.IsType<ComicDetailView>(Host.CurrentPage);
+            Assert.True(comic.Readed);
+            var status = await Server.GetComicUserStatusAsync(4);
+            Assert.Equal((true, day, 4), (status.Readed, status.ReadedAt.Value.Date, status.Rate));
+
+            // Un-read asks first: "better not" keeps it read.
+            Host.Dialogs.QueueAnswer(MessageBoxResult.No);
+            await Tap(comic.UnreadCommand);
+            Assert.True((await Server.GetComicUserStatusAsync(4)).Readed);
+            await Tap(comic.UnreadCommand);
+            Assert.Contains(AppStrings.ConfirmUnread, Host.Dialogs.Shown.Last());
+            Assert.False(comic.Readed);
+            Assert.False((await Server.GetComicUserStatusAsync(4)).Readed);
+
+            // A one-shot's rate leads on to rating its series step by step; Continue waits for each rate.
+            await Tap(comic.GoBackCommand);
+            var discover = Get<DiscoverViewModel>();
+            await Tap(discover.ItemSelectedCommand, discover.Groups.Single(g => g.Id == 5101).SummaryItems.Single(i => i.Id == 18));
+            var oneShot = Page<ComicDetailViewModel>();
+            await Tap(oneShot.RateCommand, 4.0);
+            var rate = Page<RateSeriesViewModel>();
+            Assert.Equal(SeriesRateStep.Default, rate.CurrentStep);
+            await Tap(rate.NextStepCommand);
+            foreach (var (step, stars) in new[] { (SeriesRateStep.Script, 5), (SeriesRateStep.Drawing, 4), (SeriesRateStep.Publishing, 2) })
+            {
+                Assert.Equal(step, rate.CurrentStep);
+                Assert.False(rate.AllowContinue);
+                rate.RatingSteps[(int)step].Rate = stars;
+                await Tap(rate.ChangeRateCommand, (double)stars);
+                Assert.True(rate.AllowContinue);
+                await Tap(rate.NextStepCommand);
+            }
+            Assert.Equal(SeriesRateStep.Review, rate.CurrentStep);
+            await Tap(rate.ShowCommentViewCommand);
+            await Tap(rate.FinishReviewCommand, "  Quiet and cold, in a good way. ");
+            Assert.True(rate.ShowThanksView);
+            await Tap(rate.GoBackCommand);
+            Assert.IsType<ComicDetailView>(Host.CurrentPage);
+            Assert.Equal((4, 5, 4, 2), (oneShot.Comic.UserStatus.Rate, oneShot.Comic.UserStatus.RateScript, oneShot.Comic.UserStatus.RateDrawing, oneShot.Comic.UserStatus.RatePublishing));
+
+            var detail = await Server.GetComicDetailAsync(18);
+            Assert.Equal((4, "Quiet and cold, in a good way."), (detail.UserStatus.Rate, detail.UserStatus.Review));
+            Assert.Equal(4, detail.RateStatistics.RateAvg);
+            Assert.Equal((5.0, 4.0, 2.0), (detail.SerieRateStatistics.RateScriptAvg, detail.SerieRateStatistics.RateDrawingAvg, detail.SerieRateStatistics.RatePublishingAvg));
+        });
+
+        [Fact]
+        public void BuyComicListsTheShopsAndOpensTheChosenOne() => Run(async () =>
+        {
+            var comic = await OpenComic(5101, 5);
+            await Tap(comic.NavigateToBuyComicCommand);
+            var buy = Page<BuyComicViewModel>();
+            Assert.Equal(new[] { "Planet Panels", "Comicshelf Store" }, buy.Shops.Select(s => s.ShopName));
+            Assert.False(buy.IsEmpty);
+            await Tap(buy.ItemSelectedCommand, buy.Shops[0]);
+            Assert.Equal("https://planet-panels.example/p/9788400000059", Xamarin.Essentials.Browser.OpenedUrls.Last());
         });
     }
 }
