@@ -11,7 +11,6 @@ using Selritro.Core.Views;
 using Selritro.Core.Views.Modals;
 using Selritro.Core.Views.Popups;
 using Xunit;
-using Xunit.Abstractions;
 using AppStrings = Selritro.Core.Strings.Strings;
 
 namespace Selritro.Tests
@@ -21,9 +20,6 @@ namespace Selritro.Tests
     /// </summary>
     public class ComicPagesTests : AppTest
     {
-        private readonly ITestOutputHelper output;
-        public ComicPagesTests(ITestOutputHelper output) { this.output = output; }
-
         private IWebApiProvider Server => Get<IWebApiProvider>();
 
         private T Page<T>() where T : ViewModelBase => Assert.IsType<T>(Host.CurrentPage.BindingContext);
@@ -58,6 +54,9 @@ namespace Selritro.Tests
             Assert.False(comic.Owned);
             Assert.Equal(0, comic.Comic.IssueOwners.Count);
 
+            await Tap(comic.IWantItCommand);
+            Assert.False((await Server.GetComicUserStatusAsync(5)).Wanted);
+            await Tap(comic.IWantItCommand);
             await Tap(comic.IHaveItCommand);
             Assert.True(comic.Owned);
             Assert.False(comic.Wanted);
@@ -107,7 +106,6 @@ namespace Selritro.Tests
             {
                 await Tap(command);
                 var sub = (ViewModelBase)Host.CurrentPage.BindingContext;
-                output.WriteLine(sub.GetType().Name);
                 Assert.NotSame(comic, sub);
                 await Tap(sub.GoBackCommand);
                 Assert.IsType<ComicDetailView>(Host.CurrentPage);
@@ -265,6 +263,36 @@ namespace Selritro.Tests
             Assert.False(buy.IsEmpty);
             await Tap(buy.ItemSelectedCommand, buy.Shops[0]);
             Assert.Equal("https://planet-panels.example/p/9788400000059", Xamarin.Essentials.Browser.OpenedUrls.Last());
+        });
+
+        [Fact]
+        public void ComicPageRulesComingSoonReReadAndBlankReview() => Run(async () =>
+        {
+            // Coming soon: adding asks first; "cancel" adds nothing.
+            var comic = await OpenComic(5103, 6);
+            Host.Dialogs.QueueAnswer(MessageBoxResult.No);
+            await Tap(comic.IHaveItCommand);
+            Assert.Contains(AppStrings.AddingComicComingSoon, Host.Dialogs.Shown.Last());
+            Assert.False(comic.Owned);
+            Assert.False((await Server.GetComicUserStatusAsync(6)).Owned);
+
+            // A read comic read again with an unknown date keeps its rate; a blank review removes the review.
+            await Tap(comic.GoBackCommand);
+            var discover = Get<DiscoverViewModel>();
+            await Tap(discover.ItemSelectedCommand, discover.Groups.Single(g => g.Id == 5102).SummaryItems.Single(i => i.Id == 1));
+            comic = Page<ComicDetailViewModel>();
+            CommonSettings.CurrentUserLogged.IsUnlimited = true;
+            await Tap(comic.IReadItCommand);
+            var markRead = Page<MarkReadViewModel>();
+            Assert.Equal(DateReadAt.Custom, markRead.SelectedDate);
+            await Tap(markRead.SelectDateUnknownCommand);
+            markRead.Rate = 1;
+            await Tap(markRead.MarkReadCommand);
+            Assert.Null(comic.ReadedAt);
+            await Tap(comic.ShowCommentViewCommand);
+            await Tap(Page<EditLargeTextViewModel>().DoneCommand, "   ");
+            var status = await Server.GetComicUserStatusAsync(1);
+            Assert.Equal((true, (DateTime?)null, 4, (string)null), (status.Readed, status.ReadedAt, status.Rate, status.Review));
         });
     }
 }
