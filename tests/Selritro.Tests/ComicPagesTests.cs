@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonEnums;
 using Selritro.Core.Models;
@@ -21,6 +22,16 @@ namespace Selritro.Tests
     public class ComicPagesTests : AppTest
     {
         private IWebApiProvider Server => Get<IWebApiProvider>();
+
+        /// <summary>
+        /// The pages apply some results through Device.BeginInvokeOnMainThread, queued on the UI loop
+        /// possibly behind the check that the command is done: yield once so they run before the test reads.
+        /// </summary>
+        private new async Task Tap(ICommand command, object parameter = null)
+        {
+            await base.Tap(command, parameter);
+            await Task.Yield();
+        }
 
         private T Page<T>() where T : ViewModelBase => Assert.IsType<T>(Host.CurrentPage.BindingContext);
 
