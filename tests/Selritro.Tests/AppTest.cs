@@ -105,6 +105,10 @@ namespace Selritro.Tests
         protected async Task Settle()
         {
             Assert.True(await Host.Loop.WhenAsyncVoidDone(TimeSpan.FromSeconds(30)), "the app did not settle");
+
+            // Updates the app queued with BeginInvokeOnMainThread run before this continues.
+            await Task.Yield();
+            Assert.True(await Host.Loop.WhenAsyncVoidDone(TimeSpan.FromSeconds(30)), "the app did not settle");
         }
 
         protected async Task Tap(ICommand command, object parameter = null)

@@ -23,16 +23,6 @@ namespace Selritro.Tests
     {
         private IWebApiProvider Server => Get<IWebApiProvider>();
 
-        /// <summary>
-        /// The pages apply some results through Device.BeginInvokeOnMainThread, queued on the UI loop
-        /// possibly behind the check that the command is done: yield once so they run before the test reads.
-        /// </summary>
-        private new async Task Tap(ICommand command, object parameter = null)
-        {
-            await base.Tap(command, parameter);
-            await Task.Yield();
-        }
-
         private T Page<T>() where T : ViewModelBase => Assert.IsType<T>(Host.CurrentPage.BindingContext);
 
         private async Task SignIn()
