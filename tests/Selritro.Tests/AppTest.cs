@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Selritro.Host;
@@ -60,6 +63,7 @@ namespace Selritro.Tests
 
         protected AppTest(int tokenSeconds = 3600)
         {
+            ForgetAppInstances();
             Api = new ApiServer(ApiUrl, tokenSeconds);
             Host = SharedHost;
             Host.Settings.Clear();
@@ -121,6 +125,24 @@ namespace Selritro.Tests
         public void Dispose()
         {
             Api.Dispose();
+        }
+
+        /// <summary>
+        /// As in a new process, the app's view models and services are created anew; the host's
+        /// platform services stay.
+        /// </summary>
+        private static void ForgetAppInstances()
+        {
+            var implementations = (IDictionary)typeof(DependencyService).GetField("DependencyImplementations", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (var type in implementations.Keys.Cast<Type>().ToList())
+            {
+                var data = implementations[type];
+                var owner = data?.GetType().GetProperty("GlobalInstance").GetValue(data)?.GetType() ?? (Type)data?.GetType().GetProperty("ImplementorType").GetValue(data);
+                if (owner?.Assembly == typeof(Selritro.Core.App).Assembly)
+                {
+                    implementations.Remove(type);
+                }
+            }
         }
 
         private static string FreeLoopbackUrl()
