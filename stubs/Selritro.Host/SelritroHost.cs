@@ -47,6 +47,7 @@ namespace Selritro.Host
             DependencyService.RegisterSingleton<ILocalizeService>(new HostLocalizeService());
             DependencyService.RegisterSingleton<IPermissionService>(new HostPermissionService());
             DependencyService.RegisterSingleton<IImageCacheService>(new HostImageCacheService());
+            DependencyService.RegisterSingleton<Selritro.Core.Services.ImageResizerService.IImageResizerService>(new HostImageResizerService());
             DependencyService.RegisterSingleton<IInAppReceiptService>(new HostInAppReceiptService());
 
             CommonSettings.WEB_API_URI = apiUrl;

@@ -251,7 +251,7 @@ namespace SelritroApi
                 id = photo.Id,
                 comicId = photo.ComicId,
                 photo = photo.Photo,
-                author = author == null ? null : new { id = author.Id, name = author.Name },
+                author = author != null ? new { id = author.Id, name = author.Name } : photo.AuthorName != null ? new { id = 0, name = photo.AuthorName } : null,
                 description = photo.Description,
                 pegi = comic?.Pegi ?? store.EditionById(comic?.SeriesId ?? 0)?.Pegi ?? 0
             };

@@ -674,9 +674,7 @@ namespace Selritro.Core.Providers
         public async Task<IEnumerableWithCount<ListBase>> GetListsAsync(ListsCategory category, int pageNumber)
         {
             await CheckForAccesTokenOutOfDate().ConfigureAwait(false);
-            // category is not cast to int, so String.Format writes the enum member's name, unlike
-            // the numeric enums in the other list calls.
-            string WEB_API = String.Format(CommonSettings.WEB_API_GET_LISTS_URI, category, pageNumber);
+            string WEB_API = String.Format(CommonSettings.WEB_API_GET_LISTS_URI, (int)category, pageNumber);
             return await httpService.ExecuteQuery<IEnumerableWithCount<ListBase>>(WEB_API, HttpOperationMode.GET, CommonSettings.LoginData.Access_token, CommonSettings.LoginData.TokenType).ConfigureAwait(false);
         }
 
