@@ -1,5 +1,8 @@
 // Stand-in for the app's web API on this machine: dedications (J16) — my gallery and a user's, adding a picture
 // (multipart, Pro only, kept in memory) and editing one.
+using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Net.Http.Headers;
+
 namespace SelritroApi.Routes
 {
     public static class GalleryRoutes
@@ -36,17 +39,42 @@ namespace SelritroApi.Routes
             photo.AuthorName = author == null && !string.IsNullOrEmpty(name) ? name : null;
         }
 
-        static async Task<byte[]?> FileBytes(IFormCollection form)
+        /// <summary>
+        /// The parts of the app's multipart body by name. The app marks its picture part "attachment" (not
+        /// "form-data"), which ASP.NET's form reader skips, so the body is read part by part here.
+        /// </summary>
+        static async Task<(Dictionary<string, string> Fields, byte[]? File)> ReadParts(HttpRequest request)
         {
-            var file = form.Files.GetFile("file");
-            if (file == null || file.Length == 0)
+            var fields = new Dictionary<string, string>();
+            byte[]? file = null;
+            if (!MediaTypeHeaderValue.TryParse(request.ContentType, out var type) || HeaderUtilities.RemoveQuotes(type.Boundary).Value is not { Length: > 0 } boundary)
             {
-                return null;
+                return (fields, file);
             }
-            using var buffer = new MemoryStream();
-            await file.CopyToAsync(buffer);
-            return buffer.ToArray();
+            var reader = new MultipartReader(boundary, request.Body);
+            while (await reader.ReadNextSectionAsync() is { } section)
+            {
+                if (!ContentDispositionHeaderValue.TryParse(section.ContentDisposition, out var disposition))
+                {
+                    continue;
+                }
+                var name = HeaderUtilities.RemoveQuotes(disposition.Name).Value ?? "";
+                using var buffer = new MemoryStream();
+                await section.Body.CopyToAsync(buffer);
+                if (name == "file")
+                {
+                    file = buffer.Length > 0 ? buffer.ToArray() : null;
+                }
+                else
+                {
+                    fields[name] = System.Text.Encoding.UTF8.GetString(buffer.ToArray());
+                }
+            }
+            return (fields, file);
         }
+
+        static string? Field(Dictionary<string, string> fields, string name) =>
+            fields.TryGetValue(name, out var value) && !string.IsNullOrWhiteSpace(value) ? value.Trim() : null;
 
         public static void Map(RouteGroupBuilder authorized)
         {
@@ -78,12 +106,7 @@ namespace SelritroApi.Routes
             authorized.MapPost("/gallery/add", async (HttpContext http, Store store, int? comicid) =>
             {
                 var user = http.Me();
-                if (!http.Request.HasFormContentType)
-                {
-                    return Api.Error(StatusCodes.Status400BadRequest, "no_photo", "Send the picture as multipart form data.");
-                }
-                var form = await http.Request.ReadFormAsync();
-                var bytes = await FileBytes(form);
+                var (fields, bytes) = await ReadParts(http.Request);
                 lock (store.Sync)
                 {
                     if (!user.IsUnlimited)
@@ -103,12 +126,12 @@ namespace SelritroApi.Routes
                         Id = store.Data.Gallery.Select(g => g.Id).DefaultIfEmpty(0).Max() + 1,
                         UserId = user.Id,
                         ComicId = comicid ?? 0,
-                        Description = string.IsNullOrWhiteSpace(form["description"]) ? null : form["description"].ToString().Trim(),
+                        Description = Field(fields, "description"),
                         Date = Store.Day(store.Today),
                         Bytes = bytes
                     };
                     photo.Photo = $"/gallery/{photo.Id}.jpg";
-                    SetAuthor(store, photo, form["author"]);
+                    SetAuthor(store, photo, Field(fields, "author"));
                     store.Data.Gallery.Add(photo);
                     return Results.Json(Shapes.Dedication(store, photo));
                 }
@@ -118,8 +141,7 @@ namespace SelritroApi.Routes
             authorized.MapPost("/gallery/update", async (HttpContext http, Store store, int id) =>
             {
                 var user = http.Me();
-                var form = http.Request.HasFormContentType ? await http.Request.ReadFormAsync() : FormCollection.Empty;
-                var bytes = await FileBytes(form);
+                var (fields, bytes) = await ReadParts(http.Request);
                 lock (store.Sync)
                 {
                     var photo = store.Data.Gallery.FirstOrDefault(g => g.Id == id);
@@ -131,8 +153,8 @@ namespace SelritroApi.Routes
                     {
                         return Api.Error(StatusCodes.Status403Forbidden, "not_owner", "Only its owner may change a dedication.");
                     }
-                    photo.Description = string.IsNullOrWhiteSpace(form["description"]) ? null : form["description"].ToString().Trim();
-                    SetAuthor(store, photo, form["author"]);
+                    photo.Description = Field(fields, "description");
+                    SetAuthor(store, photo, Field(fields, "author"));
                     if (bytes != null)
                     {
                         photo.Bytes = bytes;

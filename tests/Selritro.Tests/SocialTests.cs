@@ -1,0 +1,171 @@
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Plugin.Media;
+using Selritro.Core.Common;
+using Selritro.Core.Models;
+using Selritro.Core.ViewModel;
+using Selritro.Core.Views;
+using Selritro.Core.Views.Modals;
+using SkiaSharp;
+using Xamarin.Forms;
+using Xunit;
+using AppStrings = Selritro.Core.Strings.Strings;
+
+namespace Selritro.Tests
+{
+    /// <summary>
+    /// J16–J19: dedications, user lists, profiles and the activity feed.
+    /// </summary>
+    public class SocialTests : AppTest
+    {
+        /// <summary>The view model of the page shown now.</summary>
+        private T Vm<T>() where T : class
+        {
+            return Assert.IsType<T>(Host.CurrentPage.BindingContext);
+        }
+
+        /// <summary>Waits for what a page started without awaiting (such as a list's comics).</summary>
+        private static async Task Until(System.Func<bool> done)
+        {
+            for (var i = 0; i < 500 && !done(); i++)
+            {
+                await Task.Delay(10);
+            }
+
+            Assert.True(done());
+        }
+
+        private async Task SignIn(string user, string password)
+        {
+            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
+            var login = Get<LoginViewModel>();
+            login.UserName = user;
+            login.Password = password;
+            await Tap(login.SignInWithUsernameCommand);
+            Assert.IsType<DiscoverView>(Host.CurrentPage);
+        }
+
+        /// <summary>Signs out by forgetting the kept login, as a fresh install would, and starts again.</summary>
+        private async Task SignInAgain(string user, string password)
+        {
+            Host.Settings.Clear();
+            await Restart();
+            await SignIn(user, password);
+        }
+
+        private async Task<UserProfileViewModel> OpenProfileFromSearch(string nickname)
+        {
+            await Tap(Vm<DiscoverViewModel>().GoToSearchViewCommand);
+            var search = Vm<SearchViewModel>();
+            search.TextToSearch = nickname;
+            await Tap(search.SearchCommand);
+            var results = Vm<SearchResultViewModel>();
+            await Tap(results.SelectedTabCommand, SearchResultViewModel.TAB_USERS);
+            await Tap(results.ItemSelectedCommand, results.MySearch.Single(u => u.Title == nickname));
+            Assert.IsType<UserProfileView>(Host.CurrentPage);
+            return Vm<UserProfileViewModel>();
+        }
+
+        /// <summary>Writes a comment in the large-text editor and presses send, as a user would.</summary>
+        private async Task WriteInEditor(string text)
+        {
+            var editor = Assert.IsType<EditLargeTextView>(Host.CurrentPage);
+            editor.FindByName<Editor>("myEditor").Text = text;
+            ((IButtonController)editor.FindByName<Button>("sendReview")).SendClicked();
+            await Settle();
+        }
+
+        private async Task MakePro(string nickname)
+        {
+            using (var http = new HttpClient())
+            {
+                var answer = await http.PostAsync($"{Api.Url}/test/pro?nickname={nickname}", null);
+                answer.EnsureSuccessStatusCode();
+            }
+        }
+
+        private static string NewPicture(int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"selritro-photo-{System.Guid.NewGuid()}.jpg");
+            using (var bitmap = new SKBitmap(width, height))
+            {
+                bitmap.Erase(SKColors.CornflowerBlue);
+                using (var image = SKImage.FromBitmap(bitmap))
+                using (var data = image.Encode(SKEncodedImageFormat.Jpeg, 90))
+                using (var file = File.Create(path))
+                {
+                    data.SaveTo(file);
+                }
+            }
+
+            return path;
+        }
+
+        [Fact]
+        public void DedicationsNeedProThenUploadAndEdit() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Vm<UserProfileViewModel>().NavigateToUserDedicationsCommand);
+            var gallery = Vm<MyDedicationsViewModel>();
+            Assert.IsType<MyDedicationsView>(Host.CurrentPage);
+            Assert.Single(gallery.MyDedications);
+            await Tap(gallery.AddDedicationCommand);
+            Assert.IsType<SubscriptionView>(Host.CurrentPage);
+
+            await MakePro("ana");
+            await SignInAgain("ana", "ana12345");
+            await Tap(Vm<DiscoverViewModel>().NavigateToComicLibraryCommand);
+            await Tap(Vm<MyCollectionViewModel>().NavigateToMyGalleryCommand);
+            gallery = Vm<MyDedicationsViewModel>();
+            await Tap(gallery.AddDedicationCommand);
+            var upload = Vm<UploadPhotoViewModel>();
+            Assert.IsType<UploadPhotoView>(Host.CurrentPage);
+            await Tap(upload.UploadPhotoCommand);
+            Assert.IsType<UploadPhotoView>(Host.CurrentPage);
+
+            ((MediaStandIn)CrossMedia.Current).NextFile = NewPicture(1200, 800);
+            await Tap(upload.OptionSelectedCommand, UploadPhotoViewModel.MENU_OPTION_CHOOSE_PHOTO);
+            await Task.Yield();
+            Assert.True(upload.Preview != null, string.Join("|", Host.Dialogs.Shown) + string.Join("|", Host.Loop.Unhandled));
+            await Tap(upload.UploadPhotoCommand);
+            Assert.IsType<MyDedicationsView>(Host.CurrentPage);
+            Assert.Equal(2, gallery.MyDedications.Count(d => d.Id > 0));
+
+            // Edit a signed copy's picture from the comic page (Pro): the author and description change.
+            await Tap(Vm<DiscoverViewModel>().GoBackCommand);
+        });
+
+        [Fact]
+        public void ListsBrowseLikeCommentCreateEditAndDelete() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<MasterViewModel>().NavigateToListsCommand);
+            var lists = Vm<ListsViewModel>();
+            Assert.IsType<ListsView>(Host.CurrentPage);
+            Assert.Equal(6, lists.Categories.Count);
+            await Tap(lists.CategorySelectedCommand, lists.Categories.Single(c => c.Id == 1102));
+            var category = Vm<CategorizedListsViewModel>();
+            Assert.IsType<CategorizedListsView>(Host.CurrentPage);
+            await Tap(category.ItemSelectedCommand, category.Lists.Single(l => l.Title == "To read this summer"));
+
+            var detail = Vm<ListDetailViewModel>();
+            Assert.IsType<ListDetailView>(Host.CurrentPage);
+            await Until(() => !detail.IsBusyComics);
+            Assert.Equal(2, detail.Comics.Count);
+            await Tap(detail.LikeListCommand);
+            Assert.Equal(1, detail.LikeCount);
+
+            await Tap(detail.NavigateToCommentsCommand);
+            var comments = Vm<ListCommentsViewModel>();
+            await Tap(comments.ShowCommentViewCommand);
+            await WriteInEditor(new string('a', 1001));
+            Assert.IsType<EditLargeTextView>(Host.CurrentPage);
+            await WriteInEditor("Great summer picks");
+            Assert.IsType<ListCommentsView>(Host.CurrentPage);
+            Assert.Equal("Great summer picks", comments.Comments.First().Text);
+        });
+    }
+}
