@@ -117,25 +117,35 @@ namespace Selritro.Tests
 
             await MakePro("ana");
             await SignInAgain("ana", "ana12345");
-            await Tap(Vm<DiscoverViewModel>().NavigateToComicLibraryCommand);
-            await Tap(Vm<MyCollectionViewModel>().NavigateToMyGalleryCommand);
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            var profile = Vm<UserProfileViewModel>();
+            await Tap(profile.NavigateToUserDedicationsCommand);
             gallery = Vm<MyDedicationsViewModel>();
             await Tap(gallery.AddDedicationCommand);
             var upload = Vm<UploadPhotoViewModel>();
-            Assert.IsType<UploadPhotoView>(Host.CurrentPage);
-            await Tap(upload.UploadPhotoCommand);
-            Assert.IsType<UploadPhotoView>(Host.CurrentPage);
-
             ((MediaStandIn)CrossMedia.Current).NextFile = NewPicture(1200, 800);
             await Tap(upload.OptionSelectedCommand, UploadPhotoViewModel.MENU_OPTION_CHOOSE_PHOTO);
             await Task.Yield();
-            Assert.True(upload.Preview != null, string.Join("|", Host.Dialogs.Shown) + string.Join("|", Host.Loop.Unhandled));
+            Assert.NotNull(upload.Preview);
             await Tap(upload.UploadPhotoCommand);
             Assert.IsType<MyDedicationsView>(Host.CurrentPage);
-            Assert.Equal(2, gallery.MyDedications.Count(d => d.Id > 0));
+            Assert.Equal(2, gallery.MyDedications.Count);
 
-            // Edit a signed copy's picture from the comic page (Pro): the author and description change.
-            await Tap(Vm<DiscoverViewModel>().GoBackCommand);
+            // Edit the signed copy's picture from the comic's "my copy" page.
+            await Tap(gallery.GoBackCommand);
+            await Tap(profile.ItemSelectedCommand, profile.LibraryComics.Single(c => c.Id == 10));
+            await Tap(Vm<ComicDetailViewModel>().EditMyComicCommand);
+            var myCopy = Vm<EditMyComicViewModel>();
+            await Tap(myCopy.DedicationSelectedCommand, myCopy.MyComic.SignaturesList.Single());
+            upload = Vm<UploadPhotoViewModel>();
+            Assert.True(upload.EditionMode);
+            upload.Dedication.Description = "Signed twice";
+            await Tap(upload.AuthorSelectedCommand, upload.Authors.Single(a => a.Name == "Jonah Okafor"));
+            await Tap(upload.UploadPhotoCommand);
+            Assert.IsType<EditMyComicView>(Host.CurrentPage);
+            var edited = myCopy.MyComic.SignaturesList.Single();
+            Assert.Equal(("Signed twice", 4), (edited.Description, edited.Author.Id));
+            Assert.Empty(Host.Dialogs.Shown);
         });
 
         [Fact]

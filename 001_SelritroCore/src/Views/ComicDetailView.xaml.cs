@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Collections.Generic;
 
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 using Selritro.Core.Views.Base;
 using Selritro.Core.Views.Controls;
@@ -18,6 +19,7 @@ using AppStrings = Selritro.Core.Strings.Strings;
 
 namespace Selritro.Core.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ComicDetailView : ContentPageBase<ComicDetailViewModel>
     {
         // Constants
