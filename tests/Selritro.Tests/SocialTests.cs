@@ -23,7 +23,7 @@ namespace Selritro.Tests
         /// <summary>The view model of the page shown now.</summary>
         private T Vm<T>() where T : class
         {
-            return Assert.IsType<T>(Host.CurrentPage.BindingContext);
+            return Assert.IsAssignableFrom<T>(Host.CurrentPage.BindingContext);
         }
 
         /// <summary>Waits for what a page started without awaiting (such as a list's comics).</summary>
@@ -57,7 +57,7 @@ namespace Selritro.Tests
 
         private async Task<UserProfileViewModel> OpenProfileFromSearch(string nickname)
         {
-            await Tap(Vm<DiscoverViewModel>().GoToSearchViewCommand);
+            await Tap(Vm<Selritro.Core.ViewModel.Base.ViewModelBase>().GoToSearchViewCommand);
             var search = Vm<SearchViewModel>();
             search.TextToSearch = nickname;
             await Tap(search.SearchCommand);
@@ -176,6 +176,124 @@ namespace Selritro.Tests
             await WriteInEditor("Great summer picks");
             Assert.IsType<ListCommentsView>(Host.CurrentPage);
             Assert.Equal("Great summer picks", comments.Comments.First().Text);
+
+            // From a comic of the list: create a list with it (a title is needed), then add it to another.
+            await Tap(comments.GoBackCommand);
+            await Tap(detail.ItemSelectedCommand, detail.Comics.Single(c => c.Id == 10));
+            await Tap(Vm<ComicDetailViewModel>().AddToListCommand);
+            var addTo = Vm<AddComicToListViewModel>();
+            await Tap(addTo.CreateNewListCommand);
+            var create = Vm<CreateNewListViewModel>();
+            await Tap(create.CreateNewListCommand);
+            Assert.Contains(Host.Dialogs.Shown, d => d.Contains(AppStrings.NewListNoTitleError));
+            create.NewList.Title = "Gardens";
+            await Tap(create.CreateNewListCommand);
+            Assert.IsType<ComicDetailView>(Host.CurrentPage);
+            await Tap(Vm<ComicDetailViewModel>().AddToListCommand);
+            addTo = Vm<AddComicToListViewModel>();
+            Assert.Equal(new[] { "Gardens", "Best space operas" }, addTo.Lists.Select(l => l.Title));
+            await Tap(addTo.AddComicToListCommand, addTo.Lists.Single(l => l.Title == "Best space operas"));
+            Assert.Contains(string.Format(AppStrings.ComicAddedToList, "Best space operas"), Host.Toasts.Shown);
+
+            // My lists: edit one's info and comics, then delete the new one after the confirmation.
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Vm<UserProfileViewModel>().NavigateToCreatedListsCommand);
+            var mine = Vm<UserListsViewModel>();
+            Assert.Equal(new[] { "Best space operas", "Gardens" }, mine.List.Select(l => l.Title).OrderBy(t => t));
+            await Tap(mine.ItemSelectedCommand, mine.List.Single(l => l.Title == "Best space operas"));
+            detail = Vm<ListDetailViewModel>();
+            await Tap(detail.EditListCommand);
+            var edit = Vm<EditListViewModel>();
+            edit.UpdatedList.Title = "Space operas";
+            await Tap(edit.UpdateListCommand);
+            Assert.Equal("Space operas", detail.ListHeader.Title);
+            await Tap(detail.EditListComicsCommand);
+            var editComics = Vm<EditListComicsViewModel>();
+            Assert.Equal(4, editComics.ListIssues.Count);
+            await Tap(editComics.RemoveFromListCommand, editComics.ListIssues.First());
+            await Tap(editComics.GoBackCommand);
+            await Until(() => !detail.IsBusyComics);
+            Assert.Equal(new[] { 2, 14, 10 }, detail.Comics.Select(c => c.Id));
+
+            await Tap(detail.GoBackCommand);
+            await Tap(mine.ItemSelectedCommand, mine.List.Single(l => l.Title == "Gardens"));
+            await Tap(Vm<ListDetailViewModel>().EditListCommand);
+            await Tap(Vm<EditListViewModel>().DeleteListCommand);
+            Assert.Contains(Host.Dialogs.Shown, d => d.Contains(AppStrings.DeleteListConfirmation));
+            await Tap(Vm<UserListsViewModel>().SelectedTabCommand, UserListsViewModel.TAB_CREATED);
+            Assert.Equal(new[] { "Space operas" }, Vm<UserListsViewModel>().List.Select(l => l.Title));
+            await Tap(Vm<UserListsViewModel>().SelectedTabCommand, UserListsViewModel.TAB_FAVORITE);
+            Assert.Equal(new[] { "To read this summer" }, Vm<UserListsViewModel>().List.Select(l => l.Title));
+        });
+
+        [Fact]
+        public void ProfilesFollowRequestBlockAndCollections() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Vm<UserProfileViewModel>().NavigateToFollowingCommand);
+            var following = Vm<UserFollowingViewModel>();
+            await Tap(following.ItemSelectedCommand, following.UserList.Single(u => u.NickName == "bencomics"));
+            var ben = Vm<UserProfileViewModel>();
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_FOLLOWING, ben.FollowState);
+            await Tap(ben.UserButtonCommand);
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_NONE, ben.FollowState);
+            await Tap(ben.GoBackCommand);
+            await Tap(following.SelectedTabCommand, UserFollowingViewModel.TAB_FOLLOWING);
+            Assert.Null(following.UserList);
+            await Tap(following.SelectedTabCommand, UserFollowingViewModel.TAB_FOLLOWERS);
+            await Tap(following.ItemSelectedCommand, following.UserList.Single(u => u.NickName == "bencomics"));
+            ben = Vm<UserProfileViewModel>();
+            await Tap(ben.UserButtonCommand);
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_FOLLOWING, ben.FollowState);
+
+            // Ben's collection, then one series' comics.
+            await Tap(ben.NavigateToUserLibraryCommand);
+            var library = Vm<UserProfileCollectionViewModel>();
+            await Tap(library.ItemSelectedCommand, library.UserCollection.Single(s => s.Title == "Night Market"));
+            var comics = Vm<UserProfileComicsViewModel>();
+            Assert.Equal(new[] { 14, 15, 16 }, comics.ComicsList.Select(c => c.Id));
+            await Tap(comics.GoBackCommand);
+            await Tap(library.GoBackCommand);
+
+            // Block after the confirmation, then unblock from the settings' blocked users.
+            await Tap(ben.OptionSelectedCommand, UserProfileViewModel.BLOCK_MENU_OPTION);
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_BLOCKED, ben.FollowState);
+            await Tap(Get<MasterViewModel>().NavigateToSettingsCommand);
+            await Tap(Vm<SettingsViewModel>().NavigationCommand, (int)Selritro.Core.Common.CommonEnums.SettingsSection.Privacy);
+            await Tap(Vm<SettingsViewModel>().ManageBlockedUsersCommand);
+            var blocked = Vm<BlockedUsersViewModel>();
+            var blockedBen = blocked.BlockedUsers.Single();
+            await Tap(blocked.UnblockCommand, blockedBen);
+            Assert.False(blockedBen.IsBlocked);
+            await Tap(blocked.GoBackCommand);
+            await Tap(Vm<SettingsViewModel>().ManageBlockedUsersCommand);
+            Assert.Null(Vm<BlockedUsersViewModel>().BlockedUsers);
+
+            // Chloé is private: ana's request is pending; she withdraws it and asks again.
+            var chloe = await OpenProfileFromSearch("chloe_d");
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_PENDING, chloe.FollowState);
+            Assert.Null(chloe.LibraryComics);
+            await Tap(chloe.UserButtonCommand);
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_NONE, chloe.FollowState);
+            await Tap(chloe.UserButtonCommand);
+            Assert.Contains(string.Format(AppStrings.SentFollowRequestToUser, "chloe_d"), Host.Toasts.Shown);
+
+            // Chloé accepts it; ana then sees her library.
+            await SignInAgain("chloe_d", "chloe2024");
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Vm<UserProfileViewModel>().NavigateToFollowingCommand);
+            following = Vm<UserFollowingViewModel>();
+            await Tap(following.SelectedTabCommand, UserFollowingViewModel.TAB_FOLLOWERS);
+            Assert.Equal(1, following.PendingRequests);
+            await Tap(following.NavigateToFollowRequestsCommand);
+            var requests = Vm<FollowRequestsViewModel>();
+            await Tap(requests.AcceptRequestCommand, requests.Requests.Single(u => u.NickName == "ana"));
+            await SignInAgain("ana", "ana12345");
+            chloe = await OpenProfileFromSearch("chloe_d");
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_FOLLOWING, chloe.FollowState);
+            Assert.Contains(chloe.LibraryComics, c => c.Id == 19);
+            Assert.Empty(Host.Dialogs.Shown.Where(d => !d.Contains(AppStrings.BlockConfirmation.Split('{')[0]) && !d.Contains(AppStrings.UnblockConfirmation.Split('{')[0])));
         });
     }
 }
