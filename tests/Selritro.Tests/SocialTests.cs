@@ -295,5 +295,101 @@ namespace Selritro.Tests
             Assert.Contains(chloe.LibraryComics, c => c.Id == 19);
             Assert.Empty(Host.Dialogs.Shown.Where(d => !d.Contains(AppStrings.BlockConfirmation.Split('{')[0]) && !d.Contains(AppStrings.UnblockConfirmation.Split('{')[0])));
         });
+
+        [Fact]
+        public void ActivityFeedDetailAndComment() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<DiscoverViewModel>().NavigateToActivityCommand);
+            var feed = Vm<ActivityViewModel>();
+            Assert.IsType<ActivityView>(Host.CurrentPage);
+            Assert.Equal(new[] { "ana", "bencomics" }, feed.Activities.Select(a => a.User.NickName).Distinct().OrderBy(n => n));
+            var benRead = feed.Activities.First(a => a.User.NickName == "bencomics" && a.TypeID == 6);
+            Assert.NotEmpty(benRead.Title());
+
+            await Tap(feed.SelectedItemCommand, benRead);
+            var detail = Vm<ActivityDetailViewModel>();
+            Assert.IsType<ActivityDetailView>(Host.CurrentPage);
+            Assert.Equal(14, detail.Issues.Single().Id);
+            await Tap(detail.ShowCommentViewCommand);
+            await WriteInEditor("Night Market is great");
+            Assert.Equal("Night Market is great", detail.Comments.First().Text);
+            await Tap(detail.GoBackCommand);
+            await Tap(feed.SelectedItemCommand, benRead);
+            Assert.Equal("Night Market is great", Vm<ActivityDetailViewModel>().Comments.Single().Text);
+
+            await Tap(Vm<ActivityDetailViewModel>().GoBackCommand);
+            await Tap(feed.SelectedItemCommand, feed.Activities.Single(a => a.User.NickName == "bencomics" && a.TypeID == 4));
+            Assert.Equal("To read this summer", Vm<ListDetailViewModel>().Details.Title);
+            Assert.Empty(Host.Dialogs.Shown);
+        });
+
+        [Fact]
+        public void ListRulesRefuseDuplicatesAndBlankTitlesAndHidePrivateLists() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<MasterViewModel>().NavigateToListsCommand);
+            var lists = Vm<ListsViewModel>();
+            Assert.Equal(new[] { "Best space operas", "To read this summer" }, lists.Lists.Select(l => l.Title).OrderBy(t => t));
+            await Tap(lists.ItemSelectedCommand, lists.Lists.Single(l => l.Title == "Best space operas"));
+            var detail = Vm<ListDetailViewModel>();
+            await Until(() => !detail.IsBusyComics);
+            await Tap(detail.ItemSelectedCommand, detail.Comics.First());
+            await Tap(Vm<ComicDetailViewModel>().AddToListCommand);
+            var addTo = Vm<AddComicToListViewModel>();
+            await Tap(addTo.AddComicToListCommand, addTo.Lists.Single(l => l.Title == "Best space operas"));
+            Assert.Contains(AppStrings.ComicAlreadyInList, Host.Toasts.Shown);
+
+            await Tap(addTo.CreateNewListCommand);
+            var create = Vm<CreateNewListViewModel>();
+            create.NewList.Title = "   ";
+            await Tap(create.CreateNewListCommand);
+            Assert.Contains(Host.Dialogs.Shown, d => d.Contains(AppStrings.NewListTitleError));
+            Assert.IsType<CreateNewListView>(Host.CurrentPage);
+        });
+
+        [Fact]
+        public void BlockingEndsFollowingAndRejectedRequestsAreDropped() => Run(async () =>
+        {
+            await SignIn("bencomics", "benpass1");
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Vm<UserProfileViewModel>().NavigateToFollowingCommand);
+            var following = Vm<UserFollowingViewModel>();
+            await Tap(following.ItemSelectedCommand, following.UserList.Single(u => u.NickName == "ana"));
+            await Tap(Vm<UserProfileViewModel>().OptionSelectedCommand, UserProfileViewModel.BLOCK_MENU_OPTION);
+
+            // Ana no longer follows ben nor is followed by him, and cannot find him.
+            await SignInAgain("ana", "ana12345");
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Vm<UserProfileViewModel>().NavigateToFollowingCommand);
+            following = Vm<UserFollowingViewModel>();
+            Assert.Null(following.UserList);
+            await Tap(following.SelectedTabCommand, UserFollowingViewModel.TAB_FOLLOWERS);
+            Assert.Null(following.UserList);
+            await Tap(following.GoToSearchViewCommand);
+            var search = Vm<SearchViewModel>();
+            search.TextToSearch = "bencomics";
+            await Tap(search.SearchCommand);
+            var results = Vm<SearchResultViewModel>();
+            await Tap(results.SelectedTabCommand, SearchResultViewModel.TAB_USERS);
+            Assert.DoesNotContain(results.MySearch ?? Enumerable.Empty<CollectionItem>(), u => u.Title == "bencomics");
+
+            // Chloé rejects ana's pending request: it is gone, and ana may ask again.
+            await SignInAgain("chloe_d", "chloe2024");
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Vm<UserProfileViewModel>().NavigateToFollowingCommand);
+            following = Vm<UserFollowingViewModel>();
+            await Tap(following.SelectedTabCommand, UserFollowingViewModel.TAB_FOLLOWERS);
+            await Tap(following.NavigateToFollowRequestsCommand);
+            var requests = Vm<FollowRequestsViewModel>();
+            await Tap(requests.RejectRequestCommand, requests.Requests.Single());
+            await Tap(requests.GoBackCommand);
+            await Tap(following.SelectedTabCommand, UserFollowingViewModel.TAB_FOLLOWERS);
+            Assert.Equal(0, following.PendingRequests);
+            Assert.Null(following.UserList);
+            await SignInAgain("ana", "ana12345");
+            var chloe = await OpenProfileFromSearch("chloe_d");
+            Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_NONE, chloe.FollowState);
+        });
     }
 }
