@@ -60,6 +60,9 @@ namespace Selritro.Tests
             await Tap(Vm<Selritro.Core.ViewModel.Base.ViewModelBase>().GoToSearchViewCommand);
             var search = Vm<SearchViewModel>();
             search.TextToSearch = nickname;
+
+            // As a user would, search once the suggestions for the typed text have come.
+            await Until(() => search.MySuggestions != null && !search.IsSilentlyBusy);
             await Tap(search.SearchCommand);
             var results = Vm<SearchResultViewModel>();
             await Tap(results.SelectedTabCommand, SearchResultViewModel.TAB_USERS);
@@ -212,6 +215,7 @@ namespace Selritro.Tests
             Assert.Equal(4, editComics.ListIssues.Count);
             await Tap(editComics.RemoveFromListCommand, editComics.ListIssues.First());
             await Tap(editComics.GoBackCommand);
+            await Task.Yield();
             await Until(() => !detail.IsBusyComics);
             Assert.Equal(new[] { 2, 14, 10 }, detail.Comics.Select(c => c.Id));
 
@@ -369,6 +373,7 @@ namespace Selritro.Tests
             await Tap(following.GoToSearchViewCommand);
             var search = Vm<SearchViewModel>();
             search.TextToSearch = "bencomics";
+            await Until(() => search.MySuggestions != null && !search.IsSilentlyBusy);
             await Tap(search.SearchCommand);
             var results = Vm<SearchResultViewModel>();
             await Tap(results.SelectedTabCommand, SearchResultViewModel.TAB_USERS);
