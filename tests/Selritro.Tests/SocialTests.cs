@@ -26,6 +26,17 @@ namespace Selritro.Tests
             return Assert.IsAssignableFrom<T>(Host.CurrentPage.BindingContext);
         }
 
+        /// <summary>
+        /// A tap, then what it handed to the main thread (Device.BeginInvokeOnMainThread) and any
+        /// work that started.
+        /// </summary>
+        private new async Task Tap(System.Windows.Input.ICommand command, object parameter = null)
+        {
+            await base.Tap(command, parameter);
+            await Task.Yield();
+            await Settle();
+        }
+
         /// <summary>Waits for what a page started without awaiting (such as a list's comics).</summary>
         private static async Task Until(System.Func<bool> done)
         {
@@ -78,6 +89,8 @@ namespace Selritro.Tests
             editor.FindByName<Editor>("myEditor").Text = text;
             ((IButtonController)editor.FindByName<Button>("sendReview")).SendClicked();
             await Settle();
+            await Task.Yield();
+            await Settle();
         }
 
         private async Task MakePro(string nickname)
@@ -126,9 +139,10 @@ namespace Selritro.Tests
             gallery = Vm<MyDedicationsViewModel>();
             await Tap(gallery.AddDedicationCommand);
             var upload = Vm<UploadPhotoViewModel>();
+            await Tap(upload.UploadPhotoCommand);
+            Assert.IsType<UploadPhotoView>(Host.CurrentPage);
             ((MediaStandIn)CrossMedia.Current).NextFile = NewPicture(1200, 800);
             await Tap(upload.OptionSelectedCommand, UploadPhotoViewModel.MENU_OPTION_CHOOSE_PHOTO);
-            await Task.Yield();
             Assert.NotNull(upload.Preview);
             await Tap(upload.UploadPhotoCommand);
             Assert.IsType<MyDedicationsView>(Host.CurrentPage);
@@ -215,7 +229,6 @@ namespace Selritro.Tests
             Assert.Equal(4, editComics.ListIssues.Count);
             await Tap(editComics.RemoveFromListCommand, editComics.ListIssues.First());
             await Tap(editComics.GoBackCommand);
-            await Task.Yield();
             await Until(() => !detail.IsBusyComics);
             Assert.Equal(new[] { 2, 14, 10 }, detail.Comics.Select(c => c.Id));
 
