@@ -310,6 +310,8 @@ namespace Selritro.Tests
             chloe = await OpenProfileFromSearch("chloe_d");
             Assert.Equal(UserProfileViewModel.STATE_FOLLOWING_FOLLOWING, chloe.FollowState);
             Assert.Contains(chloe.LibraryComics, c => c.Id == 19);
+            await Tap(chloe.NavigateToUserDedicationsCommand);
+            Assert.Equal("/gallery/2.jpg", Vm<MyDedicationsViewModel>().MyDedications.Single().Image);
             Assert.Empty(Host.Dialogs.Shown.Where(d => !d.Contains(AppStrings.BlockConfirmation.Split('{')[0]) && !d.Contains(AppStrings.UnblockConfirmation.Split('{')[0])));
         });
 
