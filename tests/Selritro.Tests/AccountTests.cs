@@ -26,15 +26,6 @@ namespace Selritro.Tests
             InAppBillingStandIn.Reset();
         }
 
-        private async Task SignIn(string user, string password)
-        {
-            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
-            var login = Get<LoginViewModel>();
-            login.UserName = user;
-            login.Password = password;
-            await Tap(login.SignInWithUsernameCommand);
-        }
-
         private T Current<T>() where T : class
         {
             return Assert.IsAssignableFrom<T>(Host.CurrentPage.BindingContext);

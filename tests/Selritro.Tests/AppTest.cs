@@ -4,10 +4,12 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using Selritro.Core.ViewModel;
 using Selritro.Host;
 using Xamarin.Forms;
 using Xunit;
@@ -96,6 +98,30 @@ namespace Selritro.Tests
         {
             Host.StartApp();
             await Settle();
+        }
+
+        /// <summary>
+        /// Startup → Login, then signs in as a user would.
+        /// </summary>
+        protected async Task SignIn(string user = "ana", string password = "ana12345")
+        {
+            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
+            var login = Get<LoginViewModel>();
+            login.UserName = user;
+            login.Password = password;
+            await Tap(login.SignInWithUsernameCommand);
+        }
+
+        /// <summary>
+        /// The test's own subscription for a user (the API stand-in's test route); the app sees it
+        /// from the next sign-in.
+        /// </summary>
+        protected async Task MakePro(string nickname)
+        {
+            using (var client = new HttpClient())
+            {
+                (await client.PostAsync($"{Api.Url}/testing/pro?nickname={nickname}", null)).EnsureSuccessStatusCode();
+            }
         }
 
         protected T Get<T>() where T : class

@@ -21,16 +21,6 @@ namespace Selritro.Tests
             return Assert.IsType<T>(Host.CurrentPage.BindingContext);
         }
 
-        private async Task SignIn()
-        {
-            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
-            var login = Get<LoginViewModel>();
-            login.UserName = "ana";
-            login.Password = "ana12345";
-            await Tap(login.SignInWithUsernameCommand);
-            Assert.IsType<DiscoverView>(Host.CurrentPage);
-        }
-
         /// <summary>
         /// Taps a comic shown on Discover.
         /// </summary>

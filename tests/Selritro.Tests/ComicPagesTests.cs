@@ -25,16 +25,6 @@ namespace Selritro.Tests
 
         private T Page<T>() where T : ViewModelBase => Assert.IsType<T>(Host.CurrentPage.BindingContext);
 
-        private async Task SignIn()
-        {
-            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
-            var login = Get<LoginViewModel>();
-            login.UserName = "ana";
-            login.Password = "ana12345";
-            await Tap(login.SignInWithUsernameCommand);
-            Assert.IsType<DiscoverView>(Host.CurrentPage);
-        }
-
         /// <summary>Signs in and taps a comic of a Discover group.</summary>
         private async Task<ComicDetailViewModel> OpenComic(int groupId, int comicId)
         {

@@ -19,17 +19,6 @@ namespace Selritro.Tests
     /// </summary>
     public class DiscoverTests : AppTest
     {
-        private async Task<DiscoverViewModel> SignIn(string user, string password)
-        {
-            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
-            var login = Get<LoginViewModel>();
-            login.UserName = user;
-            login.Password = password;
-            await Tap(login.SignInWithUsernameCommand);
-            Assert.IsType<DiscoverView>(Host.CurrentPage);
-            return Get<DiscoverViewModel>();
-        }
-
         private async Task Back()
         {
             await Get<INavigationService>().PopAsync();
@@ -72,7 +61,8 @@ namespace Selritro.Tests
         [Fact]
         public void DiscoverShowsBannerReadingListAndSeeMoreWhereTheOwnedToggleKeeps() => Run(async () =>
         {
-            var discover = await SignIn("ana", "ana12345");
+            await SignIn("ana", "ana12345");
+            var discover = Get<DiscoverViewModel>();
             Assert.False(discover.IsVerifyMailVisible);
             Assert.Equal("Starfall Rangers #5 is out", discover.Banner.Title);
 
@@ -107,7 +97,8 @@ namespace Selritro.Tests
         [Fact]
         public void VerificationMailHidesItsCardForGood() => Run(async () =>
         {
-            var discover = await SignIn("bencomics", "benpass1");
+            await SignIn("bencomics", "benpass1");
+            var discover = Get<DiscoverViewModel>();
             Assert.True(discover.IsVerifyMailVisible);
             Assert.Equal("ben@example.com", discover.Groups.First().Name);
 
@@ -130,7 +121,8 @@ namespace Selritro.Tests
         [Fact]
         public void NewReleasesShowCategoriesAndFilterByPublisher() => Run(async () =>
         {
-            var discover = await SignIn("ana", "ana12345");
+            await SignIn("ana", "ana12345");
+            var discover = Get<DiscoverViewModel>();
             await Tap(discover.NavigateToNewsCommand);
             var news = Get<ComicNewsViewModel>();
             Assert.IsType<ComicNewsView>(Host.CurrentPage);
@@ -153,7 +145,8 @@ namespace Selritro.Tests
         [Fact]
         public void SearchSuggestsFindsFiltersAndOpensAResult() => Run(async () =>
         {
-            var discover = await SignIn("ana", "ana12345");
+            await SignIn("ana", "ana12345");
+            var discover = Get<DiscoverViewModel>();
             await Tap(discover.GoToSearchViewCommand);
             var search = Get<SearchViewModel>();
             Assert.IsType<SearchView>(Host.CurrentPage);
@@ -198,7 +191,8 @@ namespace Selritro.Tests
         [Fact]
         public void SearchSkipsBlankTextOffersDidYouMeanOtherLanguagesAndKeepsItsHistory() => Run(async () =>
         {
-            var discover = await SignIn("ana", "ana12345");
+            await SignIn("ana", "ana12345");
+            var discover = Get<DiscoverViewModel>();
             await Tap(discover.GoToSearchViewCommand);
             var search = Get<SearchViewModel>();
             var history = Get<ISearchHistoryService>();
@@ -241,7 +235,8 @@ namespace Selritro.Tests
         [Fact]
         public void ScanFromTheMenuOpensTheComicOrTheEmptyResult() => Run(async () =>
         {
-            var discover = await SignIn("ana", "ana12345");
+            await SignIn("ana", "ana12345");
+            var discover = Get<DiscoverViewModel>();
             var menu = Get<MasterViewModel>();
             var root = Assert.IsType<MasterDetailRootPage>(Host.App.MainPage);
             var analytics = (HostFirebaseAnalyticService)Get<IFirebaseAnalyticService>();

@@ -24,23 +24,6 @@ namespace Selritro.Tests
     /// </summary>
     public class MyLibraryTests : AppTest
     {
-        private async Task SignIn(string user, string password)
-        {
-            await Tap(Get<StartupViewModel>().NavigateToLoginCommand);
-            var login = Get<LoginViewModel>();
-            login.UserName = user;
-            login.Password = password;
-            await Tap(login.SignInWithUsernameCommand);
-            Assert.IsType<DiscoverView>(Host.CurrentPage);
-        }
-
-        /// <summary>The test's own subscription for a user, before signing in (the API stand-in's test route).</summary>
-        private async Task MakePro(string nickname)
-        {
-            using var client = new HttpClient();
-            (await client.PostAsync($"{Api.Url}/testing/pro?nickname={nickname}", null)).EnsureSuccessStatusCode();
-        }
-
         /// <summary>The view model of the page on top (pages of view models that are not singletons get their own).</summary>
         private T Shown<T>() where T : class
         {
