@@ -20,7 +20,14 @@ namespace Selritro.Core.Views.Controls
 
         private readonly Label type;
 
-        public SearchResultAuthorViewCell()
+        public SearchResultAuthorViewCell() : this("search_author.png", Strings.Strings.Author)
+        {
+        }
+
+        /// <summary>
+        /// Rows of other result types keep this layout with their own icon and caption.
+        /// </summary>
+        protected SearchResultAuthorViewCell(string iconFile, string caption)
         {
             int iconSize = 70;
             int iconMargin = 17;
@@ -28,7 +35,7 @@ namespace Selritro.Core.Views.Controls
 
             this.icon = new Image
             {
-                Source = ImageSource.FromFile("search_author.png"),
+                Source = ImageSource.FromFile(iconFile),
                 Aspect = Aspect.AspectFill
             };
             // Y of 0.5 is proportional, so the icon is vertically centred; X of 17 and the 70x70
@@ -48,7 +55,7 @@ namespace Selritro.Core.Views.Controls
 
             this.type = new Label
             {
-                Text = Strings.Strings.Author,
+                Text = caption,
                 FontSize = 14,
                 TextColor = (Color)Application.Current.Resources["HighlightGreen"]
             };
