@@ -1,12 +1,10 @@
 // Part of the phone's stand-in (stubs/Selritro.Host): the platform services that the Android head
-// registers on a phone. Those with real work do it (settings kept in a JSON file, MD5); the device,
+// registers on a phone. Those with real work do it (settings kept in a JSON file); the device,
 // sign-in, ad and push ones are plain stand-ins that record what they were asked.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using CommonEnums = Selritro.Core.Common.CommonEnums;
@@ -211,17 +209,6 @@ namespace Selritro.Host
     }
 
     /// <summary>
-    /// MD5 of the UTF-8 bytes as lowercase hex, as the Android head computes it.
-    /// </summary>
-    public sealed class HostCryptoService : ICryptoService
-    {
-        public string GetMD5StringBase64(string data)
-        {
-            return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(data))).ToLowerInvariant();
-        }
-    }
-
-    /// <summary>
     /// The date picker is a device: it returns the date a caller queued, or the date it was opened on.
     /// </summary>
     public sealed class HostDatePickerService : IDatePickerService
@@ -275,18 +262,6 @@ namespace Selritro.Host
     public sealed class HostFacebookService : IFacebookService
     {
         public Task<string> DoFacebookLoginAsync() => Task.FromResult<string>(null);
-    }
-
-    /// <summary>
-    /// Apple sign-in is a sign-in service and does not exist on Android.
-    /// </summary>
-    public sealed class HostAppleSignInService : IAppleSignInService
-    {
-        public bool IsAvailable => false;
-
-        public Task<AppleSignInCredentialState> GetCredentialStateAsync(string userId) => Task.FromResult(AppleSignInCredentialState.NotFound);
-
-        public Task<AppleAccount> SignInAsync() => Task.FromResult<AppleAccount>(null);
     }
 
     public sealed class HostFirebaseAnalyticService : IFirebaseAnalyticService

@@ -8,6 +8,7 @@ using Selritro.Core.Common;
 using Selritro.Core.Services;
 using Selritro.Core.Services.FirebaseAdsService;
 using Selritro.Core.Services.InAppBillingService;
+using Selritro.Droid.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -34,11 +35,11 @@ namespace Selritro.Host
             DependencyService.RegisterSingleton<ISettingsService>(Settings);
             DependencyService.RegisterSingleton<IToastService>(Toasts);
             DependencyService.RegisterSingleton<ISystemService>(new HostSystemService());
-            DependencyService.RegisterSingleton<ICryptoService>(new HostCryptoService());
+            DependencyService.RegisterSingleton<ICryptoService>(new CryptoService());
             DependencyService.RegisterSingleton<IDatePickerService>(DatePicker);
             DependencyService.RegisterSingleton<IBarCodeScanService>(Scanner);
             DependencyService.RegisterSingleton<IFacebookService>(new HostFacebookService());
-            DependencyService.RegisterSingleton<IAppleSignInService>(new HostAppleSignInService());
+            DependencyService.RegisterSingleton<IAppleSignInService>(new AppleSignInService());
             DependencyService.RegisterSingleton<IFirebaseAnalyticService>(new HostFirebaseAnalyticService());
             DependencyService.RegisterSingleton<IFirebaseAdService>(Ads);
             DependencyService.RegisterSingleton<IConsentService>(Consent);
