@@ -192,6 +192,26 @@ namespace Selritro.Tests
         });
 
         [Fact]
+        public void DiscoverReadingListWidgetFollowsAnEditionAddedFromPending() => Run(async () =>
+        {
+            await SignIn("chloe_d", "chloe2024");
+            var discover = Get<DiscoverViewModel>();
+            var widget = discover.Groups.Single(g => g.Id == (int)WebApiId.CurrentReadingList);
+            Assert.Equal(new[] { 20 }, widget.SummaryItems.Select(c => c.Id));
+            await Tap(discover.NavigateToReadingListCommand);
+            var list = Get<ReadingListViewModel>();
+            await Tap(list.NavigateToPendingCommand);
+            var pending = Get<ReadingListPendingViewModel>();
+            var starfall = pending.PendingComicsList.Single(c => c.IdComic == 1);
+            starfall.IsSelected = true;
+            await Tap(pending.SelectItemCommand, starfall);
+            await Tap(pending.AddToReadingListCommand);
+            await Tap(list.GoBackCommand);
+            Assert.IsType<DiscoverView>(Host.CurrentPage);
+            Assert.Equal(new[] { 20, 1 }, widget.SummaryItems.Select(c => c.Id));
+        });
+
+        [Fact]
         public void PendingComicsAreSetAsReadOnlyWhenSelectedAndConfirmed() => Run(async () =>
         {
             await SignIn("ana", "ana12345");

@@ -219,13 +219,15 @@ namespace Selritro.Core.ViewModel
         /// <summary>
         /// Runs each time the page comes back. The side menu gesture is turned on again here,
         /// since the pages pushed from Discover turn it off. A reading list change posted by
-        /// another page asks for a refresh of that group only.
+        /// another page (comics added from the pending page, or a change made on the reading
+        /// list page) asks for a refresh of that group only.
         /// </summary>
         public override bool NeedRefresh()
         {
             EnableMasterMenu(true);
 
-            return Groups != null && mailboxService.PickUp<bool>(MailboxMessage.REFRESH_DISCOVER_READING_LIST_TEMPORARY, false);
+            return Groups != null && (mailboxService.PickUp(MailboxMessage.ADDED_COMICS_TO_READING_LIST_TEMPORARY, 0) > 0
+                | mailboxService.PickUp(MailboxMessage.REFRESH_DISCOVER_READING_LIST_TEMPORARY, false));
         }
 
         /// <summary>

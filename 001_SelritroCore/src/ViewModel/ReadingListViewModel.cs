@@ -290,6 +290,7 @@ namespace Selritro.Core.ViewModel
             {
                 await comicService.MarkRead(new ComicReadHeader(comic, true), async (ComicReadResponse response) =>
                 {
+                    mailboxService.Add(MailboxMessage.REFRESH_DISCOVER_READING_LIST_TEMPORARY, true);
                     if (await Preload(true))
                     {
                         Device.BeginInvokeOnMainThread(() => Refresh());
@@ -373,7 +374,8 @@ namespace Selritro.Core.ViewModel
 
         /// <summary>
         /// Removes the collection of the row whose menu was opened. Once the server agrees, the
-        /// list is fetched again, so the row goes and the count of comics left out grows.
+        /// list is fetched again, so the row goes and the count of comics left out grows, and
+        /// Discover is told to refresh its reading list widget.
         /// </summary>
         private async Task RemoveSelectedComic()
         {
@@ -394,15 +396,19 @@ namespace Selritro.Core.ViewModel
 
             IsSilentlyBusy = false;
 
-            if (removed && await Preload(true))
+            if (removed)
             {
-                Refresh();
+                mailboxService.Add(MailboxMessage.REFRESH_DISCOVER_READING_LIST_TEMPORARY, true);
+                if (await Preload(true))
+                {
+                    Refresh();
+                }
             }
         }
 
         /// <summary>
         /// The list view has already moved the row in ReadingList.Comics; the new order of
-        /// collections is sent as it now stands.
+        /// collections is sent as it now stands, and Discover is told to refresh its widget.
         /// </summary>
         private async Task ReorderListCommandExecute()
         {
@@ -415,6 +421,7 @@ namespace Selritro.Core.ViewModel
             await ExecuteInternetBoundWithoutIsBusyAsync(async () =>
             {
                 await WebApiProvider.ReorderReadingListAsync(editionIds);
+                mailboxService.Add(MailboxMessage.REFRESH_DISCOVER_READING_LIST_TEMPORARY, true);
             });
         }
 
