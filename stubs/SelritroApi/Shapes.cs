@@ -169,8 +169,11 @@ namespace SelritroApi
             pegi = edition.Pegi
         };
 
-        /// <summary>Models/Review.cs for a comic review (relatedId is the comic) or an edition review.</summary>
-        public static object Review(Store store, User author, int relatedId, int rate, string review, string? date, string? issueNumber) => new
+        /// <summary>
+        /// Models/Review.cs for a comic review (relatedId is the comic) or an edition review. An edition review listed
+        /// among every edition's carries its edition's name where the app shows the edition line (issueNumber).
+        /// </summary>
+        public static object Review(Store store, User author, int relatedId, int rate, string review, string? date, string? issueNumber, string? edition = null) => new
         {
             id = $"{(issueNumber == null ? 's' : 'c')}{author.Id}-{relatedId}",
             userId = author.Id,
@@ -180,7 +183,7 @@ namespace SelritroApi
             rate,
             comment = review,
             createdAt = Unix(store, date) ?? 0,
-            issueNumber
+            issueNumber = issueNumber ?? edition
         };
 
         /// <summary>The users' reviews of a comic that the viewer may see, newest first.</summary>
@@ -190,12 +193,17 @@ namespace SelritroApi
                 .OrderByDescending(x => store.ParseDate(x.Entry!.ReviewedAt)).ThenBy(x => x.User.Id)
                 .Select(x => Review(store, x.User, comic.Id, x.Entry!.Rate ?? 0, x.Entry.Review!, x.Entry.ReviewedAt, IssueNumber(comic.IssueNumber)));
 
-        /// <summary>The users' reviews of an edition that the viewer may see, newest first.</summary>
-        public static IEnumerable<object> EditionReviews(Store store, Edition edition, User viewer) =>
+        /// <summary>The users' reviews of an edition that the viewer may see, newest first; named by edition when asked.</summary>
+        public static IEnumerable<object> EditionReviews(Store store, Edition edition, User viewer, bool named = false) =>
             store.Data.Users.Select(u => (User: u, Entry: u.Edition(edition.Id)))
                 .Where(x => !string.IsNullOrEmpty(x.Entry?.Review) && store.Visible(x.User, viewer))
                 .OrderByDescending(x => store.ParseDate(x.Entry!.ReviewedAt)).ThenBy(x => x.User.Id)
-                .Select(x => Review(store, x.User, edition.Id, x.Entry!.Rate, x.Entry.Review!, x.Entry.ReviewedAt, null));
+                .Select(x => Review(store, x.User, edition.Id, x.Entry!.Rate, x.Entry.Review!, x.Entry.ReviewedAt, null,
+                    named ? $"{edition.Title} · {store.LanguageById(edition.LanguageId)?.Name}" : null));
+
+        /// <summary>How many reviews the viewer may see on the other editions of an edition's work.</summary>
+        public static int OtherEditionsCommentCount(Store store, Edition edition, User viewer) =>
+            store.SerieEditions(edition.SerieId).Where(e => e.Id != edition.Id).Sum(e => EditionReviews(store, e, viewer).Count());
 
         /// <summary>Models/RateStatistics.cs: ratingCounts[0] counts one-star rates … [4] five-star ones.</summary>
         public static object RateStatistics(List<int> rates) => new

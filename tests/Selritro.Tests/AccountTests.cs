@@ -35,18 +35,6 @@ namespace Selritro.Tests
 
         private string RefreshedOn => Host.Settings.GetValueOrDefaultForGroup(CommonSettings.SETTING_LASTDATE_NOTIFICATION_REFRESHED, null);
 
-        private static IEnumerable<Element> Descendants(Element element)
-        {
-            foreach (var child in ((IElementController)element).LogicalChildren)
-            {
-                yield return child;
-                foreach (var below in Descendants(child))
-                {
-                    yield return below;
-                }
-            }
-        }
-
         [Fact]
         public void SettingsAreSavedAndSignOutForgetsTheLogin() => Run(async () =>
         {

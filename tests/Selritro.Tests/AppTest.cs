@@ -124,6 +124,21 @@ namespace Selritro.Tests
             }
         }
 
+        /// <summary>
+        /// Every element below one, as a page's renderers walk them.
+        /// </summary>
+        protected static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
+        {
+            foreach (var child in ((IElementController)element).LogicalChildren)
+            {
+                yield return child;
+                foreach (var below in Descendants(child))
+                {
+                    yield return below;
+                }
+            }
+        }
+
         protected T Get<T>() where T : class
         {
             return DependencyService.Get<T>();

@@ -187,6 +187,37 @@ namespace Selritro.Tests
             Assert.Equal(9, Page<ComicDetailViewModel>().Comic.Id);
         });
 
+        /// <summary>
+        /// Taps the element of the page's reviews zone that leads to the reviews of the work's other editions.
+        /// </summary>
+        private async Task TapOtherEditionsReviews()
+        {
+            var label = Descendants(Host.CurrentPage).OfType<Label>().Single(l => l.StyleId == "otherEditionsReviews");
+            Assert.True(label.IsVisible && label.Parent is VisualElement { IsVisible: true });
+            ((TapGestureRecognizer)label.GestureRecognizers.Single()).SendTapped(label);
+            await Settle();
+        }
+
+        [Fact]
+        public void ReviewsOfTheOtherEditionsFromASpanishSeriesAndItsComic() => Run(async () =>
+        {
+            await SignIn();
+            var english = await OpenComicFromDiscover(1);
+            await Tap(english.EditionSelectedCommand, english.Comic.MoreEditions.Single(e => e.Id == 2));
+            var spanish = Page<SerieDetailViewModel>();
+            await TapOtherEditionsReviews();
+            Assert.Equal("ana", Page<ComicReviewsViewModel>().ReviewsList.Single().UserName);
+            await Tap(Page<ComicReviewsViewModel>().GoBackCommand);
+
+            await Tap(spanish.ItemSelectedCommand, spanish.Serie.Comics.First());
+            Assert.Equal(7, Page<ComicDetailViewModel>().Comic.Id);
+            await TapOtherEditionsReviews();
+            var reviews = Page<ComicReviewsViewModel>();
+            Assert.Equal("Fun space opera that gets better every issue.", reviews.ReviewsList.Single().Comment);
+            var cell = (ViewCell)Host.CurrentPage.FindByName<ListView>("reviewList").TemplatedItems[0];
+            Assert.Contains(Descendants(cell.View).OfType<Label>(), l => l.IsVisible && l.Text == "Starfall Rangers · English");
+        });
+
         [Fact]
         public void ReviewsFromTheMenuAComicAndASeries() => Run(async () =>
         {

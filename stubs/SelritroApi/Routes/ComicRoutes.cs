@@ -42,6 +42,7 @@ namespace SelritroApi.Routes
                 url = Shapes.WebPath("comic", comic.Id, $"{edition.Title} {comic.IssueNumber}"),
                 externalReviews = store.Data.ExternalReviews.Where(r => r.ComicId == comic.Id).Select(r => Shapes.ExternalReview(store, r)).ToList(),
                 moreEditions = store.SerieEditions(edition.SerieId).Where(e => e.Id != edition.Id).Select(e => Shapes.Edition(store, e)).ToList(),
+                otherEditionsCommentCount = Shapes.OtherEditionsCommentCount(store, edition, user),
                 minPrice = comic.Offers.Select(o => o.Price).DefaultIfEmpty(0).Min(),
                 gallery = store.Data.Gallery.Where(g => g.ComicId == comic.Id && store.UserById(g.UserId) is { } owner && store.Visible(owner, user))
                     .Select(g => Shapes.Dedication(store, g)).ToList(),

@@ -31,6 +31,7 @@ namespace SelritroApi.Routes
                 globalOwners = Api.Page(Owners(store, edition, user, false), 1, u => Shapes.UserData(store, u, user)),
                 comics = comics.Select(c => Shapes.ComicItem(store, c, user)).ToList(),
                 reviews = Shapes.EditionReviews(store, edition, user).Take(3).ToList(),
+                otherEditionsCommentCount = Shapes.OtherEditionsCommentCount(store, edition, user),
                 publishingFormat = edition.Format,
                 language = Shapes.Language(store, edition.LanguageId),
                 issuesCount = comics.Count,
@@ -106,7 +107,7 @@ namespace SelritroApi.Routes
                     var editions = store.SerieEditions(idserie).OrderBy(e => e.Id == idedition ? 0 : 1).ThenBy(e => e.Id).ToList();
                     return editions.Count == 0
                         ? Api.NotFound($"Work {idserie}")
-                        : Results.Json(Api.Page(editions.SelectMany(e => Shapes.EditionReviews(store, e, user)), page, r => r));
+                        : Results.Json(Api.Page(editions.SelectMany(e => Shapes.EditionReviews(store, e, user, true)), page, r => r));
                 }
             });
 

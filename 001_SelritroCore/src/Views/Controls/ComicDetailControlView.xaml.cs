@@ -165,7 +165,7 @@ namespace Selritro.Core.Views.Controls
                 }
 
                 // Reviews
-                reviewsZone.IsVisible = item.Reviews != null && item.Reviews.Any();
+                reviewsZone.IsVisible = item.Reviews != null && item.Reviews.Any() || item.OtherEditionsCommentCount > 0;
                 if (reviewsZone.IsVisible)
                 {
                     // Comic statistics win when present; only when RateStatistics is null does the

@@ -197,8 +197,10 @@ namespace Selritro.Core.Views.Controls
                 }
 
                 // Rating statistics and categories sit inside the reviews section, so they stay
-                // hidden whenever there are no reviews, even if averages exist.
-                reviews.IsVisible = moreReviews.IsVisible = SerieHeader.Reviews != null && SerieHeader.Reviews.Any();
+                // hidden whenever neither this edition nor the work's others have reviews, even if
+                // averages exist.
+                moreReviews.IsVisible = SerieHeader.Reviews != null && SerieHeader.Reviews.Any();
+                reviews.IsVisible = moreReviews.IsVisible || SerieHeader.OtherEditionsCommentCount > 0;
                 if (reviews.IsVisible)
                 {
                     rateStatistics.IsVisible = SerieHeader.RateStatistics.RateAvg > 0;
