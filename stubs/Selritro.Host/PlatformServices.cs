@@ -275,26 +275,30 @@ namespace Selritro.Host
     }
 
     /// <summary>
-    /// Ads are an ad service: no ad ever loads; requests are counted.
+    /// Ads are an ad service: an ad asked for counts as loaded, and showing it raises what a user's closing of it
+    /// brings (opened, then closed); it is then no longer loaded until it is asked for again.
     /// </summary>
     public sealed class HostFirebaseAdService : IFirebaseAdService
     {
-        public event EventHandler<FirebaseAdEventArgs> AdEvents;
+        private readonly HashSet<FirebaseAdTypeEnum> loaded = new HashSet<FirebaseAdTypeEnum>();
 
-        public int InitializeCount { get; private set; }
+        public event EventHandler<FirebaseAdEventArgs> AdEvents;
 
         public int ShowCount { get; private set; }
 
-        public bool? AdIsLoaded(FirebaseAdTypeEnum adType) => false;
+        public bool? AdIsLoaded(FirebaseAdTypeEnum adType) => loaded.Contains(adType);
 
         public void InitilizeAd(FirebaseAdTypeEnum adType)
         {
-            InitializeCount++;
+            loaded.Add(adType);
         }
 
         public void ShowAd(FirebaseAdTypeEnum adType)
         {
             ShowCount++;
+            loaded.Remove(adType);
+            AdEvents?.Invoke(this, new FirebaseAdEventArgs { AdType = adType, EvenType = FirebaseEventTypeEnum.AdOpened });
+            AdEvents?.Invoke(this, new FirebaseAdEventArgs { AdType = adType, EvenType = FirebaseEventTypeEnum.AdClosed });
         }
     }
 

@@ -1,10 +1,12 @@
 // Part of the phone's stand-in (stubs/Selritro.Host): what the Android renderers do for the app's
-// pages, and no more: pages become platform-enabled as they are shown, they get OnAppearing and
-// OnDisappearing on push, pop, modal and MainPage/Detail changes, and alerts and action sheets
-// are answered as a user would.
+// pages, and no more: pages become platform-enabled as they are shown and are laid out at a phone's
+// screen size, images report that their source has loaded, scroll views scroll where they are asked
+// to and say so, pages get OnAppearing and OnDisappearing on push, pop, modal and MainPage/Detail
+// changes, and alerts and action sheets are answered as a user would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -13,10 +15,16 @@ namespace Selritro.Host
 {
     public sealed class RendererStandIn
     {
+        /// <summary>
+        /// A phone's screen, in Forms units.
+        /// </summary>
+        private static readonly Rectangle Screen = new Rectangle(0, 0, 360, 640);
+
         private readonly Application app;
         private readonly HashSet<NavigationPage> watchedNavigationPages = new HashSet<NavigationPage>();
         private readonly HashSet<MasterDetailPage> watchedMasterDetailPages = new HashSet<MasterDetailPage>();
         private readonly Queue<string> actionSheetAnswers = new Queue<string>();
+        private readonly ConditionalWeakTable<Element, object> watchedElements = new ConditionalWeakTable<Element, object>();
         private bool droppingModals;
 
         /// <summary>
@@ -262,9 +270,45 @@ namespace Selritro.Host
                 };
             }
 
+            // An image's renderer reports loading, then loaded, for each source it is given.
+            if (root is Image image && watchedElements.TryAdd(image, null))
+            {
+                image.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == Image.SourceProperty.PropertyName)
+                    {
+                        Load(image);
+                    }
+                };
+                Load(image);
+            }
+
+            // A scroll view's renderer scrolls where it is asked to, then reports that it has finished.
+            if (root is ScrollView scrollView && watchedElements.TryAdd(scrollView, null))
+            {
+                scrollView.ScrollToRequested += (s, e) =>
+                {
+                    var controller = (IScrollViewController)scrollView;
+                    var position = e.Mode == ScrollToMode.Element
+                        ? controller.GetScrollPositionForElement((VisualElement)e.Element, e.Position)
+                        : new Point(e.ScrollX, e.ScrollY);
+                    controller.SetScrolledPosition(position.X, position.Y);
+                    controller.SendScrollFinished();
+                };
+            }
+
             foreach (var child in ((IElementController)root).LogicalChildren.ToList())
             {
                 Realize(child);
+            }
+        }
+
+        private static void Load(Image image)
+        {
+            if (image.Source != null)
+            {
+                ((IImageController)image).SetIsLoading(true);
+                ((IImageController)image).SetIsLoading(false);
             }
         }
 
@@ -276,6 +320,7 @@ namespace Selritro.Host
             }
 
             SendAppearing(page);
+            Innermost(page).Layout(Screen);
             PageShown?.Invoke(this, Innermost(page));
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Plugin.InAppBilling;
+using Plugin.Media;
 using Selritro.Core.Common;
 using Selritro.Core.Common.CommonFunctions;
 using Selritro.Core.Models;
@@ -73,6 +74,25 @@ namespace Selritro.Tests
             Assert.True(KeptUser.Settings.PushMyNews);
             Assert.True(KeptUser.Settings.PrivacyPrivateProfile);
         });
+        [Fact]
+        public void AvatarIsPickedCroppedAndSaved() => Run(async () =>
+        {
+            await SignIn("ana", "ana12345");
+            await Tap(Get<MasterViewModel>().NavigateToUserProfileCommand);
+            await Tap(Current<UserProfileViewModel>().UserButtonCommand);
+            var edit = Current<EditProfileViewModel>();
+            ((MediaStandIn)CrossMedia.Current).NextFile = NewPicture(600, 900);
+            await Tap(edit.OptionSelectedCommand, EditProfileViewModel.CHOOSE_PHOTO_MENU_OPTION);
+            Assert.True(edit.ShowAvatarResizeView);
+
+            ((IButtonController)Host.CurrentPage.FindByName<ImageButton>("saveCroppedAvatar")).SendClicked();
+            await Settle();
+            Assert.False(edit.ShowAvatarResizeView);
+            await Tap(edit.UpdateProfileCommand);
+            Assert.IsType<UserProfileView>(Host.CurrentPage);
+            Assert.StartsWith("/users/1-", KeptUser.Avatar);
+        });
+
         [Fact]
         public void ProfileIsEditedAndTheAccountDeletedWithItsPassword() => Run(async () =>
         {

@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Selritro.Core.ViewModel;
 using Selritro.Host;
+using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
 
@@ -125,6 +126,26 @@ namespace Selritro.Tests
         }
 
         /// <summary>
+        /// A JPEG of the given size in a new file, as a phone's gallery holds.
+        /// </summary>
+        protected static string NewPicture(int width, int height)
+        {
+            var path = Path.Combine(Path.GetTempPath(), $"selritro-photo-{Guid.NewGuid()}.jpg");
+            using (var bitmap = new SKBitmap(width, height))
+            {
+                bitmap.Erase(SKColors.CornflowerBlue);
+                using (var image = SKImage.FromBitmap(bitmap))
+                using (var data = image.Encode(SKEncodedImageFormat.Jpeg, 90))
+                using (var file = File.Create(path))
+                {
+                    data.SaveTo(file);
+                }
+            }
+
+            return path;
+        }
+
+        /// <summary>
         /// Every element below one, as a page's renderers walk them.
         /// </summary>
         protected static System.Collections.Generic.IEnumerable<Element> Descendants(Element element)
@@ -184,6 +205,9 @@ namespace Selritro.Tests
                     implementations.Remove(type);
                 }
             }
+
+            // Nor does a new process's ad service hold the listeners of the app's earlier services.
+            typeof(HostFirebaseAdService).GetField(nameof(HostFirebaseAdService.AdEvents), BindingFlags.NonPublic | BindingFlags.Instance).SetValue(SharedHost.Ads, null);
         }
 
         private static string FreeLoopbackUrl()

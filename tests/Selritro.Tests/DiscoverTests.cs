@@ -251,7 +251,6 @@ namespace Selritro.Tests
             var comic = await ComicPage();
             Assert.Equal(5, comic.Comic.Id);
             Assert.Equal("9788400000059", comic.FromBarcodeSearch);
-            var count = Host.Settings.SecureStoreRead<int>("scan_count");
 
             Host.Scanner.QueueCode("0000000000000");
             await Tap(menu.NavigateToBarCodeReaderCommand);
@@ -259,16 +258,21 @@ namespace Selritro.Tests
             Assert.Null(result.MySearch);
             Assert.Equal("Unknown barcode", result.EmptyInfoToShow.Title);
 
-            // Not Pro: every scan counts towards the interstitial, but none has loaded, so none
-            // is shown and each scan still opens the scanner.
-            for (var i = 0; i < 6; i++)
+            // Not Pro: every scan counts; the 7th shows the interstitial, and once it is closed the
+            // counter starts again and the scanner opens on the scanned comic.
+            for (var i = 0; i < 4; i++)
             {
                 await Tap(menu.NavigateToBarCodeReaderCommand);
             }
 
-            Assert.Equal(count + 7, Host.Settings.SecureStoreRead<int>("scan_count"));
+            Assert.Equal(6, Host.Settings.SecureStoreRead<int>("scan_count"));
             Assert.Equal(0, Host.Ads.ShowCount);
-            Assert.Equal(scansBefore + 8, Scans());
+            Host.Scanner.QueueCode("9788400000059");
+            await Tap(menu.NavigateToBarCodeReaderCommand);
+            Assert.Equal(1, Host.Ads.ShowCount);
+            Assert.Equal(0, Host.Settings.SecureStoreRead<int>("scan_count"));
+            Assert.Equal(5, (await ComicPage()).Comic.Id);
+            Assert.Equal(scansBefore + 7, Scans());
         });
     }
 }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -8,7 +7,6 @@ using Selritro.Core.Models;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views;
 using Selritro.Core.Views.Modals;
-using SkiaSharp;
 using Xamarin.Forms;
 using Xunit;
 using AppStrings = Selritro.Core.Strings.Strings;
@@ -81,23 +79,6 @@ namespace Selritro.Tests
             await Settle();
             await Task.Yield();
             await Settle();
-        }
-
-        private static string NewPicture(int width, int height)
-        {
-            var path = Path.Combine(Path.GetTempPath(), $"selritro-photo-{System.Guid.NewGuid()}.jpg");
-            using (var bitmap = new SKBitmap(width, height))
-            {
-                bitmap.Erase(SKColors.CornflowerBlue);
-                using (var image = SKImage.FromBitmap(bitmap))
-                using (var data = image.Encode(SKEncodedImageFormat.Jpeg, 90))
-                using (var file = File.Create(path))
-                {
-                    data.SaveTo(file);
-                }
-            }
-
-            return path;
         }
 
         [Fact]
