@@ -182,36 +182,7 @@ namespace Selritro.Core.ViewModel
             {
                 IsSilentlyBusy = true;
 
-                var date = CommonFunctions.FromUnixDate(selectedMonth.Date);
-                DateTime beginDate = new DateTime(date.Year, date.Month, 1);
-
-                var header = new CollectionHeader
-                {
-                    Id = 8000,
-                    Name = string.Format("{0} {1} {2}", Strings.Strings.ReadComicsFrom, selectedMonth.MonthName(false), date.Year),
-                    ShowTitle = true,
-                    ShowRate = false,
-                    ShowAddButton = false,
-                    ShowExtendedHeader = true
-                };
-
-                var readComicsListHeader = new ReadComicsListHeader
-                {
-                    IdUser = CurrentUserLogged.Id,
-                    StartDate = CommonFunctions.ToUnixDate(beginDate),
-                    EndDate = CommonFunctions.ToUnixDate(beginDate.AddMonths(1))
-                };
-
-                await NavigationService.PushAsync<GenericCollectionItemListViewModel>(
-                    (vm) =>
-                    {
-                        vm.Initialize(header, Common.CommonEnums.TypeGenericCollectionSource.ReadComics, readComicsListHeader);
-                        vm.ForceLoad = true;
-                    });
-
-                var eventData = new Dictionary<string, string>();
-                eventData.Add(FirebaseAnalyticsParams.ScreenName, FirebaseAnalyticsScreens.ReadComicsList);
-                firebaseAnalyticsService.LogEvent(FirebaseAnalyticsEvents.Navigate, eventData);
+                await ReadingStatisticsViewModel.PushReadComicsOfMonthAsync(NavigationService, firebaseAnalyticsService, CurrentUserLogged.Id, selectedMonth);
 
                 IsSilentlyBusy = false;
             }

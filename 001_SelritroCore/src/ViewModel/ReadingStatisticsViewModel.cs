@@ -203,46 +203,54 @@ namespace Selritro.Core.ViewModel
             {
                 IsSilentlyBusy = true;
 
-                var date = CommonFunctions.FromUnixDate(selectedMonth.Date);
-
-                // The range runs from the first day of the month to the first day of the next
-                // month, e.g. 1 March to 1 April, with the end passed as the start of the
-                // following month.
-                DateTime beginDate = new DateTime(date.Year, date.Month, 1);
-                
-
-                var header = new CollectionHeader
-                {
-                    Id = 8000,
-                    Name = string.Format("{0} {1} {2}",Strings.Strings.ReadComicsFrom,selectedMonth.MonthName(false),date.Year),
-                    ShowTitle = true,
-                    ShowRate = false,
-                    ShowAddButton = false,
-                    ShowExtendedHeader = true
-                };
-
-                var readComicsListHeader = new ReadComicsListHeader
-                {
-                    IdUser = CurrentUserLogged.Id,
-                    StartDate = CommonFunctions.ToUnixDate(beginDate),
-                    EndDate = CommonFunctions.ToUnixDate(beginDate.AddMonths(1))
-                };
-
-                await NavigationService.PushAsync<GenericCollectionItemListViewModel>(
-                    (vm) =>
-                    {
-                        vm.Initialize(header, Common.CommonEnums.TypeGenericCollectionSource.ReadComics, readComicsListHeader);
-                        vm.ForceLoad = true;
-                    });
-
-                // The navigation event is logged only after the push has completed.
-                var eventData = new Dictionary<string, string>();
-                eventData.Add(FirebaseAnalyticsParams.ScreenName, FirebaseAnalyticsScreens.ReadComicsList);
-
-                firebaseAnalyticsService.LogEvent(FirebaseAnalyticsEvents.Navigate, eventData);
+                await PushReadComicsOfMonthAsync(NavigationService, firebaseAnalyticsService, CurrentUserLogged.Id, selectedMonth);
 
                 IsSilentlyBusy = false;
             }
+        }
+
+        /// <summary>
+        /// Opens the comics a user read in a month; the statistics and progress pages share it.
+        /// </summary>
+        internal static async Task PushReadComicsOfMonthAsync(INavigationService navigationService, IFirebaseAnalyticService firebaseAnalyticsService, int userId, ReadingStatisticsMonth month)
+        {
+            var date = CommonFunctions.FromUnixDate(month.Date);
+
+            // The range runs from the first day of the month to the first day of the next
+            // month, e.g. 1 March to 1 April, with the end passed as the start of the
+            // following month.
+            DateTime beginDate = new DateTime(date.Year, date.Month, 1);
+            
+
+            var header = new CollectionHeader
+            {
+                Id = 8000,
+                Name = string.Format("{0} {1} {2}",Strings.Strings.ReadComicsFrom,month.MonthName(false),date.Year),
+                ShowTitle = true,
+                ShowRate = false,
+                ShowAddButton = false,
+                ShowExtendedHeader = true
+            };
+
+            var readComicsListHeader = new ReadComicsListHeader
+            {
+                IdUser = userId,
+                StartDate = CommonFunctions.ToUnixDate(beginDate),
+                EndDate = CommonFunctions.ToUnixDate(beginDate.AddMonths(1))
+            };
+
+            await navigationService.PushAsync<GenericCollectionItemListViewModel>(
+                (vm) =>
+                {
+                    vm.Initialize(header, Common.CommonEnums.TypeGenericCollectionSource.ReadComics, readComicsListHeader);
+                    vm.ForceLoad = true;
+                });
+
+            // The navigation event is logged only after the push has completed.
+            var eventData = new Dictionary<string, string>();
+            eventData.Add(FirebaseAnalyticsParams.ScreenName, FirebaseAnalyticsScreens.ReadComicsList);
+
+            firebaseAnalyticsService.LogEvent(FirebaseAnalyticsEvents.Navigate, eventData);
         }
 
         /// <summary>
