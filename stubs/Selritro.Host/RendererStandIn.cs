@@ -320,8 +320,9 @@ namespace Selritro.Host
             }
 
             SendAppearing(page);
-            Innermost(page).Layout(Screen);
-            PageShown?.Invoke(this, Innermost(page));
+            var shown = Innermost(page);
+            shown.Layout(Screen);
+            PageShown?.Invoke(this, shown);
         }
 
         private static void SendAppearing(Page page)
