@@ -205,7 +205,7 @@ namespace Selritro.Core.Common.CommonFunctions
         public static string RedirectToSelritro(string url)
         {
             int fid = Device.RuntimePlatform == Device.iOS ? 1 : 0;
-            return $"https://www.selritro.example/redirect?fid={fid}&ReturnUrl={url}";
+            return $"https://www.selritro.example/redirect?fid={fid}&ReturnUrl={WebUtility.UrlEncode(url)}";
         }
 
         public static string AutoLoginToSelritro(string url, LoginData loginData)
