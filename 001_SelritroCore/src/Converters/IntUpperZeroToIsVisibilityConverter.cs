@@ -10,10 +10,10 @@ namespace Selritro.Core.Converters
     {
         public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
-            // TryParse overwrites this with false when the parameter is missing or not
-            // "true"/"false", so the true default never survives.
+            // The true default is kept when the parameter is missing or not
+            // "true"/"false".
             var result = true;
-            bool.TryParse((string)parameter, out result);
+            if (!bool.TryParse((string)parameter, out result)) result = true;
             // Null is treated as zero.
             if(value == null)
             {
