@@ -30,23 +30,27 @@ namespace Selritro.Core.Helpers
 
         public void Release()
         {
-            TaskCompletionSource<bool> toRelease = null;
-            lock (_waiters)
+            while (true)
             {
-                // A freed slot goes straight to the oldest waiter instead of back to the count.
-                if (_waiters.Count > 0)
+                TaskCompletionSource<bool> toRelease = null;
+                lock (_waiters)
                 {
-                    toRelease = _waiters.Dequeue();
+                    // A freed slot goes straight to the oldest waiter instead of back to the count.
+                    if (_waiters.Count > 0)
+                    {
+                        toRelease = _waiters.Dequeue();
+                    }
+                    else
+                    {
+                        _currentCount++;
+                    }
                 }
-                else
+                // Completed outside the lock, because continuations may run synchronously.
+                // A canceled waiter cannot take the slot, so it passes to the next one.
+                if (toRelease == null || toRelease.TrySetResult(true))
                 {
-                    _currentCount++;
+                    return;
                 }
-            }
-            // Completed outside the lock, because continuations may run synchronously.
-            if (toRelease != null)
-            {
-                toRelease.TrySetResult(true);
             }
         }
 
