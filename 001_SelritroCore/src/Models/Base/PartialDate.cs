@@ -40,7 +40,7 @@ namespace Selritro.Core.Models.Base
                     {
                         if (!miMonth.HasValue)
                         {
-                            miDate = miYear * 10000 + 99999;
+                            miDate = miYear * 10000 + 9999;
                         }
                         else
                         {
