@@ -56,7 +56,7 @@ namespace Selritro.Core.Models.Base
             }
 
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(
-                NotifyCollectionChangedAction.Remove, new List<T>(items), 0));
+                NotifyCollectionChangedAction.Reset));
         }
 
         /// <summary>
