@@ -40,8 +40,8 @@ namespace Selritro.Core.Models
 			get
 			{
 				double percentOwned = 0;
-				// When either count is zero, this branch is skipped and the result is 1.
-				if (IssuesCount > 0 && OwnedCount > 0)
+				// When the issue count is zero, this branch is skipped and the result is 1.
+				if (IssuesCount > 0)
 				{
 					var owned = (double)OwnedCount;
 					var issues = (double)IssuesCount;
