@@ -27,7 +27,7 @@ namespace Selritro.Core.Models
 				{
 					totalReadComics += stadisticsMonth.ReadComicsCount;
 				}
-				return MonthlyReadComicsCount.Count > 0 ? totalReadComics / MonthlyReadComicsCount.Count : 0;
+				return MonthlyReadComicsCount.Count > 0 ? (double)totalReadComics / MonthlyReadComicsCount.Count : 0;
 			}
 		}
 
