@@ -1017,7 +1017,7 @@ namespace Selritro.Core.Providers
             await CheckForAccesTokenOutOfDate().ConfigureAwait(false);
 
             // category is sent as its int value, and rate is formatted as a double after it.
-            string WEB_API = String.Format(CommonSettings.WEB_API_POST_SERIE_RATE_URI, serieId, (int)category, rate);
+            string WEB_API = String.Format(System.Globalization.CultureInfo.InvariantCulture, CommonSettings.WEB_API_POST_SERIE_RATE_URI, serieId, (int)category, rate);
 
             return await httpService.ExecuteQuery<bool>(WEB_API, HttpOperationMode.POST, CommonSettings.LoginData.Access_token, CommonSettings.LoginData.TokenType).ConfigureAwait(false);
         }
@@ -1524,7 +1524,7 @@ namespace Selritro.Core.Providers
             // the filter before the page number, so the argument order differs between the two
             // branches.
             string WEB_API = (String.IsNullOrEmpty(filter))? String.Format(CommonSettings.WEB_API_GET_MY_BOX_AVAILABLE_EDITIONS, (int)editionsToShow, pageNumber) : 
-                String.Format(CommonSettings.WEB_API_GET_MY_BOX_AVAILABLE_EDITIONS_FILTERED, (int)editionsToShow, filter, pageNumber);
+                String.Format(CommonSettings.WEB_API_GET_MY_BOX_AVAILABLE_EDITIONS_FILTERED, (int)editionsToShow, WebUtility.UrlEncode(filter), pageNumber);
             return await httpService.ExecuteQuery<IEnumerableWithCount<BoxEdition>>(WEB_API, HttpOperationMode.GET, CommonSettings.LoginData.Access_token, CommonSettings.LoginData.TokenType).ConfigureAwait(false);
         }
 
