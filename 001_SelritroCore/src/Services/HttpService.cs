@@ -26,6 +26,7 @@ namespace Selritro.Core.Services
         private readonly JsonSerializer serializer;
         private HttpClient client;
         private string lastToken;
+        private readonly object clientLock = new object();
 
         public HttpService()
         {
@@ -127,19 +128,22 @@ namespace Selritro.Core.Services
                 // The client is rebuilt only when the token differs from the previous call;
                 // repeated calls with the same token reuse it. A scheme change alone does not
                 // trigger a rebuild.
-                if (lastToken != authorizationToken)
+                lock (clientLock)
                 {
-                    lastToken = authorizationToken;
-                    client = CreateClient();
-
-                    // An empty or blank token leaves the client without an Authorization header.
-                    if (!string.IsNullOrWhiteSpace(authorizationToken))
+                    if (lastToken != authorizationToken)
                     {
-                        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(authorizationScheme, authorizationToken);
-                    }
-                }
+                        lastToken = authorizationToken;
+                        client = CreateClient();
 
-                return client;
+                        // An empty or blank token leaves the client without an Authorization header.
+                        if (!string.IsNullOrWhiteSpace(authorizationToken))
+                        {
+                            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(authorizationScheme, authorizationToken);
+                        }
+                    }
+
+                    return client;
+                }
             }
             catch (Exception ex)
             {
