@@ -124,18 +124,23 @@ namespace Selritro.Core.ViewModel
         {
             if (morePages && !IsBusy)
             {
+                // The page counter is increased before the request; when no page arrives (no
+                // connection, a failed call or a null result) it steps back to the previous page.
+                page++;
+                IEnumerableWithCount<Activity> activityList = null;
                 await ExecuteInternetBoundAsync(async () =>
                 {
-                    // The page counter is increased inside the internet-bound action, so it only
-                    // advances if that action runs. A null result still keeps the increased page.
-                    page++;
-                    var activityList = await WebApiProvider.GetAllActivityAsync(page);
+                    activityList = await WebApiProvider.GetAllActivityAsync(page);
 
                     if (activityList != null)
                     {
                         LoadNewActivities(activityList);
                     }
                 });
+                if (activityList == null)
+                {
+                    page--;
+                }
             }
 
         }
