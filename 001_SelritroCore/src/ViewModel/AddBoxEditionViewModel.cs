@@ -270,7 +270,7 @@ namespace Selritro.Core.ViewModel
                 this.pageNumber++;
 
                 await this.ExecuteInternetBoundAsync(async () =>
-                    collectionWithCount = await this.WebApiProvider.GetBoxEditionsAsync(this.Mode, this.pageNumber)
+                    collectionWithCount = await this.WebApiProvider.GetBoxEditionsAsync(this.Mode, this.pageNumber, this.searchText?.Trim())
                     );
 
                 if (collectionWithCount != null)
@@ -385,7 +385,7 @@ namespace Selritro.Core.ViewModel
                     // ClearBindingContext, so only the first search after it runs without waiting.
                     this.lastPress = CommonFunctions.GetEpochDateMiliSeconds(DateTime.Now);
 
-                    await Task.Run(() => this.SearchEditionCallToken(ct), ct);
+                    Device.BeginInvokeOnMainThread(() => this.SearchEditionCallToken(ct));
                 }
                 else
                 {
@@ -441,7 +441,7 @@ namespace Selritro.Core.ViewModel
                 // If no cancellation is requested for the task to await, I will execute the query task until it doesn't have anoher task to cancel him
                 if (!this.cancellationTokenSourceForAwait.IsCancellationRequested && !this.cancellationTokenSource.IsCancellationRequested)
                 {
-                    await Task.Run(() => this.SearchEditionCallToken(ctForCall), ctForCall);
+                    Device.BeginInvokeOnMainThread(() => this.SearchEditionCallToken(ctForCall));
                 }
             }
             catch (Exception e)
