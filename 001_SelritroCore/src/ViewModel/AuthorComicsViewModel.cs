@@ -67,6 +67,7 @@ namespace Selritro.Core.ViewModel
             // IsBusy is set here and only cleared in Load, so paging stays blocked until the first
             // page is shown.
             IsBusy = true;
+            page = 1;
             await ExecuteAndWaitForLoad(async ()
                 => preloadData = await WebApiProvider.GetAuthorOwnedComicsAsync(header.Id, page)
             );
