@@ -69,6 +69,7 @@ namespace Selritro.Core.ViewModel
             // IsBusy is cleared only in Load, so the load-more command stays blocked until the
             // first page is shown.
             IsBusy = true;
+            page = 1;
             await ExecuteAndWaitForLoad(async ()
                 => preloadData = await WebApiProvider.GetAuthorDedicationsAsync(header.Id, page)
             );
