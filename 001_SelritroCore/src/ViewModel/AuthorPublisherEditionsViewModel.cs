@@ -82,6 +82,8 @@ namespace Selritro.Core.ViewModel
             // IsBusy stays true until Load finishes, so the list cannot ask for more pages while
             // the first one is still loading.
             IsBusy = true;
+            // Load replaces the whole list, so the request starts again from the first page.
+            page = 1;
             // The third argument, null, is passed through to the provider unchanged.
             await ExecuteAndWaitForLoad(async () => preloadData = await WebApiProvider.GetAuthorEditionsListAsync(header.Id, page, null, publisher.Id));
             return preloadData != null;
