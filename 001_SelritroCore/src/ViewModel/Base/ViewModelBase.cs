@@ -355,14 +355,20 @@ namespace Selritro.Core.ViewModel.Base
 			if (!this.IsSilentlyBusy)
 			{
 				this.IsSilentlyBusy = true;
-				await Browser.OpenAsync(url, new BrowserLaunchOptions
+				try
 				{
-					LaunchMode = BrowserLaunchMode.SystemPreferred,
-					TitleMode = BrowserTitleMode.Show,
-					PreferredToolbarColor = ColorHelper.Theme("NavBarBackground"),
-					PreferredControlColor = ColorHelper.Theme("NavBarTitleDark")
-				});
-				this.IsSilentlyBusy = false;
+					await Browser.OpenAsync(url, new BrowserLaunchOptions
+					{
+						LaunchMode = BrowserLaunchMode.SystemPreferred,
+						TitleMode = BrowserTitleMode.Show,
+						PreferredToolbarColor = ColorHelper.Theme("NavBarBackground"),
+						PreferredControlColor = ColorHelper.Theme("NavBarTitleDark")
+					});
+				}
+				finally
+				{
+					this.IsSilentlyBusy = false;
+				}
 			}
 		}
 
