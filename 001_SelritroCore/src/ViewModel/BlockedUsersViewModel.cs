@@ -137,12 +137,17 @@ namespace Selritro.Core.ViewModel
         {
             if (morePages && !IsBusy)
             {
-                // Raised before the request and not rolled back if the request fails.
+                // Raised before the request and rolled back if the request fails.
                 pageNumber++;
 
                 IEnumerableWithCount<UserBlocked> collectionWithCount = null;
 
                 await ExecuteInternetBoundAsync(async () => { collectionWithCount = await WebApiProvider.GetBlockedUsersAsync(pageNumber); });
+
+                if (collectionWithCount == null)
+                {
+                    pageNumber--;
+                }
 
                 if (collectionWithCount != null)
                 {
