@@ -299,8 +299,8 @@ namespace Selritro.Core.ViewModel
 
                 if (response != null) {
                     // The server's list replaces the local one wholesale; a null list leaves
-                    // BoxItems null and the count at zero.
-                    BoxItems = response.BoxItems != null ? new ObservableCollection<BoxItem>(response.BoxItems) : null;
+                    // BoxItems empty and the count at zero.
+                    BoxItems = response.BoxItems != null ? new ObservableCollection<BoxItem>(response.BoxItems) : new ObservableCollection<BoxItem>();
                     
                     BoxItemCount = boxItems != null ? boxItems.Count : 0;
                     Subtotal = response.Subtotal;
