@@ -180,9 +180,8 @@ namespace Selritro.Core.ViewModel
         {
             if(currentMethod.IdMode == PaymentMode.Paypal)
             {
-                // Sets the field directly, so no change is raised for CurrentType or
-                // PaymentDescription; the CurrentMethod setter's own notification is the only one.
-                currentType = PaymentType.Paypal;
+                // Goes through the property so CurrentType and PaymentDescription are announced.
+                CurrentType = PaymentType.Paypal;
             }
             else
             {
