@@ -57,7 +57,7 @@ namespace Selritro.Core.ViewModel
         public CommonEnums.ListsCategory Category { get; set; }
 
         /// <summary>
-        /// 1-based and only ever grows. It is the page of the most recent request.
+        /// 1-based and reset by Preload. It is the page of the most recent request.
         /// </summary>
         private int pageNumber = 1;
 
@@ -85,6 +85,7 @@ namespace Selritro.Core.ViewModel
         {
             EnableMasterMenu(false);
             ForceLoad = false;
+            pageNumber = 1;
 
             // Marshalled to the main thread because Preload may run off it and IsBusy drives the
             // UI.
@@ -172,6 +173,11 @@ namespace Selritro.Core.ViewModel
                 {
                     preloadData = await WebApiProvider.GetListsAsync(Category, pageNumber);
                 });
+
+                if (preloadData == null || preloadData.Items == null || !preloadData.Items.Any())
+                {
+                    pageNumber--;
+                }
 
                 if (preloadData != null)
                 {
