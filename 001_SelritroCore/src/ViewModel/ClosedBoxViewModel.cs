@@ -258,8 +258,8 @@ namespace Selritro.Core.ViewModel
                     result = await WebApiProvider.PayBoxAsync();
                 });
 
-                // A null result, such as a failed call, skips every branch and leaves
-                // ShowPaymentLoader set.
+                // A null result, such as a failed call, skips every branch except the last else,
+                // which clears ShowPaymentLoader.
                 if (result != null)
                 {
                     if (result.Status == PaymentStatus.AuthenticationRequested)
@@ -277,13 +277,13 @@ namespace Selritro.Core.ViewModel
                                     await ExecuteInternetBoundWithoutIsBusyAsync(async () =>
                                     {
                                         // The capture result replaces the first result through the
-                                        // closure. If the capture call yields null, result.Status
-                                        // in the next line throws.
+                                        // closure. If the capture call yields null, the payment
+                                        // is treated as failed in the next line.
                                         PaymentResult<object> scaCapResult = await WebApiProvider.PayBoxCaptureAsync(scaResponse.PaymentId);
                                         result = scaCapResult;
                                     });
 
-                                    await OnPaymentResponse(result.Status == PaymentStatus.Success);
+                                    await OnPaymentResponse(result?.Status == PaymentStatus.Success);
                                 }
                                 else
                                 {
@@ -309,6 +309,10 @@ namespace Selritro.Core.ViewModel
                     {
                         await OnPaymentResponse(result.Status == PaymentStatus.Success);
                     }
+                }
+                else
+                {
+                    ViewModelLocator.Instance.MyBoxViewModel.ShowPaymentLoader = false;
                 }
 
                 IsSilentlyBusy = false;
@@ -377,9 +381,14 @@ namespace Selritro.Core.ViewModel
                     // Cleared here as well as by the caller, because this path can run from the
                     // authentication handler after the caller has returned.
                     IsSilentlyBusy = false;
-                    // If GetMyBoxAsync yields null, none of these steps run and the loader stays
-                    // visible.
+                    // If GetMyBoxAsync yields null, none of these steps run and the else branch
+                    // clears the loader.
                     ViewModelLocator.Instance.MyBoxViewModel.SetContents(updatedBox);
+                }
+                else
+                {
+                    ViewModelLocator.Instance.MyBoxViewModel.ShowPaymentLoader = false;
+                    IsSilentlyBusy = false;
                 }
             }
             else
