@@ -466,8 +466,7 @@ namespace Selritro.Core.ViewModel
         /// </summary>
         public void UpdateFilterValue(MyCollectionFilterType filterType, SuggestSearch value)
         {
-            hasFilterChanges = currentFilter.SetValueFromSuggestSearch(filterType, value);
-            if (hasFilterChanges) 
+            if (currentFilter.SetValueFromSuggestSearch(filterType, value)) 
             {
                 if (filterType == MyCollectionFilterType.Title)
                 {
