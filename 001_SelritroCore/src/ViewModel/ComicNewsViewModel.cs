@@ -108,8 +108,8 @@ namespace Selritro.Core.ViewModel
 
                 // Where we need to convert Publisher (child class) to Category (parent)
                 List<Category> categories = new List<Category>();
-                // Fails if the publisher fetch returned null while the news fetch succeeded.
-                foreach(var i in preloadPublishers)
+                // The publisher fetch may return null while the news fetch succeeded.
+                foreach(var i in preloadPublishers ?? new List<Publisher>())
                 {
                     categories.Add(new Category { Id = i.Id, Name = i.Name });
                 }
