@@ -18,8 +18,8 @@ namespace Selritro.Core.ViewModel
         IEnumerableWithCount<Review> preloadData;
         RangeEnabledObservableCollection<Review> reviewsList;
         /// <summary>
-        /// Pages start at 1; the number is raised before each further fetch and is never reset
-        /// here.
+        /// Pages start at 1; the number is raised before each further fetch and is reset to 1
+        /// by Preload.
         /// </summary>
         int pageNumber = 1;
         bool morePages;
@@ -100,6 +100,7 @@ namespace Selritro.Core.ViewModel
         public override async Task<bool> Preload(bool refresh)
         {
             IsBusy = true;
+            pageNumber = 1;
 
             // A ReviewsToShow value outside these three cases fetches nothing, so Preload returns
             // false.
