@@ -737,9 +737,9 @@ namespace Selritro.Core.ViewModel
         }
         public bool ValidateAddressProvince(bool showEmptyError = true)
         {
-            // Valid ids are 1 through 52. The placeholder id -1 fails here. A null
-            // SelectedProvince throws.
-            if (selectedProvince.IdProvince < 1 || selectedProvince.IdProvince > 52)
+            // Valid ids are 1 through 52. The placeholder id -1 and a null SelectedProvince fail
+            // here.
+            if (selectedProvince == null || selectedProvince.IdProvince < 1 || selectedProvince.IdProvince > 52)
             {
                 if (showEmptyError)
                 {
@@ -990,8 +990,8 @@ namespace Selritro.Core.ViewModel
                     if (box.Properties.Address == null)
                     {
                         // Pointing at the placeholder keeps the picker index valid when there is
-                        // no saved address. If provinces failed to load, this throws.
-                        SelectedProvince = provinces[0];
+                        // no saved address. If provinces failed to load, no province is selected.
+                        SelectedProvince = provinces?.FirstOrDefault();
                     }
                     else
                     {
@@ -1123,6 +1123,8 @@ namespace Selritro.Core.ViewModel
                     IsSilentlyBusy = true;
                     await ShowMyBoxCoverLoader();
 
+                    bool awaitingAuthentication = false;
+
                     // Card details are tokenized locally first, and only the resulting payment
                     // object is sent to the server. A null token means the card data was rejected.
                     NewUserPayment payment = await cardService.TokenizeCard(cardName, cardNumber, cardExpiry, cardCvc);
@@ -1139,6 +1141,8 @@ namespace Selritro.Core.ViewModel
                         {
                             if (result.Status == PaymentStatus.AuthenticationRequested)
                             {
+                                awaitingAuthentication = true;
+
                                 // Bank authentication finishes in a separate modal, so the outcome
                                 // comes back through this message. The handler unsubscribes first
                                 // so one authentication round is handled only once.
@@ -1177,9 +1181,8 @@ namespace Selritro.Core.ViewModel
                                         ViewModelLocator.Instance.MyBoxViewModel.ShowCoverLoader = false;
                                     }
 
-                                    // IsSilentlyBusy stays true while the modal is open, because
-                                    // the outer method resets it too. Here it is reset again when
-                                    // the response arrives.
+                                    // IsSilentlyBusy stays true while the modal is open. Here it
+                                    // is reset when the response arrives.
                                     IsSilentlyBusy = false;
                                 });
 
@@ -1207,9 +1210,12 @@ namespace Selritro.Core.ViewModel
                         ViewModelLocator.Instance.MyBoxViewModel.ShowCoverLoader = false;
                     }
 
-                    // This runs right after the modal is pushed, before bank authentication has
-                    // finished.
-                    IsSilentlyBusy = false;
+                    // While bank authentication is pending, the response handler resets this
+                    // instead.
+                    if (!awaitingAuthentication)
+                    {
+                        IsSilentlyBusy = false;
+                    }
                 }
             }
         }
