@@ -33,7 +33,7 @@ namespace Selritro.Core.ViewModel
         public const string ShowDescriptionEditViewPropertyName = "ShowDescriptionEditView";
 
         /// <summary>
-        /// Pages start at 1; each LoadMoreItem advances this before fetching.
+        /// Pages start at 1; each successful LoadMoreItem advances this after fetching.
         /// </summary>
         int pageNumber = 1;
         public int ListId;
@@ -153,13 +153,14 @@ namespace Selritro.Core.ViewModel
                 IsBusyPaging = true;
 
                 IEnumerableWithCount<ListCollectionItem> collectionWithCount = null;
-                // Incremented before the request, so a failed fetch still advances the page and
-                // that page is not retried.
-                pageNumber++;
-                await ExecuteInternetBoundWithoutIsBusyAsync(async () => { collectionWithCount = await WebApiProvider.GetListIssuesAsync(ListId, 0, pageNumber); });
+                // Incremented only after a successful request, so a failed fetch retries the same
+                // page.
+                int nextPage = pageNumber + 1;
+                await ExecuteInternetBoundWithoutIsBusyAsync(async () => { collectionWithCount = await WebApiProvider.GetListIssuesAsync(ListId, 0, nextPage); });
 
                 if (collectionWithCount != null)
                 {
+                    pageNumber = nextPage;
                     if (collectionWithCount.Items != null && collectionWithCount.Items.Any())
                     {
                         // Adding items changes a bound collection, so it is marshalled to the UI
