@@ -173,7 +173,16 @@ namespace Selritro.Core.ViewModel
             {
                 if (await dialogService.ShowExtendedDialogAsync(Strings.Strings.DeleteList, Strings.Strings.DeleteListConfirmation, MessageBoxButton.OKCancel, Strings.Strings.Remove, "Yes", "No", Strings.Strings.Cancel) == MessageBoxResult.OK)
                 {
-                    await ExecuteInternetBoundAsync(async () => { await WebApiProvider.DeleteListAsync(updatedList.Id); });
+                    bool deleteSucceeded = false;
+                    await ExecuteInternetBoundAsync(async () => { deleteSucceeded = await WebApiProvider.DeleteListAsync(updatedList.Id); });
+
+                    if (!deleteSucceeded)
+                    {
+                        await dialogService.ShowDialogAsync(Strings.Strings.DeleteList, Strings.Strings.ApiResultErrorDefault, Strings.Strings.Ok);
+
+                        return;
+                    }
+
                     firebaseAnalyticsService.LogEvent(FirebaseAnalyticsEvents.DeleteList, null);
 
                     // Set before popping so CanGoBack does not warn about losing changes to a
