@@ -61,12 +61,12 @@ namespace Selritro.Core.ViewModel
         public ComicGrade MyComicGrade
         {
             get => this.myComicGrade;
-            // The setter reads value.Grade whenever a comic is loaded, so it expects a non-null
-            // grade item at that point.
+            // The setter reads value.Grade only when a comic is loaded and a grade item is
+            // given; otherwise the comic's grade is left as it is.
             set
             {
                 this.myComicGrade = value;
-                if (this.myComic != null)
+                if (this.myComic != null && value != null)
                 {
                     this.myComic.Grade = (int?)value.Grade;
                 }
