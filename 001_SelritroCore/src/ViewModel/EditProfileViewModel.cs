@@ -283,6 +283,8 @@ namespace Selritro.Core.ViewModel
 
             IsSilentlyBusy = true;
 
+            try
+            {
             await CrossMedia.Current.Initialize();
 
             //  camera permission
@@ -325,7 +327,15 @@ namespace Selritro.Core.ViewModel
                     AppInfo.ShowSettingsUI();
                 }
             }
-            IsSilentlyBusy = false;
+            }
+            catch (Exception)
+            {
+                await dialogService.ShowDialogAsync(Strings.Strings.Oooops, Strings.Strings.LoadAvatarError, Strings.Strings.Ok);
+            }
+            finally
+            {
+                IsSilentlyBusy = false;
+            }
         }
 
         private async void ChoosePhoto()
