@@ -92,6 +92,7 @@ namespace Selritro.Core.ViewModel
         public override void ClearBindingContext()
         {
             this.CurrentReadingObjective = this.CurrentUserLogged.ReadingObjective;
+            this.CustomReadingObjective = null;
         }
 
         /// <summary>
