@@ -95,13 +95,16 @@ namespace Selritro.Core.ViewModel {
 			// The IsBusy check keeps a second scroll event from requesting the same page while one
 			// is still loading.
 			if (morePages && !IsBusy) {
-                // The page number moves forward before the fetch, so a failed fetch skips that
-                // page on the next try.
+                // The page number moves forward before the fetch and steps back if the fetch
+                // fails, so that page is tried again.
                 pageNumber++;
 				IEnumerableWithCount<UserData> collectionWithCount = null;
                 await ExecuteInternetBoundAsync(async () => {
 					collectionWithCount = await WebApiProvider.GetFollowRequestsAsync(pageNumber);
 				});
+				if (collectionWithCount == null) {
+					pageNumber--;
+				}
 				if (collectionWithCount != null) {
 					morePages = collectionWithCount.MorePages;
 					if (collectionWithCount.Items != null) {
