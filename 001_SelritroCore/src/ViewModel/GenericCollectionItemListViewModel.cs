@@ -252,6 +252,11 @@ namespace Selritro.Core.ViewModel
                         this.CollectionItemList.AddRange(collectionWithCount.Items);
                     }
                 }
+                else
+                {
+                    // Nothing arrived, so the same page is requested again next time.
+                    this.pageNumber--;
+                }
             }
         }
 
