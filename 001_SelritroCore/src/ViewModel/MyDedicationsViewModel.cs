@@ -208,7 +208,15 @@ namespace Selritro.Core.ViewModel
                             // A new dedication goes in at index 0 so it shows first. Any
                             // empty-state panel is cleared before it. TypeId 2 is the value this
                             // screen gives to dedication items.
-                            this.MyDedications?.Add(0, new CollectionItem { Id = dedication.Id, TypeId = 2, Image = dedication.Photo });
+                            var newItem = new CollectionItem { Id = dedication.Id, TypeId = 2, Image = dedication.Photo };
+                            if (this.MyDedications == null)
+                            {
+                                this.MyDedications = new RangeEnabledObservableCollection<CollectionItem>(new[] { newItem });
+                            }
+                            else
+                            {
+                                this.MyDedications.Add(0, newItem);
+                            }
                         }
 
                         MessagingCenter.Unsubscribe<UploadPhotoViewModel, Dedication>(this, "uploadDedication");
@@ -250,6 +258,7 @@ namespace Selritro.Core.ViewModel
             if (this.morePages && !this.IsBusy)
             {
                 this.pageNumber++;
+                bool pageLoaded = false;
 
                 await this.ExecuteInternetBoundAsync(async () =>
                 {
@@ -266,6 +275,7 @@ namespace Selritro.Core.ViewModel
 
                     if (collectionWithCount != null)
                     {
+                        pageLoaded = true;
                         // morePages is updated only when a response arrives, so a failed request
                         // leaves paging as it was.
                         this.morePages = collectionWithCount.MorePages;
@@ -276,6 +286,11 @@ namespace Selritro.Core.ViewModel
                         }
                     }
                 });
+
+                if (!pageLoaded)
+                {
+                    this.pageNumber--;
+                }
             }
         }
 
