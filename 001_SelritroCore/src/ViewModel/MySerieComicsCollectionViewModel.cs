@@ -38,6 +38,9 @@ namespace Selritro.Core.ViewModel
         private SerieHeader serieHeader;
         private EmptyInfo emptyInfoToShow;
         private int pageNumber = 1;
+        // Whether the first page came from the unowned-unread endpoint, so further pages follow
+        // it even after an issue is marked owned.
+        private bool unownedUnread;
         private bool morePages;
         private bool showOrderMenu;
 
@@ -112,6 +115,7 @@ namespace Selritro.Core.ViewModel
         {
             this.preloadData = null;
             this.pageNumber = 1;
+            this.unownedUnread = this.Mode == CommonEnums.SeriesComics.Unread && this.serieHeader.UserStatus.OwnedIssues == 0;
 
             // With no owned issues the Missing tab makes no request and shows this explanation
             // straight away. preloadData stays null, so Preload returns false.
@@ -238,6 +242,7 @@ namespace Selritro.Core.ViewModel
                 // request, falls through to the empty message below.
                 collectionWithCount = new IEnumerableWithCount<CollectionItem>();
                 this.pageNumber = 1;
+                this.unownedUnread = this.Mode == CommonEnums.SeriesComics.Unread && this.serieHeader.UserStatus.OwnedIssues == 0;
 
                 // Same endpoint choice as Preload, so a tab switch and the first load show the
                 // same data for the same state.
@@ -309,7 +314,9 @@ namespace Selritro.Core.ViewModel
                 this.pageNumber++;
                 await this.ExecuteInternetBoundAsync(async () =>
                 {
-                    collectionWithCount = await this.webApiProvider.GetSerieComicsAsync(this.serieHeader.Id, Mode, this.Order, this.pageNumber);
+                    collectionWithCount = this.unownedUnread
+                        ? await this.webApiProvider.GetUnownedSerieUnreadComicsAsync(this.serieHeader.Id, this.Order, this.pageNumber)
+                        : await this.webApiProvider.GetSerieComicsAsync(this.serieHeader.Id, Mode, this.Order, this.pageNumber);
                 });
 
                 if (collectionWithCount != null)
