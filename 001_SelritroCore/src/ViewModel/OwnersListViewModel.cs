@@ -24,8 +24,8 @@ namespace Selritro.Core.ViewModel
         IEnumerableWithCount<UserData> preloadData;
         RangeEnabledObservableCollection<UserData> userList;
         /// <summary>
-        /// pageNumber starts at 1 and only grows; Preload does not reset it, so a refresh after
-        /// scrolling fetches the last page reached, not the first.
+        /// pageNumber starts at 1 and grows as pages load; Preload sets it back to 1, so a refresh
+        /// after scrolling fetches the first page.
         /// </summary>
         int itemId, pageNumber = 1;
         bool morePages;
@@ -103,6 +103,7 @@ namespace Selritro.Core.ViewModel
         /// </summary>
         public override async Task<bool> Preload(bool refresh) {
             IsBusy = true;
+            pageNumber = 1;
             await ExecuteAndWaitForLoad(async () => {
                 switch (mode) {
                     case CommonEnums.OwnerList.Comic:
@@ -160,8 +161,8 @@ namespace Selritro.Core.ViewModel
             if (!morePages || IsBusy)
                 return;
             IEnumerableWithCount<UserData> collectionWithCount = null;
-            // Incremented before the request; if the request fails the number is not rolled back,
-            // so the next call asks for the following page and the failed one is skipped.
+            // Incremented before the request; if the request fails the number is rolled back,
+            // so the next call asks for the same page again.
             pageNumber++;
 
             switch (mode) {
@@ -183,8 +184,10 @@ namespace Selritro.Core.ViewModel
             }
             // A null result (failed or offline call) leaves morePages unchanged so scrolling can
             // try again.
-            if (collectionWithCount == null)
+            if (collectionWithCount == null) {
+                pageNumber--;
                 return;
+            }
             morePages = collectionWithCount.MorePages;
             if (collectionWithCount.Items != null) {
                 // Appends to the field directly; this throws if the first page was empty and
