@@ -35,6 +35,7 @@ namespace Selritro.Core.ViewModel
         /// moving to a previous step.
         /// </summary>
         private RegisterStep startStep;
+        private bool isStepping;
 
         #endregion
 
@@ -202,7 +203,7 @@ namespace Selritro.Core.ViewModel
 
         private void InitializeCommands()
         {
-            NextStepCommand = new Command(async () => await NextStepCommandExecute());
+            NextStepCommand = new Command(async () => { if (isStepping) return; isStepping = true; try { await NextStepCommandExecute(); } finally { isStepping = false; } });
             NavigateToTermsOfUseCommand = new Command(async () => { await OpenUrl(CommonFunctions.RedirectToSelritro(CommonSettings.SELRITRO_WEB_TERMSOFUSE)); });
             NavigateToPrivacyPolicyCommand = new Command(async () => { await OpenUrl(CommonFunctions.RedirectToSelritro(CommonSettings.SELRITRO_WEB_PRIVACY)); });
             NavigateToCookiesPolicyCommand = new Command(async () => { await OpenUrl(CommonFunctions.RedirectToSelritro(CommonSettings.SELRITRO_WEB_COOKIES)); });
