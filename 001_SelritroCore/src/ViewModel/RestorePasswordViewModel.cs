@@ -142,7 +142,7 @@ namespace Selritro.Core.ViewModel
 
         private bool IsValidEmailAddress(string email)
         {
-            Regex rg = new Regex(@"^([0-9a-zA-Z]([\+-\.\w]*[0-9a-zA-Z_])*@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$");
+            Regex rg = new Regex(@"^([0-9a-zA-Z]([\+-\.\w]*[0-9a-zA-Z_])?@([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,9})$");
             if (rg.IsMatch(email))
             {
                 Regex dotes = new Regex(@"((?<=@)(gmial|gemail|gamil|hotmial))|(\.con)$|((?<=gmail)\.es)");
