@@ -59,6 +59,11 @@ namespace Selritro.Core.ViewModel
             IsBusy = true;
             EnableMasterMenu(false);
 
+            if (refresh)
+            {
+                pageNumber = 1;
+            }
+
             await ExecuteAndWaitForLoad(async () =>
             {
                 preloadData = await WebApiProvider.GetReviewsAsync(pageNumber);
