@@ -505,12 +505,11 @@ namespace Selritro.Core.ViewModel
 
         private async Task LoadMoreItemCommandExecute()
         {
-            // The page counter is advanced before the guard, so it also moves when no request is
-            // made.
-            CurrentPage++;
-            searchFinished = false;
+            // The page counter is advanced only when a request is made.
             if (morePages && !IsBusy)
             {
+                CurrentPage++;
+                searchFinished = false;
                 IEnumerableWithCount<CollectionItem> collectionWithCount = null;
                 if (SearchCategory.Equals(CommonEnums.SearchCategories.Comics))
                 {
@@ -742,7 +741,7 @@ namespace Selritro.Core.ViewModel
 
         private async Task ClearFiltersCommandExecute()
         {
-            foreach (var f in facetLang)
+            foreach (var f in facetLang ?? Enumerable.Empty<SearchFilter>())
             {
                 // Clears at most one selection per facet and moves it back to index 0, matching
                 // the single-selection rule kept by the Select*FilterCommandExecute methods.
@@ -756,7 +755,7 @@ namespace Selritro.Core.ViewModel
                 }
             }
 
-            foreach (var f in facetPub)
+            foreach (var f in facetPub ?? Enumerable.Empty<SearchFilter>())
             {
                 if (facetPub.IndexOf(f) == 0 && f.IsSelected)
                     break;
@@ -768,7 +767,7 @@ namespace Selritro.Core.ViewModel
                 }
             }
 
-            foreach (var f in facetType)
+            foreach (var f in facetType ?? Enumerable.Empty<SearchFilter>())
             {
                 if (facetType.IndexOf(f) == 0 && f.IsSelected)
                     break;
