@@ -613,7 +613,14 @@ namespace Selritro.Core.ViewModel
             OwnedIssues = refreshData.UserStatus.OwnedIssues;
             ReadIssues = refreshData.UserStatus.ReadIssues;
             UnreadIssues = refreshData.UserStatus.UnreadIssues;
-            TotalIssues = refreshData.UserStatus.TotalIssues.Value;
+            if (refreshData.UserStatus.TotalIssues.HasValue && refreshData.UserStatus.TotalIssues.Value > 0)
+            {
+                TotalIssues = refreshData.UserStatus.TotalIssues.Value;
+            }
+            else
+            {
+                TotalIssues = serie.IssuesCount;
+            }
 
             Comics = refreshData.Comics;
 
@@ -1091,7 +1098,7 @@ namespace Selritro.Core.ViewModel
                 ShowSerieStatusMenu = false;
             });
 
-            if (userSeriesStatus != newStatus)
+            if (userSeriesStatus != newStatus && MySerie != null)
             {
                 UserSeriesStatus = newStatus;
                 // This dereferences MySerie, which exists only after something in the series has
