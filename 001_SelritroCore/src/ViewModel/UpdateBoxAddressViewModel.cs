@@ -121,9 +121,8 @@ namespace Selritro.Core.ViewModel
             }
 
             // Matches the stored address to a loaded province. If nothing matches,
-            // SelectedProvince is null, and the province checks and HasUnsavedChanges then throw
-            // when they read IdProvince.
-            SelectedProvince = provinces.Where(province => province.IdProvince == address.IdProvince).FirstOrDefault();
+            // SelectedProvince falls back to the placeholder row, so the user must pick a province.
+            SelectedProvince = provinces.Where(province => province.IdProvince == address.IdProvince).FirstOrDefault() ?? provinces.FirstOrDefault();
         }
 
         public override async Task<bool> CanGoBack()
