@@ -197,6 +197,7 @@ namespace Selritro.Core.ViewModel
 			this.cardNumberError = null;
 			this.expiryError = null;
 			this.cvcError = null;
+			this.showPaymentSuccessView = false;
 		}
 
 		public string SaveButtonText
