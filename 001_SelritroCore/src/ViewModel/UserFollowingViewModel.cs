@@ -279,8 +279,8 @@ namespace Selritro.Core.ViewModel
             if (morePages && !IsBusy)
             {
                 IEnumerableWithCount<UserData> collectionWithCount = null;
-                // If the request fails, pageNumber stays advanced, so the next scroll asks for the
-                // following page.
+                // If the request fails, pageNumber is moved back, so the next scroll asks for the
+                // same page again.
                 pageNumber++;
 
                 if (mode.Equals(CommonEnums.FriendLists.Following))
@@ -297,6 +297,9 @@ namespace Selritro.Core.ViewModel
                         collectionWithCount = await WebApiProvider.GetUserFollowersAsync(iduser, pageNumber);
                     });
                 }
+
+                if (collectionWithCount == null)
+                    pageNumber--;
 
                 if (collectionWithCount != null)
                 {
