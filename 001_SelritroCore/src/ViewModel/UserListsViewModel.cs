@@ -96,12 +96,13 @@ namespace Selritro.Core.ViewModel
         }
 
         /// <summary>
-        /// Always fetches page pageNumber for the current Mode. Returning false on a null result
+        /// Always fetches page 1 for the current Mode. Returning false on a null result
         /// tells the base class not to call Load, which would otherwise dereference preloadData.
         /// </summary>
         public override async Task<bool> Preload(bool refresh)
         {
             IsBusy = true;
+            pageNumber = 1;
 
             await ExecuteAndWaitForLoad(async () =>
             {
@@ -124,6 +125,8 @@ namespace Selritro.Core.ViewModel
             // takes precedence, so the empty-state panel only appears when there is nothing to
             // list.
             morePages = preloadData.MorePages;
+            List = null;
+            EmptyInfoToShow = null;
 
             if (preloadData.Items != null && preloadData.Items.Any())
             {
