@@ -161,13 +161,14 @@ namespace Selritro.Core.ViewModel
 
         private async Task LoadMoreItemCommandExecute()
         {
-            // The request starts from a non-null empty object, but a failed fetch still leaves it
-            // null; the null check below covers that case.
-            var collectionWithCount = new IEnumerableWithCount<CollectionItem>();
+            // The request starts from null, and a failed fetch still leaves it null; the null check
+            // below covers that case.
+            IEnumerableWithCount<CollectionItem> collectionWithCount = null;
+            var list = ComicsList;
 
             if (morePages && !IsBusy)
             {
-                // Increased before the fetch and not rolled back on failure.
+                // Increased before the fetch and rolled back on failure.
                 pageNumber++;
 
                 await ExecuteInternetBoundAsync(async () =>
@@ -175,18 +176,26 @@ namespace Selritro.Core.ViewModel
                     collectionWithCount = await WebApiProvider.GetUserCollectionComicsAsync(UserId, SerieHeader.Id, mode, pageNumber);
                 });
 
-                if (collectionWithCount != null)
+                if (collectionWithCount == null)
+                {
+                    pageNumber--;
+                }
+
+                if (collectionWithCount != null && list != null && ReferenceEquals(list, ComicsList))
                 {
                     morePages = collectionWithCount.MorePages;
 
                     if (collectionWithCount.Items != null && collectionWithCount.Items.Any())
                     {
                         // The append is marshalled to the UI thread because ComicsList is bound to
-                        // the view. A tab switch that nulls ComicsList before this runs would make
-                        // the append fail.
+                        // the view. A tab switch that replaces ComicsList before this runs skips
+                        // the append.
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            ComicsList.AddRange(collectionWithCount.Items);
+                            if (ReferenceEquals(list, ComicsList))
+                            {
+                                list.AddRange(collectionWithCount.Items);
+                            }
                         });
                     }
                 }
