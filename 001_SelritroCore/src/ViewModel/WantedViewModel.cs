@@ -216,6 +216,11 @@ namespace Selritro.Core.ViewModel
 			ForceLoad = false;
 			IsBusy = true;
 
+			if (refresh)
+			{
+				pageNumber = 1;
+			}
+
 			await ExecuteAndWaitForLoad(async delegate
 			{
 				// load data async, so no need to inform
@@ -330,7 +335,7 @@ namespace Selritro.Core.ViewModel
 						// swaps the bound list. For example, 20 shown items plus a page of 20 give
 						// a new list of 40.
 						var finalList = new List<CollectionItem>();
-						finalList.AddRange(collectionItemList);
+						finalList.AddRange(collectionItemList ?? Enumerable.Empty<CollectionItem>());
 						finalList.AddRange(collectionWithCount.Items);
 						CollectionItemList = new ObservableCollection<CollectionItem>(finalList);
 					}
