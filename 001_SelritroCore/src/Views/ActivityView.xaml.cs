@@ -25,9 +25,9 @@ namespace Selritro.Core.Views
         void Activities_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
             // Fires the load command only when the row bound to the last item in Activities
-            // appears; items are compared by reference. An empty Activities makes the index -1 and
-            // throws here.
-            if (e.Item == ViewModel.Activities[ViewModel.Activities.Count - 1])
+            // appears; items are compared by reference. An empty Activities is skipped.
+            var count = ViewModel.Activities.Count;
+            if (count > 0 && e.Item == ViewModel.Activities[count - 1])
             {
                 ViewModel.LoadMoreActivitiesCommand.Execute(null);
             }
