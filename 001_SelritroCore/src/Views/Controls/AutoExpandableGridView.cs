@@ -126,7 +126,7 @@ namespace Selritro.Core.Views.Controls
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Reset:
                     ResetList();
-                    ResetItemsSource(null, ItemsSource);
+                    AddItems(((IEnumerable<object>)ItemsSource).ToList());
                     break;
                 // New items go after the last cell, whatever their index in the collection.
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
