@@ -227,13 +227,14 @@ namespace Selritro.Core.Views.Controls
                     if (item.IsPublished)
                     {
                         releaseInfo.IsVisible = false;
+                        Opacity = 1;
                     }
                     else
                     {
                         releaseDate.Text = item.FormattedReleaseDate;
                         releaseInfo.IsVisible = true;
-                        // Opacity is never set back to 1, so a recycled row keeps 0.5 after
-                        // showing an unpublished item.
+                        // Unpublished items are drawn at half opacity; published items set it
+                        // back to 1.
                         Opacity = 0.5;
                     }
                 }
