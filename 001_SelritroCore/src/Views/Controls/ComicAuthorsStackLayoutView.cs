@@ -21,9 +21,9 @@ namespace Selritro.Core.Views.Controls
             nameof(ItemsSource), typeof(IEnumerable<Author>), typeof(ComicAuthorsStackLayoutView), new ObservableCollection<Author>(),
             propertyChanged: OnItemsSourceChanged, defaultBindingMode: BindingMode.OneWay);
 
-        public ObservableCollection<Dedication> ItemsSource
+        public IEnumerable<Author> ItemsSource
         {
-            get { return (ObservableCollection<Dedication>)GetValue(ItemsSourceProperty); }
+            get { return (IEnumerable<Author>)GetValue(ItemsSourceProperty); }
             set { SetValue(ItemsSourceProperty, value); }
         }
 
