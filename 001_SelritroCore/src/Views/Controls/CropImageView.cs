@@ -228,6 +228,10 @@ namespace Selritro.Core.Views.Controls
                 // Example: 1200 x 800 gives a ratio of 1.5, which takes the landscape branch in
                 // RefreshSize.
                 originalRatio = originalWidth / originalHeight;
+                if (Width > 0)
+                {
+                    RefreshSize(Width);
+                }
             }
         }
 
@@ -423,6 +427,8 @@ namespace Selritro.Core.Views.Controls
                         windowSize = windowSizeRequest;
                         image.HeightRequest = windowSize;
                         image.WidthRequest = windowSize * originalRatio;
+                        frontLayer.RowDefinitions[1].Height = windowSize;
+                        frontLayer.ColumnDefinitions[1].Width = windowSize;
                     }
 
                     // Centres the window horizontally over the wider image. Example: width 450 and
@@ -435,6 +441,8 @@ namespace Selritro.Core.Views.Controls
                     windowSize = windowSizeRequest;
                     image.WidthRequest = windowSize;
                     image.HeightRequest = windowSize / originalRatio;
+                    frontLayer.RowDefinitions[1].Height = windowSize;
+                    frontLayer.ColumnDefinitions[1].Width = windowSize;
                     topOffset = Math.Floor((image.HeightRequest - windowSize) / 2);
                     leftOffset = 0;
                 }
