@@ -22,26 +22,27 @@ namespace Selritro.Core.Views.Controls
         public DiscoverHeaderView(DiscoverViewModel viewModel)
         {
             ViewModel = viewModel;
-            // The parameterless constructor leaves ViewModel null, and the members that read it
-            // would then throw.
+            // The parameterless constructor leaves ViewModel null, so the members that read it
+            // must allow for that.
             ViewModel.PropertyChanged += Vm_PropertyChanged;
             InitializeComponent();
         }
 
         ~DiscoverHeaderView()
         {
-            ViewModel.PropertyChanged -= Vm_PropertyChanged;
+            if (ViewModel != null)
+                ViewModel.PropertyChanged -= Vm_PropertyChanged;
         }
 
         protected override async void OnBindingContextChanged()
         {
             // Only true flags are applied here; the dots start hidden in XAML, so false needs no
             // work.
-            if (ViewModel.HasNewReleases)
+            if (ViewModel?.HasNewReleases == true)
             {
                 await UpdateIndicatorVisibility(newReleasesIndicator, ViewModel.HasNewReleases);
             }
-            if (ViewModel.HasNewActivity)
+            if (ViewModel?.HasNewActivity == true)
             {
                 await UpdateIndicatorVisibility(newActivitiesIndicator, ViewModel.HasNewActivity);
             }
