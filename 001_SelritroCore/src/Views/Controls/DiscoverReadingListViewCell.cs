@@ -52,6 +52,7 @@ namespace Selritro.Core.Views.Controls
         private readonly Label emptyStateTitle;
         private readonly Label emptyStateDescription;
         private readonly Button startReadingList;
+        private CollectionHeader boundGroup;
 
         public DiscoverReadingListViewCell()
         {
@@ -298,7 +299,12 @@ namespace Selritro.Core.Views.Controls
         /// </summary>
         protected override async void OnBindingContextChanged()
         {
+            if (boundGroup != null)
+            {
+                boundGroup.PropertyChanged -= Group_PropertyChanged;
+            }
             var group = BindingContext as CollectionHeader;
+            boundGroup = group;
             if (group != null)
             {
                 group.PropertyChanged -= Group_PropertyChanged;
