@@ -154,7 +154,7 @@ namespace Selritro.Core.Views.Controls
 			{
 				// The command runs before Rating is updated, so it receives the tapped value while
 				// Rating still holds the previous one.
-				RateCommand?.Execute((double)starClassId);
+				(GetValue(RateCommandProperty) as ICommand)?.Execute((double)starClassId);
 				Rating = starClassId;
 			}
 		}
