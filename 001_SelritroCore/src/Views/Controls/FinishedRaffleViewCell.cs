@@ -226,8 +226,9 @@ namespace Selritro.Core.Views.Controls
 					this.finishedText.IsVisible = true;
 				}
 
-				// A new recognizer is added on every binding change and none are removed, so a
-				// reused cell collects several.
+				// Earlier recognizers are removed before a new one is added on every binding
+				// change, so a reused cell keeps only one.
+				this.image.GestureRecognizers.Clear();
 				var tapCoverCommmand = new TapGestureRecognizer();
 				tapCoverCommmand.Command = this.ImageTapCommand;
 				tapCoverCommmand.CommandParameter = raffle;
