@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Selritro.Core.Common;
 using Selritro.Core.Effects;
@@ -82,8 +83,7 @@ namespace Selritro.Core.Views.Controls
 					// Sends the bound user, or null if the context is not UserData, and then hides
 					// both buttons so the request cannot be answered twice from this row.
 					this.RejectCommand?.Execute(this.BindingContext as UserData);
-					// Nothing shows these buttons again on a binding change, so a recycled row
-					// keeps them hidden.
+					MarkAnswered(this.BindingContext as UserData);
 					this.accept.IsVisible = false;
 					this.reject.IsVisible = false;
 				})
@@ -104,6 +104,7 @@ namespace Selritro.Core.Views.Controls
 				Command = new Command(() =>
 				{
 					this.AcceptCommand?.Execute(this.BindingContext as UserData);
+					MarkAnswered(this.BindingContext as UserData);
 					this.accept.IsVisible = false;
 					this.reject.IsVisible = false;
 				})
@@ -130,6 +131,18 @@ namespace Selritro.Core.Views.Controls
 			this.container.Children.Add(this.accept);
 
 			this.View = this.container;
+		}
+
+		// Kept per request rather than per row, as a recycled row may show an answered request
+		// again later.
+		private static readonly ConditionalWeakTable<UserData, object> answeredRequests = new ConditionalWeakTable<UserData, object>();
+
+		private static void MarkAnswered(UserData user)
+		{
+			if (user != null)
+			{
+				answeredRequests.GetValue(user, answered => answered);
+			}
 		}
 
 		public static readonly BindableProperty AcceptCommandProperty =
@@ -170,6 +183,11 @@ namespace Selritro.Core.Views.Controls
 			{
 				this.publicName.Text = userData.PublicName;
 				this.nickname.Text = $"@{userData.NickName}";
+				// A binding change shows these buttons again unless this request was answered,
+				// so a recycled row can answer its own request.
+				var answered = answeredRequests.TryGetValue(userData, out _);
+				this.accept.IsVisible = !answered;
+				this.reject.IsVisible = !answered;
 
 				// Clearing first stops a recycled row from showing the previous user's avatar
 				// while the new one loads.
