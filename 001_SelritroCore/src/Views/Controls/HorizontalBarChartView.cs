@@ -88,7 +88,7 @@ namespace Selritro.Core.Views.Controls
         /// </summary>
         private double lastPanX = 0;
         /// <summary>
-        /// Set at the end of the first draw. From then on DrawChart builds nothing.
+        /// Set when the first draw is posted. From then on DrawChart builds nothing.
         /// </summary>
         private bool initializationComplete;
 
@@ -307,6 +307,8 @@ namespace Selritro.Core.Views.Controls
             if (instance.initializationComplete)
                 return items;
 
+            instance.initializationComplete = true;
+
             // Drawing is posted to the main thread and the collection is returned at once, so
             // ItemsSource already holds the new value before any bar exists.
             Device.BeginInvokeOnMainThread(async () =>
@@ -326,14 +328,14 @@ namespace Selritro.Core.Views.Controls
                     numDataToShow = Math.Min((int)((instance.contentGrid.Width - instance.ColumnWidth) / (instance.ColumnWidth + instance.MinColumnSpacing)) + 1, instance.ItemsSource.Count);
                     // Spreads the leftover width evenly over the gaps. For the numbers above that
                     // is (300 - 200) / 9 ≈ 11.1 per gap.
-                    separation = (instance.contentGrid.Width - (instance.ColumnWidth * numDataToShow)) / (numDataToShow - 1);
+                    separation = numDataToShow > 1 ? (instance.contentGrid.Width - (instance.ColumnWidth * numDataToShow)) / (numDataToShow - 1) : 0;
 
                     // We only to show this number of first data
                     int maximum = 0;
                     for (int i = 0; i < numDataToShow; i++)
                     {
-                        if (items[i].Value > maximum)
-                            maximum = items[i].Value;
+                        if (instance.ItemsSource[i].Value > maximum)
+                            maximum = instance.ItemsSource[i].Value;
                     }
 
                     // Maximum is overwritten with the largest value among the shown items only, so
@@ -349,7 +351,9 @@ namespace Selritro.Core.Views.Controls
                     instance.CreateAverageLine();
                 }
 
-                foreach (var item in items)
+                // The current ItemsSource is drawn, as a collection set again before this runs
+                // replaces the one this draw was posted for.
+                foreach (var item in instance.ItemsSource)
                 {
                     var bar = instance.CreateBar(item);
                     instance.contentGrid.Children.Add(bar);
@@ -372,13 +376,13 @@ namespace Selritro.Core.Views.Controls
                     {
                         if (instance.ColumnSpacing > 0)
                         {
-                            bar.TranslationX = -(cont * bar.Width + instance.ColumnSpacing * cont);
-                            barLabel.TranslationX = -(cont * bar.Width + instance.ColumnSpacing * cont);
+                            bar.TranslationX = -(cont * bar.WidthRequest + instance.ColumnSpacing * cont);
+                            barLabel.TranslationX = -(cont * bar.WidthRequest + instance.ColumnSpacing * cont);
                         }
                         else
                         {
-                            bar.TranslationX = -(cont * bar.Width + separation * cont);
-                            barLabel.TranslationX = -(cont * bar.Width + separation * cont);
+                            bar.TranslationX = -(cont * bar.WidthRequest + separation * cont);
+                            barLabel.TranslationX = -(cont * bar.WidthRequest + separation * cont);
                         }
 
                         // Stops after the last column that fits, so dataCount counts only drawn
@@ -420,7 +424,7 @@ namespace Selritro.Core.Views.Controls
                     instance.contentGrid.Children.Add(emptyMessageLabel);
                 }
 
-                // Set only after all drawing has run on the main thread.
+                // Stays set once drawing has run on the main thread.
                 instance.initializationComplete = true;
             });
 
@@ -661,7 +665,7 @@ namespace Selritro.Core.Views.Controls
             // is ±25 with TotalItemWidth 50. Pan steps are quarter columns, so two bars can sit at
             // exactly -25 and +25. Then no bar is selected, those two keep their current colors
             // and no event fires.
-            var currentBar = (ContentView)contentGrid.Children
+            var currentBar = contentGrid.Children.OfType<ContentView>()
                 .Where(c => c.TranslationX > -this.TotalItemWidth / 2 && c.TranslationX < this.TotalItemWidth / 2).FirstOrDefault();
 
             var currentLabel = (ContentView)legendGrid.Children
@@ -669,15 +673,15 @@ namespace Selritro.Core.Views.Controls
 
             if (currentBar != null)
             {
-                // The child's position in contentGrid is used as the item index.
-                selectedEntry = this.ItemsSource[contentGrid.Children.IndexOf(currentBar)];
+                // The bar's position among the bars in contentGrid is used as the item index.
+                selectedEntry = this.ItemsSource[contentGrid.Children.OfType<ContentView>().ToList().IndexOf(currentBar)];
 
                 currentBar.BackgroundColor = ChartSelectedBarColor;
                 // With ShowValueOnChart the bar's content is the ContentView from
                 // CreateBarValueLabel, and its content is the Label.
                 if (ShowValueOnChart) ((Label)((ContentView)currentBar.Content).Content).TextColor = ChartSelectedTextColor;
 
-                var disabledBars = contentGrid.Children
+                var disabledBars = contentGrid.Children.OfType<ContentView>()
                     .Where(c => c.TranslationX < -this.TotalItemWidth / 2 || c.TranslationX > this.TotalItemWidth / 2);
 
                 foreach (var disabledBar in disabledBars)
@@ -753,8 +757,8 @@ namespace Selritro.Core.Views.Controls
                 // wherever they were inserted in the collection. With the last child at -150 and
                 // TotalItemWidth 50, two new items land at -200 and -250. Using the last child's
                 // offset keeps them aligned with any pan already applied.
-                bar.TranslationX = this.contentGrid.Children.LastOrDefault().TranslationX - (index * this.TotalItemWidth);
-                barLabel.TranslationX = this.legendGrid.Children.LastOrDefault().TranslationX - (index * this.TotalItemWidth);
+                bar.TranslationX = (this.contentGrid.Children.OfType<ContentView>().LastOrDefault()?.TranslationX ?? this.TotalItemWidth) - (index * this.TotalItemWidth);
+                barLabel.TranslationX = (this.legendGrid.Children.LastOrDefault()?.TranslationX ?? this.TotalItemWidth) - (index * this.TotalItemWidth);
 
                 contentGrid.Children.Add(bar);
                 legendGrid.Children.Add(barLabel);
@@ -779,7 +783,7 @@ namespace Selritro.Core.Views.Controls
             if (e.TotalX - lastPanX > SmallIncrement)
             {
                 // Are we trying to move behind the first element
-                if (this.contentGrid.Children.LastOrDefault().TranslationX < 0)
+                if (this.contentGrid.Children.LastOrDefault()?.TranslationX < 0)
                 {
                     // Moving right is allowed only while the last child is still left of center,
                     // so it can't pass the center.
@@ -801,7 +805,7 @@ namespace Selritro.Core.Views.Controls
             else if (e.TotalX - lastPanX < -SmallIncrement)
             {
                 // Are we trying to move behind behind the last element
-                if (this.contentGrid.Children.FirstOrDefault().TranslationX > 0)
+                if (this.contentGrid.Children.FirstOrDefault()?.TranslationX > 0)
                 {
                     // Moving left is allowed only while the first child is still right of center.
                     foreach (var bar in contentGrid.Children)
