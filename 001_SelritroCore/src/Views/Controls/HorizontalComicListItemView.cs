@@ -74,7 +74,7 @@ namespace Selritro.Core.Views.Controls {
 
                 // Centred horizontally and sitting at the bottom, over the dark strip.
                 AbsoluteLayout.SetLayoutBounds(issueNumberLabel, new Rectangle(0.5, 1, AbsoluteLayout.AutoSize, AbsoluteLayout.AutoSize));
-                AbsoluteLayout.SetLayoutFlags(issueNumberLabel, AbsoluteLayoutFlags.XProportional | AbsoluteLayoutFlags.WidthProportional | AbsoluteLayoutFlags.YProportional);
+                AbsoluteLayout.SetLayoutFlags(issueNumberLabel, AbsoluteLayoutFlags.XProportional | AbsoluteLayoutFlags.YProportional);
             } else {
                 issueNumberLabel = new Label {
                     BackgroundColor = ColorHelper.Theme("IssueNumberRed"),
