@@ -138,12 +138,15 @@ namespace Selritro.Core.Views.Controls
                     }
                     else
                     {
-                        // Merch items hide the owned strip and issue tag and return early, so
-                        // their cover source is not reset here.
+                        // Merch items hide the owned strip and issue tag and set their cover
+                        // before returning early.
                         if (collectionItem.TypeId == (int)CommonEnums.ProductType.Merch)
                         {
                             owned.IsVisible = false;
                             issueNumber.IsVisible = false;
+
+                            cover.Source = null;
+                            cover.Source = ImageHelper.ToAbsoluteImage(collectionItem.Image, CommonEnums.ImageType.Small, collectionItem.Pegi);
 
                             return;
                         }
