@@ -34,7 +34,7 @@ namespace Selritro.Core.Views.Controls
                 BackgroundColor = (Color)Application.Current.Resources["CoverBackGrey"]
             };
             AbsoluteLayout.SetLayoutBounds(cover, new Rectangle(16, 0.5, 70, 106));
-            AbsoluteLayout.SetLayoutFlags(cover, AbsoluteLayoutFlags.PositionProportional);
+            AbsoluteLayout.SetLayoutFlags(cover, AbsoluteLayoutFlags.YProportional);
 
             title = new Label
             {
@@ -177,15 +177,15 @@ namespace Selritro.Core.Views.Controls
                             issues.IsVisible = false;
                         }
                     }
+                    soonInfo.IsVisible = false;
                     SetRating(serie);
                 }
                 else
                 {
                     if (serie.IsPublished)
                     {
-                        // For published series, the format line is shown even when Subtitle was
-                        // empty above.
-                        publishingFormat.IsVisible = true;
+                        // For published series, the format line follows Subtitle as set above.
+                        publishingFormat.IsVisible = !string.IsNullOrEmpty(serie.Subtitle);
                         soonInfo.IsVisible = false;
                         SetRating(serie);
                     }
