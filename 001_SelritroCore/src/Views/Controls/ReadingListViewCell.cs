@@ -159,10 +159,14 @@ namespace Selritro.Core.Views.Controls
                 }
 
                 // Pending includes the comic shown, so the label reads Pending - 1; for example,
-                // Pending 4 shows 3 more. At 1 or less the text is not set.
+                // Pending 4 shows 3 more. At 1 or less the text is cleared.
                 if (comic.Pending > 1)
                 {
                     pendingComics.Text = String.Format(Strings.Strings.AndMoreComics, comic.Pending - 1);
+                }
+                else
+                {
+                    pendingComics.Text = null;
                 }
 
                 // ItemTapCommand is read at bind time, so a later change to the property does not
@@ -170,6 +174,7 @@ namespace Selritro.Core.Views.Controls
                 TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
                 tapGestureRecognizer.Command = ItemTapCommand;
                 tapGestureRecognizer.CommandParameter = comic;
+                image.GestureRecognizers.Clear();
                 image.GestureRecognizers.Add(tapGestureRecognizer);
             }
         }
