@@ -152,6 +152,7 @@ namespace Selritro.Core.Views.Controls
                 // parameter.
                 tapGestureRecognizer.Command = CoverTapCommand;
                 tapGestureRecognizer.CommandParameter = review;
+                image.GestureRecognizers.Clear();
                 image.GestureRecognizers.Add(tapGestureRecognizer);
             }
         }
