@@ -80,7 +80,7 @@ namespace Selritro.Core.Views.Controls
                 ratingCount.Text = $"{CommonFunctions.GetFormattedNumber(SerieHeader.RateStatistics.RateCount, true)} {Strings.Strings.Reviews.ToLower()}";
 
                 //Owners
-                ownersCount.Text = CommonFunctions.GetFormattedNumber(SerieHeader.SeriesOwners.Count, true);
+                ownersCount.Text = CommonFunctions.GetFormattedNumber(SerieHeader.SeriesOwners?.Count ?? 0, true);
 
                 //Serie info
                 flag.Source = SerieHeader.Language.Id > 0 ? $"flag_{SerieHeader.Language.Id}.png" : null;
