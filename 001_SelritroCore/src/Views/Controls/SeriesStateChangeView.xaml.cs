@@ -55,9 +55,8 @@ namespace Selritro.Core.Views.Controls
 
         /// <summary>
         /// Titles, descriptions and icons default to null and are pushed into the named child
-        /// controls by their changed callbacks rather than by bindings. Those callbacks call
-        /// ToString on the new value, so setting any of them back to null after a non-null value
-        /// throws. Use an empty string to clear one instead.
+        /// controls by their changed callbacks rather than by bindings. Setting any of them back
+        /// to null clears the matching text or image.
         /// </summary>
         public static readonly BindableProperty PlayTitleProperty =
             BindableProperty.Create(
@@ -317,47 +316,47 @@ namespace Selritro.Core.Views.Controls
 
         static void OnPlayTitleChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).playTitle.Text = newValue.ToString();
+            ((SeriesStateChangeView)bindable).playTitle.Text = newValue?.ToString();
         }
 
         static void OnPauseTitleChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).pauseTitle.Text = newValue.ToString();
+            ((SeriesStateChangeView)bindable).pauseTitle.Text = newValue?.ToString();
         }
 
         static void OnStopTitleChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).stopTitle.Text = newValue.ToString();
+            ((SeriesStateChangeView)bindable).stopTitle.Text = newValue?.ToString();
         }
 
         static void OnPlayDescriptionChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).playDescription.Text = newValue.ToString();
+            ((SeriesStateChangeView)bindable).playDescription.Text = newValue?.ToString();
         }
 
         static void OnPauseDescriptionChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).pauseDescription.Text = newValue.ToString();
+            ((SeriesStateChangeView)bindable).pauseDescription.Text = newValue?.ToString();
         }
 
         static void OnStopDescriptionChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).stopDescription.Text = newValue.ToString();
+            ((SeriesStateChangeView)bindable).stopDescription.Text = newValue?.ToString();
         }
 
         static void OnPlayIconChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).playButton.ImageSource = newValue.ToString();
+            ((SeriesStateChangeView)bindable).playButton.ImageSource = newValue == null ? null : (ImageSource)newValue.ToString();
         }
 
         static void OnPauseIconChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).pauseButton.ImageSource = newValue.ToString();
+            ((SeriesStateChangeView)bindable).pauseButton.ImageSource = newValue == null ? null : (ImageSource)newValue.ToString();
         }
 
         static void OnStopIconChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((SeriesStateChangeView)bindable).stopButton.ImageSource = newValue.ToString();
+            ((SeriesStateChangeView)bindable).stopButton.ImageSource = newValue == null ? null : (ImageSource)newValue.ToString();
         }
 
         /// <summary>
