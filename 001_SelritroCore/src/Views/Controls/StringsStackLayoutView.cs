@@ -17,9 +17,9 @@ namespace Selritro.Core.Views.Controls
         public static readonly BindableProperty ItemsSourceProperty
             = BindableProperty.Create(nameof(ItemsSource), typeof(ObservableCollection<string>), typeof(StringsStackLayoutView), new ObservableCollection<string>(), BindingMode.TwoWay, propertyChanged: OnItemsSourceChanged);
 
-        public ObservableCollection<Dedication> ItemsSource
+        public ObservableCollection<string> ItemsSource
         {
-            get => (ObservableCollection<Dedication>)GetValue(ItemsSourceProperty);
+            get => (ObservableCollection<string>)GetValue(ItemsSourceProperty);
             set => SetValue(ItemsSourceProperty, value);
         }
 
