@@ -84,7 +84,7 @@ namespace Selritro.Core.Views.Controls
 
             // 56 = 16 left margin + 40 avatar.
             ColumnDefinitions.Add(new ColumnDefinition { Width = 56 });
-            ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
             Children.Add(avatar);
             Children.Add(userName);
