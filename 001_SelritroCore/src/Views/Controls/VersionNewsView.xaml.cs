@@ -56,12 +56,13 @@ namespace Selritro.Core.Views.Controls
 
 		async void Hide() {
 			if (IsVisible) {
-				// Hide never resets TranslationY, so after one hide the panel stays offset by its
-				// height and a later Show fades in an empty overlay.
+				// The panel slides down by its height; TranslationY is reset once hidden so a
+				// later Show fades in the content.
 				await newsContainer.TranslateTo(0, newsContainer.Height, 100);
 				await this.FadeTo (0, 100);
 
 				IsVisible = false;
+				newsContainer.TranslationY = 0;
 			}
 		}
 	}
