@@ -30,13 +30,13 @@ namespace Selritro.Core.Views
 		void Requests_ItemAppearing(object sender, ItemVisibilityEventArgs e)
 		{
 			//load more when go to the end
-			if (ViewModel.IsBusy || ViewModel.Requests == null)
+			if (ViewModel.IsBusy || ViewModel.Requests == null || ViewModel.Requests.Count == 0)
 			{
 				return;
 			}
 
 			// Comparing against the last item triggers paging only when the final row scrolls into
-			// view; an empty list would index at -1 here.
+			// view; an empty list returns above before any index is taken.
 			if (e.Item == ViewModel.Requests[ViewModel.Requests.Count - 1])
 			{
 				ViewModel.LoadMoreItemCommand.Execute(null);
