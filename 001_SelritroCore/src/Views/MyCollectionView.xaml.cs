@@ -243,8 +243,8 @@ namespace Selritro.Core.Views
             Grid.SetRow(newWidget, widgetPosition);
 
             // Copies the new widget's HeightRequest into the row. If that is -1 (unset), the row
-            // gets height -1 instead of Auto, unlike the rows built in SetContents.
-            sectionsGrid.RowDefinitions[widgetPosition].Height = newWidget.HeightRequest;
+            // gets Auto height, like the rows built in SetContents.
+            sectionsGrid.RowDefinitions[widgetPosition].Height = newWidget.HeightRequest > -1 ? newWidget.HeightRequest : GridLength.Auto;
 
             // Relies on the child index equalling the row index, which SetContents keeps by adding
             // one row per child in order.
