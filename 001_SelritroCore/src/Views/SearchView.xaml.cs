@@ -55,6 +55,9 @@ namespace Selritro.Core.Views
 
         void AutoCompleteList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem == null)
+                return;
+
             // Clearing the selection lets the same row be picked again. It also raises
             // ItemSelected a second time, with a null item.
             autoCompleteList.SelectedItem = null;
