@@ -521,7 +521,7 @@ namespace Selritro.Core.Views
                         opt.IsVisible = ViewModel.InReadingList;
                         break;
                     case ("MarkAllRead"):
-                        opt.IsVisible = ViewModel.ReadIssues < ViewModel.Serie.IssuesCount;
+                        opt.IsVisible = ViewModel.Serie != null && ViewModel.ReadIssues < ViewModel.Serie.IssuesCount;
                         break;
                     case ("MakePrivate"):
                         // The privacy and collect-from options require a user series record.
