@@ -173,7 +173,7 @@ namespace Selritro.Core.Views
             {
                 // Past the header the bar shows the reader's nickname as its title; it stays null
                 // while the header is still visible so the name is not shown twice.
-                if (!string.IsNullOrEmpty(ViewModel.User.Nickname))
+                if (!string.IsNullOrEmpty(ViewModel.User?.Nickname))
                 {
                     navBar.Title = ViewModel.User.CleanNickname;
                 }
