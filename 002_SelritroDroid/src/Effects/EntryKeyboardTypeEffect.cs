@@ -20,11 +20,11 @@ namespace Selritro.Droid.Effects
 			try
 			{
 				var effect = (XPlatformEffect)Element.Effects.FirstOrDefault(item => item is XPlatformEffect);
-				// Only the UppercaseCharacters option is acted on, and it sets a date input type
-				// rather than a character-case flag. Any other value leaves the keyboard as it is.
+				// Only the UppercaseCharacters option is acted on, and it sets a text input type
+				// with the capital-characters flag. Any other value leaves the keyboard as it is.
 				if (effect != null && effect.Type == CommonEnums.EntryKeyboardType.UppercaseCharacters)
 				{
-					nativeControl.InputType = Android.Text.InputTypes.ClassDatetime | Android.Text.InputTypes.DatetimeVariationDate;
+					nativeControl.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagCapCharacters;
 				}
 			}
 			catch (Exception ex)
