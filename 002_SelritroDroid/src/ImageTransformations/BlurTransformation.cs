@@ -93,22 +93,25 @@ namespace Selritro.Droid.ImageTransformations
 			}
 
 			/// <summary>
-			/// All instances compare equal and share one cache key, whatever their radius or
-			/// darkness.
+			/// Instances compare equal and share one cache key when their radius and darkness
+			/// match.
 			/// </summary>
 			public override bool Equals(object obj)
 			{
-				return obj is BlurBitmapTransformation;
+				var other = obj as BlurBitmapTransformation;
+				return other != null && other.blurRadius == blurRadius && other.blurDark == blurDark;
 			}
 
 			public override int GetHashCode()
 			{
-				return ID.GetHashCode();
+				return ID.GetHashCode() ^ (blurRadius.GetHashCode() * 31) ^ (blurDark.GetHashCode() * 17);
 			}
 
 			public override void UpdateDiskCacheKey(MessageDigest messageDigest)
 			{
 				messageDigest.Update(ID_BYTES);
+				messageDigest.Update(BitConverter.GetBytes(blurRadius));
+				messageDigest.Update(BitConverter.GetBytes(blurDark));
 			}
 
 			Bitmap CreateBlurredImage(Bitmap originalBitmap, int radius, int height)
@@ -130,6 +133,10 @@ namespace Selritro.Droid.ImageTransformations
 				// Writes the result back into the cropped bitmap, so that bitmap is the one
 				// returned.
 				outAlloc.CopyTo(croppedBitmap);
+				theIntrinsic.Destroy();
+				inAlloc.Destroy();
+				outAlloc.Destroy();
+				renderScript.Destroy();
 				return croppedBitmap;
 			}
 		}
