@@ -17,8 +17,11 @@ namespace Selritro.Droid.Services
             // to the exact size. Filtering is off.
             var resizedImage = Bitmap.CreateScaledBitmap(originalImage, (int)width, (int)height, false);
             // Recycling here frees the original pixels before the JPEG is encoded.
-            originalImage.Recycle();
-            originalImage.Dispose();
+            if (!resizedImage.Equals(originalImage))
+            {
+                originalImage.Recycle();
+                originalImage.Dispose();
+            }
 
             using (var ms = new MemoryStream())
             {
