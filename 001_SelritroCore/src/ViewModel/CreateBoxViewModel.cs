@@ -1003,9 +1003,9 @@ namespace Selritro.Core.ViewModel
                         ZipCode = box.Properties.Address.ZipCode;
                         Phone = box.Properties.Address.Phone;
                         Notes = box.Properties.Address.Notes;
-                        // If the saved province is not in the list, this yields null, and
-                        // ValidateAddressProvince would then dereference null.
-                        SelectedProvince = provinces.Where(province => province.IdProvince == box.Properties.Address.IdProvince).FirstOrDefault();
+                        // If the saved province is not in the list, or provinces failed to load,
+                        // this yields null, and ValidateAddressProvince then reports no province.
+                        SelectedProvince = provinces?.Where(province => province.IdProvince == box.Properties.Address.IdProvince).FirstOrDefault();
                     }
 
                     // Shipping
@@ -1228,7 +1228,7 @@ namespace Selritro.Core.ViewModel
         {
             // Any status other than Success, including a still-pending authentication, is shown as
             // a payment error.
-            if (result.Status == PaymentStatus.Success)
+            if (result?.Status == PaymentStatus.Success)
             {
                 MyBox updatedBox = null;
                 await ExecuteInternetBoundWithoutIsBusyAsync(async () =>
