@@ -11,9 +11,8 @@ namespace Selritro.Core.Converters
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
 			bool shouldBeVisible = true;
-			// TryParse sets the out value to false on failure, so a missing parameter hides the
-			// view at full progress and shows it below.
-			bool.TryParse((string)parameter, out shouldBeVisible);
+			// The true default is kept when the parameter is missing or not "true"/"false".
+			if (!bool.TryParse((string)parameter, out shouldBeVisible)) shouldBeVisible = true;
 
 			if (value == null)
 				value = 0;
