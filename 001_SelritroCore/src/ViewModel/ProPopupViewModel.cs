@@ -129,14 +129,16 @@ namespace Selritro.Core.ViewModel
             string autoLoginUrl = CommonFunctions.AutoLoginToSelritro(moreInfoUrl, CommonSettings.LoginData);
 
             // IsBusy stays true until the browser call returns, blocking a second tap meanwhile.
-            await Browser.OpenAsync(autoLoginUrl, new BrowserLaunchOptions {
-                LaunchMode = BrowserLaunchMode.SystemPreferred,
-                TitleMode = BrowserTitleMode.Show,
-                PreferredToolbarColor = ColorHelper.Theme("NavBarBackground"),
-                PreferredControlColor = ColorHelper.Theme("NavBarTitleDark")
-            });
-
-            IsBusy = false;
+            try {
+                await Browser.OpenAsync(autoLoginUrl, new BrowserLaunchOptions {
+                    LaunchMode = BrowserLaunchMode.SystemPreferred,
+                    TitleMode = BrowserTitleMode.Show,
+                    PreferredToolbarColor = ColorHelper.Theme("NavBarBackground"),
+                    PreferredControlColor = ColorHelper.Theme("NavBarTitleDark")
+                });
+            } finally {
+                IsBusy = false;
+            }
         }
 
         async Task CloseCommandExecute() {
