@@ -33,12 +33,12 @@ namespace Selritro.Core.Views
         {
             // Skipped while a load runs, so a row appearing again does not queue a second page
             // request.
-            if (this.ViewModel.IsBusy || this.ViewModel.Lists == null)
+            if (this.ViewModel.IsBusy || this.ViewModel.Lists == null || this.ViewModel.Lists.Count == 0)
                 return;
 
             var item = e.Item;
-            // Reaching the last element of Lists asks for the next page; an empty Lists makes
-            // Count - 1 equal -1, so the indexer throws.
+            // Reaching the last element of Lists asks for the next page; an empty Lists returns
+            // above before any index is taken.
             var last = this.ViewModel.Lists[this.ViewModel.Lists.Count - 1];
             if (item == last)
             {
