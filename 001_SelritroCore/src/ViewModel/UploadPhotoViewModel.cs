@@ -205,7 +205,20 @@ namespace Selritro.Core.ViewModel
                     CompressionQuality = 85
                 };
 
-                var photo = await CrossMedia.Current.TakePhotoAsync(mediaOptions);
+                MediaFile photo;
+                try
+                {
+                    photo = await CrossMedia.Current.TakePhotoAsync(mediaOptions);
+                }
+                catch (Exception)
+                {
+                    // A device with no usable camera throws here.
+                    await dialogService.ShowDialogAsync(
+                        title: Strings.Strings.Oooops,
+                        message: Strings.Strings.SaveDedicationError,
+                        cancel: Strings.Strings.Ok);
+                    return;
+                }
                 // GetDedication is async void and is not awaited, so the command finishes before
                 // the bytes have been read and the preview set.
                 GetDedication(photo);
