@@ -157,6 +157,10 @@ namespace Selritro.Core.Views.Controls
                 {
                     number.Text = "#" + comic.IssueNumber;
                 }
+                else
+                {
+                    number.Text = null;
+                }
 
                 // Pending includes the comic shown, so the label reads Pending - 1; for example,
                 // Pending 4 shows 3 more. At 1 or less the text is cleared.
