@@ -319,8 +319,8 @@ namespace Selritro.Core.ViewModel
 
         private async Task LoadMoreItemCommandExecute()
         {
-            // pageNumber is increased before the call and not rolled back on failure, so a failed
-            // page is skipped on the next attempt.
+            // pageNumber is increased before the call and rolled back on failure, so a failed
+            // page is requested again on the next attempt.
             if (morePages && !IsBusy)
             {
                 IEnumerableWithCount<CollectionItem> collectionWithCount = null;
@@ -354,6 +354,10 @@ namespace Selritro.Core.ViewModel
                     {
                         MorePages = collectionWithCount.MorePages;
                     }
+                }
+                else
+                {
+                    pageNumber--;
                 }
             }
         }

@@ -260,13 +260,13 @@ namespace Selritro.Core.ViewModel
 
         private async Task LoadMoreItemsCommandExecute()
         {
-            // Starts non-null so a request that never ran is not treated as a failure below.
-            var collectionWithCount = new IEnumerableWithCount<BoxEdition> { };
+            // Starts null; a failed request leaves it null, which the check below covers.
+            IEnumerableWithCount<BoxEdition> collectionWithCount = null;
 
             if (this.morePages && !this.IsBusy)
             {
-                // The page number is raised before the request, so a failed request skips that
-                // page on the next call.
+                // The page number is raised before the request and lowered again if it fails, so
+                // that page is requested again on the next call.
                 this.pageNumber++;
 
                 await this.ExecuteInternetBoundAsync(async () =>
@@ -280,6 +280,10 @@ namespace Selritro.Core.ViewModel
                     {
                         this.Editions.AddRange(collectionWithCount.Items);
                     }
+                }
+                else
+                {
+                    this.pageNumber--;
                 }
             }
         }

@@ -143,8 +143,8 @@ namespace Selritro.Core.ViewModel
 
                 var collectionWithCount = (IEnumerableWithCount<UserList>)null;
 
-                // Incremented before the request and not rolled back, so a failed page is skipped
-                // on the next load.
+                // Incremented before the request and rolled back if it fails, so a failed page is
+                // requested again on the next load.
                 pageNumber++;
                 await ExecuteInternetBoundWithoutIsBusyAsync(async () =>
                 {
@@ -165,6 +165,10 @@ namespace Selritro.Core.ViewModel
                     // morePages is only updated on a response; after a failure it keeps its old
                     // value and paging can be retried.
                     morePages = collectionWithCount.MorePages;
+                }
+                else
+                {
+                    pageNumber--;
                 }
 
                 IsBusyPaging = false;

@@ -102,12 +102,13 @@ namespace Selritro.Core.ViewModel
         {
             if (IsBusy == false && morePages == true)
             {
-                // Incremented before the request and not rolled back, so a failed page is skipped
-                // next time.
+                // Incremented before the request and rolled back if it fails, so a failed page is
+                // requested again next time.
                 page++;
+                IEnumerableWithCount<CollectionItem> collectionWithCount = null;
                 await ExecuteInternetBoundAsync(async () =>
                 {
-                    IEnumerableWithCount<CollectionItem> collectionWithCount = await WebApiProvider.GetAuthorOwnedComicsAsync(header.Id, page);
+                    collectionWithCount = await WebApiProvider.GetAuthorOwnedComicsAsync(header.Id, page);
                     if (collectionWithCount != null)
                     {
                         morePages = collectionWithCount.MorePages;
@@ -119,6 +120,10 @@ namespace Selritro.Core.ViewModel
                         }
                     }
                 });
+                if (collectionWithCount == null)
+                {
+                    page--;
+                }
             }
         }
 

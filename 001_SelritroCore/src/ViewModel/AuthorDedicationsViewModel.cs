@@ -104,12 +104,13 @@ namespace Selritro.Core.ViewModel
         {
             if (IsBusy == false && morePages == true)
             {
-                // Incremented before the request and not rolled back, so a failed page is skipped
-                // next time.
+                // Incremented before the request and rolled back if it fails, so a failed page is
+                // requested again next time.
                 page++;
+                IEnumerableWithCount<DedicationDetail> collectionWithCount = null;
                 await ExecuteInternetBoundAsync(async () =>
                 {
-                    IEnumerableWithCount<DedicationDetail> collectionWithCount = await WebApiProvider.GetAuthorDedicationsAsync(header.Id, page);
+                    collectionWithCount = await WebApiProvider.GetAuthorDedicationsAsync(header.Id, page);
                     if (collectionWithCount != null)
                     {
                         morePages = collectionWithCount.MorePages;
@@ -121,6 +122,10 @@ namespace Selritro.Core.ViewModel
                         }
                     }
                 });
+                if (collectionWithCount == null)
+                {
+                    page--;
+                }
             }
         }
 

@@ -131,12 +131,15 @@ namespace Selritro.Core.ViewModel
         private async Task LoadMoreItemsCommandExecute()
         {
             // Not run while IsBusy, which stays true from Preload until Load, so scrolling cannot
-            // ask for page 2 before page 1 is shown. The page number rises even if the fetch then
-            // fails, so that page is skipped on the next request.
+            // ask for page 2 before page 1 is shown. The page number rises before the fetch and
+            // falls back if it fails, so that page is asked for again on the next request.
             if (!IsBusy && morePages)
             {
                 page++;
-                await GetComicsPage();
+                if (!await GetComicsPage())
+                {
+                    page--;
+                }
             }
         }
 
@@ -225,11 +228,12 @@ namespace Selritro.Core.ViewModel
             }
         }
 
-        private async Task GetComicsPage()
+        private async Task<bool> GetComicsPage()
         {
+            IEnumerableWithCount<CollectionItem> items = null;
             await ExecuteInternetBoundAsync(async () =>
             {
-                IEnumerableWithCount<CollectionItem> items = await WebApiProvider.GetAuthorEditionComicsAsync(header.Id, edition.Id, Order, page);
+                items = await WebApiProvider.GetAuthorEditionComicsAsync(header.Id, edition.Id, Order, page);
                 if (items != null)
                 {
                     morePages = items.MorePages;
@@ -248,6 +252,7 @@ namespace Selritro.Core.ViewModel
                     }
                 }
             });
+            return items != null;
         }
     }
 }

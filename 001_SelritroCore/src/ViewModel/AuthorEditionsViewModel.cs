@@ -130,7 +130,10 @@ namespace Selritro.Core.ViewModel
             if (!IsBusy && morePages)
             {
                 page++;
-                await GetEditionsList();
+                if (!await GetEditionsList())
+                {
+                    page--;
+                }
             }
         }
 
@@ -206,8 +209,9 @@ namespace Selritro.Core.ViewModel
             }
         }
 
-        private async Task GetEditionsList()
+        private async Task<bool> GetEditionsList()
         {
+            IEnumerableWithCount<CollectionItem> items = null;
             await ExecuteInternetBoundAsync(async () =>
             {
                 // null asks the server for all languages; only a positive id filters.
@@ -217,7 +221,7 @@ namespace Selritro.Core.ViewModel
                     language = selectedLanguage.Id;
                 }
 
-                IEnumerableWithCount<CollectionItem> items = await WebApiProvider.GetAuthorEditionsListAsync(
+                items = await WebApiProvider.GetAuthorEditionsListAsync(
                     header.Id, page, language, null);
                 if (items != null)
                 {
@@ -234,6 +238,7 @@ namespace Selritro.Core.ViewModel
                     }
                 }
             });
+            return items != null;
         }
     }
 }

@@ -120,16 +120,17 @@ namespace Selritro.Core.ViewModel
 
         private async Task LoadMoreItemsCommandExecute()
         {
-            // page is raised before the request and is not lowered if the request fails, so a
-            // failed page is skipped on the next scroll. For example, page 3 failing means the
-            // next call asks for page 4.
+            // page is raised before the request and is lowered again if the request fails, so a
+            // failed page is requested again on the next scroll. For example, page 3 failing means
+            // the next call asks for page 3 again.
             if (!IsBusy && morePages)
             {
                 page++;
 
+                IEnumerableWithCount<CollectionItem> dataToShow = null;
                 await ExecuteInternetBoundAsync(async () =>
                 {
-                    IEnumerableWithCount<CollectionItem> dataToShow = await WebApiProvider.GetAuthorEditionsListAsync(header.Id, page, null, publisher.Id);
+                    dataToShow = await WebApiProvider.GetAuthorEditionsListAsync(header.Id, page, null, publisher.Id);
 
                     if (dataToShow != null)
                     {
@@ -143,6 +144,11 @@ namespace Selritro.Core.ViewModel
                         }
                     }
                 });
+
+                if (dataToShow == null)
+                {
+                    page--;
+                }
             }
         }
 

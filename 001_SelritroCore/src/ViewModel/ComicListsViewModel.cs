@@ -135,11 +135,11 @@ namespace Selritro.Core.ViewModel
         /// </summary>
         private async Task LoadMoreItemCommandExecute()
         {
-            IEnumerableWithCount<ListBase> collectionWithCount = new IEnumerableWithCount<ListBase>();
+            IEnumerableWithCount<ListBase> collectionWithCount = null;
             if (morePages && !IsBusy)
             {
-                // The page number is advanced before the fetch and is never rolled back. A failed
-                // page is skipped, not retried.
+                // The page number is advanced before the fetch and rolled back if it fails, so a
+                // failed page is retried.
                 pageNumber++;
 
                 await ExecuteInternetBoundAsync(async () =>
@@ -157,6 +157,10 @@ namespace Selritro.Core.ViewModel
                         // list is still null here.
                         list.AddRange(collectionWithCount.Items);
                     }
+                }
+                else
+                {
+                    pageNumber--;
                 }
             }
         }

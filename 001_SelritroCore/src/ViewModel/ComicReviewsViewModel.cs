@@ -148,7 +148,8 @@ namespace Selritro.Core.ViewModel
                 return;
 
             IEnumerableWithCount<Review> tmpReviews = null;
-            // Raised before the request, so a failed fetch skips that page on the next try.
+            // Raised before the request and rolled back if the fetch fails, so that page is tried
+            // again.
             pageNumber++;
 
             switch (reviewsToShow)
@@ -166,7 +167,10 @@ namespace Selritro.Core.ViewModel
 
             // A failed request leaves morePages unchanged, so a later scroll can try again.
             if (tmpReviews == null)
+            {
+                pageNumber--;
                 return;
+            }
 
             if (tmpReviews.Items != null && tmpReviews.Items.Any())
                 Device.BeginInvokeOnMainThread(() => ReviewsList.AddRange(tmpReviews.Items));

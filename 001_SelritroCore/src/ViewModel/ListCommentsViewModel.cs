@@ -124,11 +124,11 @@ namespace Selritro.Core.ViewModel
         {
             if (this.listHeader != null && this.morePages && !this.IsBusy)
             {
-                // Starts as an empty instance, so it stays non-null if the request never assigns
-                // it.
-                IEnumerableWithCount<Comment> tmpComments = new IEnumerableWithCount<Comment>();
+                // Starts as null; a failed request leaves it null, which the check below covers.
+                IEnumerableWithCount<Comment> tmpComments = null;
 
-                // Advanced before the request, so the call fetches the next page.
+                // Advanced before the request, so the call fetches the next page, and stepped back
+                // if the request fails.
                 this.pageNumber++;
 
                 await this.ExecuteInternetBoundAsync(async () =>
@@ -149,6 +149,10 @@ namespace Selritro.Core.ViewModel
                     }
 
                     this.morePages = tmpComments.MorePages;
+                }
+                else
+                {
+                    this.pageNumber--;
                 }
             }
         }

@@ -342,7 +342,8 @@ namespace Selritro.Core.ViewModel
                 IsBusyComics = true;
 
                 IEnumerableWithCount<ListCollectionItem> nextPage = null;
-                // Incremented before the request, so a failed page is not requested again.
+                // Incremented before the request and rolled back if it fails, so a failed page is
+                // requested again.
                 comicsPageNumber++;
                 await ExecuteInternetBoundWithoutIsBusyAsync(async () =>
                 {
@@ -361,6 +362,10 @@ namespace Selritro.Core.ViewModel
                     }
 
                     MoreComics = nextPage.MorePages;
+                }
+                else
+                {
+                    comicsPageNumber--;
                 }
 
                 IsBusyComics = false;

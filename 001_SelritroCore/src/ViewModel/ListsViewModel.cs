@@ -146,7 +146,8 @@ namespace Selritro.Core.ViewModel
             {
                 IEnumerableWithCount<ListBase> nextPage = null;
 
-                // Incremented before the request, so a failed page is not requested again.
+                // Incremented before the request and rolled back if it fails, so a failed page is
+                // requested again.
                 pageNumber++;
                 await ExecuteInternetBoundAsync(async () =>
                 {
@@ -164,6 +165,10 @@ namespace Selritro.Core.ViewModel
                             lists.AddRange(nextPage.Items);
                         });
                     }
+                }
+                else
+                {
+                    pageNumber--;
                 }
             }
         }

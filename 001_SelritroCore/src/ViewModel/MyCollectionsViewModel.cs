@@ -218,7 +218,10 @@ namespace Selritro.Core.ViewModel
             if (morePages && !IsBusy)
             {
                 pageNumber++;
-                await LoadCurrentPage();
+                if (!await LoadCurrentPage())
+                {
+                    pageNumber--;
+                }
             }
         }
 
@@ -323,9 +326,8 @@ namespace Selritro.Core.ViewModel
         public void UpdateFilterValue(MyCollectionFilterType filterType, SuggestSearch value)
         {
             // Only a real change to the value resets the list. SetValueFromSuggestSearch reports
-            // whether the filter changed, and that result is also what NeedRefresh returns.
-            hasFilterChanges = currentFilter.SetValueFromSuggestSearch(filterType, value);
-            if (hasFilterChanges)
+            // whether the filter changed; an unchanged value leaves a pending change in place.
+            if (currentFilter.SetValueFromSuggestSearch(filterType, value))
             {
                 // Only a title change needs to update the visible search text.
                 if (filterType == MyCollectionFilterType.Title)
@@ -410,7 +412,7 @@ namespace Selritro.Core.ViewModel
         /// search endpoint; otherwise it uses the plain list. If the call yields nothing (null),
         /// morePages and the list stay as they were.
         /// </summary>
-        private async Task LoadCurrentPage()
+        private async Task<bool> LoadCurrentPage()
         {
             IEnumerableWithCount<MySeriesItem> collectionWithCount = null;
 
@@ -460,6 +462,8 @@ namespace Selritro.Core.ViewModel
                     };
                 }
             }
+
+            return collectionWithCount != null;
         }
     }
 }

@@ -305,10 +305,11 @@ namespace Selritro.Core.ViewModel
 
         private async Task LoadMoreItemCommandExecute()
         {
-            var collectionWithCount = new IEnumerableWithCount<CollectionItem>();
+            IEnumerableWithCount<CollectionItem> collectionWithCount = null;
+            var list = this.MyCollections;
 
             // The page number is bumped before the request so each call fetches the next page of
-            // the current tab and order.
+            // the current tab and order, and stepped back if the request fails.
             if (this.morePages && !this.IsBusy)
             {
                 this.pageNumber++;
@@ -325,12 +326,20 @@ namespace Selritro.Core.ViewModel
                     if (collectionWithCount.Items != null && collectionWithCount.Items.Any())
                     {
                         // The new items are appended on the main thread because the bound
-                        // collection drives the list view.
+                        // collection drives the list view. A tab switch that replaces
+                        // MyCollections before this runs skips the append.
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            this.MyCollections.AddRange(collectionWithCount.Items);
+                            if (list != null && ReferenceEquals(list, this.MyCollections))
+                            {
+                                list.AddRange(collectionWithCount.Items);
+                            }
                         });
                     }
+                }
+                else
+                {
+                    this.pageNumber--;
                 }
             }
         }

@@ -126,16 +126,18 @@ namespace Selritro.Core.ViewModel
             // the server reported no more pages.
             if (!morePages || IsBusy)
                 return;
-            // Advanced before the request and not restored on failure, so a failed page is skipped
-            // on the next attempt.
+            // Advanced before the request and restored on failure, so a failed page is requested
+            // again on the next attempt.
             pageNumber++;
             IEnumerableWithCount<CollectionItem> collection = null;
 
             await ExecuteInternetBoundAsync(async () => {
                 collection = await WebApiProvider.GetPublisherSeriesCollectionAsync(publisher.Id, mode, pageNumber);
             });
-            if (collection == null)
+            if (collection == null) {
+                pageNumber--;
                 return;
+            }
 
             morePages = collection.MorePages;
             if (collection.Items != null && collection.Items.Any()) {

@@ -173,10 +173,10 @@ namespace Selritro.Core.ViewModel
 
         private async Task LoadMoreItemCommandExecute()
         {
-            IEnumerableWithCount<ReadingListComic> collectionWithCount = new IEnumerableWithCount<ReadingListComic>();
+            IEnumerableWithCount<ReadingListComic> collectionWithCount = null;
 
             // The guard on IsBusy keeps a second load from starting while a page is loading. The
-            // page number is raised before the request and is never lowered if the request fails.
+            // page number is raised before the request and lowered again if the request fails.
             if (morePages && !IsBusy)
             {
                 pageNumber = pageNumber + 1;
@@ -199,6 +199,10 @@ namespace Selritro.Core.ViewModel
                             PendingComicsList.AddRange(collectionWithCount.Items);
                         });
                     }
+                }
+                else
+                {
+                    pageNumber--;
                 }
             }
         }

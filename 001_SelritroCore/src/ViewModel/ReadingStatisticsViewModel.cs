@@ -146,10 +146,10 @@ namespace Selritro.Core.ViewModel
             // number.
             if (morePages && !IsBusy)
             {
-                // The page number goes up even if the request then fails, so a failed page is not
-                // requested again.
+                // The page number goes up before the request and back down if it fails, so a
+                // failed page is requested again.
                 pageNumber += 1;
-                IEnumerableWithCount<ReadingStatisticsMonth> collectionWithCount = new IEnumerableWithCount<ReadingStatisticsMonth>();
+                IEnumerableWithCount<ReadingStatisticsMonth> collectionWithCount = null;
                 await ExecuteInternetBoundAsync(
                     async () =>
                     {
@@ -181,6 +181,10 @@ namespace Selritro.Core.ViewModel
                     // A null result leaves morePages unchanged, so a failed request can be
                     // followed by further attempts.
                     morePages = collectionWithCount.MorePages;
+                }
+                else
+                {
+                    pageNumber--;
                 }
             }
         }

@@ -110,15 +110,16 @@ namespace Selritro.Core.ViewModel
             // The IsBusy check keeps a scroll-triggered request from overlapping the first load.
             if (morePages && !IsBusy)
             {
-                // Incremented before the request, so a failed or empty fetch still moves on to the
-                // next page number.
+                // Incremented before the request and rolled back if the fetch fails, so a failed
+                // page is requested again.
                 pageNumber++;
 
+                IEnumerableWithCount<ExternalReview> reviewsPreload = null;
                 await ExecuteInternetBoundAsync(async () =>
                 {
-                    var reviewsPreload = await WebApiProvider.GetReviewsAsync(pageNumber);
-                    // A null result leaves morePages unchanged, so the next request asks for the
-                    // page after this one.
+                    reviewsPreload = await WebApiProvider.GetReviewsAsync(pageNumber);
+                    // A null result leaves morePages unchanged, so the next request asks for this
+                    // page again.
                     if (reviewsPreload != null)
                     {
                         morePages = reviewsPreload.MorePages;
@@ -129,6 +130,11 @@ namespace Selritro.Core.ViewModel
                         }
                     }
                 });
+
+                if (reviewsPreload == null)
+                {
+                    pageNumber--;
+                }
             }
         }
 

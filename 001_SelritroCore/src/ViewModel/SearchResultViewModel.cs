@@ -550,6 +550,10 @@ namespace Selritro.Core.ViewModel
                         MySearch.AddRange(collectionWithCount.Items);
                     }
                 }
+                else
+                {
+                    CurrentPage--;
+                }
             }
         }
 

@@ -223,12 +223,12 @@ namespace Selritro.Core.ViewModel
         /// </summary>
         private async Task LoadMoreItemCommandExecute()
         {
-            var collectionWithCount = new IEnumerableWithCount<ListBase>();
+            IEnumerableWithCount<ListBase> collectionWithCount = null;
 
             if (morePages && !IsBusy)
             {
-                // pageNumber is increased before the request and is not rolled back on failure.
-                // For example, if page 3 fails, the next scroll asks for page 4.
+                // pageNumber is increased before the request and is rolled back on failure.
+                // For example, if page 3 fails, the next scroll asks for page 3 again.
                 pageNumber++;
 
                 if (Mode.Equals(CommonEnums.UserLists.Created))
@@ -257,6 +257,10 @@ namespace Selritro.Core.ViewModel
                     {
                         list.AddRange(collectionWithCount.Items);
                     }
+                }
+                else
+                {
+                    pageNumber--;
                 }
             }
         }

@@ -174,7 +174,7 @@ namespace Selritro.Core.ViewModel
         {
             if (morePages && !IsBusy)
             {
-                // pageNumber is increased before the fetch and stays increased if the fetch fails.
+                // pageNumber is increased before the fetch and rolled back if the fetch fails.
                 pageNumber++;
 
                 IEnumerableWithCount<MySeriesItem> collectionWithCount = null;
@@ -193,6 +193,10 @@ namespace Selritro.Core.ViewModel
                         // empty, only EmptyInfo was set.
                         UserCollection.AddRange(collectionWithCount.Items);
                     }
+                }
+                else
+                {
+                    pageNumber--;
                 }
             }
         }

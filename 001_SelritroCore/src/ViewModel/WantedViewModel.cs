@@ -309,12 +309,11 @@ namespace Selritro.Core.ViewModel
 
 		private async Task LoadMoreItemCommandExecute()
 		{
-			// Starts as an empty object, not null, so the checks below still run if the request
-			// delegate never assigns it.
-			IEnumerableWithCount<CollectionItem> collectionWithCount = new IEnumerableWithCount<CollectionItem>();
+			// Starts as null; a failed request leaves it null, which the checks below cover.
+			IEnumerableWithCount<CollectionItem> collectionWithCount = null;
 
 			// The IsBusy check blocks paging while the first load or a reorder is running. The
-			// page number advances before the request is made.
+			// page number advances before the request is made and steps back if it fails.
 			if (morePages && !IsBusy)
 			{
 				pageNumber++;
@@ -339,6 +338,10 @@ namespace Selritro.Core.ViewModel
 						finalList.AddRange(collectionWithCount.Items);
 						CollectionItemList = new ObservableCollection<CollectionItem>(finalList);
 					}
+				}
+				else
+				{
+					pageNumber--;
 				}
 			}
 		}
