@@ -78,6 +78,9 @@ namespace Selritro.Tests
 
             await Tap(add.SelectedTabCommand, "All");
             Assert.Equal(4, add.Editions.Count);
+            add.SearchText = "night & day";
+            await WaitFor(() => add.EmptyInfoToShow != null);
+            Assert.Null(add.Editions);
             add.SearchText = "night";
             await WaitFor(() => add.Editions?.Count == 1);
             Assert.Equal("Night Market", add.Editions[0].Title);

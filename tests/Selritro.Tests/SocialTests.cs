@@ -125,6 +125,21 @@ namespace Selritro.Tests
             var edited = myCopy.MyComic.SignaturesList.Single();
             Assert.Equal(("Signed twice", 4), (edited.Description, edited.Author.Id));
             Assert.Empty(Host.Dialogs.Shown);
+
+            // A first dedication shows in a gallery that was empty.
+            await MakePro("bencomics");
+            await SignInAgain("bencomics", "benpass1");
+            await Tap(Get<DiscoverViewModel>().NavigateToComicLibraryCommand);
+            await Tap(Get<MyCollectionViewModel>().NavigateToMyGalleryCommand);
+            gallery = Vm<MyDedicationsViewModel>();
+            Assert.Null(gallery.MyDedications);
+            await Tap(gallery.AddDedicationCommand);
+            upload = Vm<UploadPhotoViewModel>();
+            ((MediaStandIn)CrossMedia.Current).NextFile = NewPicture(800, 800);
+            await Tap(upload.OptionSelectedCommand, UploadPhotoViewModel.MENU_OPTION_CHOOSE_PHOTO);
+            await Tap(upload.UploadPhotoCommand);
+            Assert.Single(gallery.MyDedications);
+            Assert.Null(gallery.EmptyInfoToShow);
         });
 
         [Fact]
