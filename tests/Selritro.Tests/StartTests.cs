@@ -75,6 +75,8 @@ namespace Selritro.Tests
             await Tap(register.NextStepCommand);
             Assert.Equal(AppStrings.NameErrorEmpty, register.ErrorLine);
             register.CurrentFieldValue = "Dana Reyes";
+            // A second tap while the name is checked is dropped.
+            register.NextStepCommand.Execute(null);
             await Tap(register.NextStepCommand);
             register.CurrentFieldValue = "dana@example.com";
             await Tap(register.NextStepCommand);
