@@ -18,7 +18,7 @@ using AppStrings = Selritro.Core.Strings.Strings;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J21 settings and account, J24 Pro, J25 raffles, J26 ads and consent, and push registration (§4).
+    /// Settings and account, Pro, raffles, ads and consent, and push registration.
     /// </summary>
     public class AccountTests : AppTest
     {
@@ -98,7 +98,7 @@ namespace Selritro.Tests
         {
             await SignIn("ana", "ana12345");
 
-            // As the own profile's main button hands its loaded user over (the profile page is J18's).
+            // As the own profile's main button hands its loaded user over (SocialTests covers the profile page).
             await Get<Selritro.Core.Services.INavigationService>().PushModalAsync<EditProfileViewModel>(vm =>
                 vm.PreloadData = new UserDetail { Id = 1, Name = "Ana García", Bio = "Space operas and quiet gardens.", Avatar = "/users/1.jpg" });
             await Settle();

@@ -11,7 +11,7 @@ using WebApiId = Selritro.Core.Common.CommonEnums.WebApiId;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J10 author pages, J11 publisher pages and J20 reading reviews, each reached from Discover
+    /// Author pages, publisher pages and reading reviews, each reached from Discover
     /// or the menu after signing in.
     /// </summary>
     public class AuthorsPublishersReviewsTests : AppTest

@@ -14,7 +14,7 @@ using AppStrings = Selritro.Core.Strings.Strings;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J22: the subscription box, from the menu: the create wizard, then the box in its states.
+    /// The subscription box, from the menu: the create wizard, then the box in its states.
     /// </summary>
     public class BoxTests : AppTest
     {

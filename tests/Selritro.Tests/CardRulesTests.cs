@@ -7,7 +7,7 @@ using Xunit;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// The card checks of the box's payment step (J22): each harmless mistake fails with its message.
+    /// The card checks of the box's payment step: each harmless mistake fails with its message.
     /// </summary>
     public class CardRulesTests
     {

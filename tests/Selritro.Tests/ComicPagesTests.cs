@@ -17,7 +17,7 @@ using AppStrings = Selritro.Core.Strings.Strings;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J8, J9, J15 and J23: the comic and series pages, the mark-read and rate modals, buying.
+    /// The comic and series pages, the mark-read and rate modals, buying.
     /// </summary>
     public class ComicPagesTests : AppTest
     {

@@ -15,7 +15,7 @@ using Xunit;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J4–J7: Discover, new releases, search and the barcode scan, each from sign-in.
+    /// Discover, new releases, search and the barcode scan, each from sign-in.
     /// </summary>
     public class DiscoverTests : AppTest
     {

@@ -18,7 +18,7 @@ using AppStrings = Selritro.Core.Strings.Strings;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J12–J14: my collection, the wishlist, the reading list and what hangs from it (pending comics, progress,
+    /// My collection, the wishlist, the reading list and what hangs from it (pending comics, progress,
     /// statistics, the reading objective). Seed: ana owns Starfall Rangers #1–#4 (read #1–#3) and The Clockwork
     /// Garden #1–#4 (read #1), wants Starfall #5 and Night Market #1, reads editions 1 and 3 in that order.
     /// </summary>

@@ -14,7 +14,7 @@ using AppStrings = Selritro.Core.Strings.Strings;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J16–J19: dedications, user lists, profiles and the activity feed.
+    /// Dedications, user lists, profiles and the activity feed.
     /// </summary>
     public class SocialTests : AppTest
     {

@@ -11,7 +11,7 @@ using AppStrings = Selritro.Core.Strings.Strings;
 namespace Selritro.Tests
 {
     /// <summary>
-    /// J1–J3: the start flow, sign in, register and restore a password.
+    /// The start flow, sign in, register and restore a password.
     /// </summary>
     public class StartTests : AppTest
     {

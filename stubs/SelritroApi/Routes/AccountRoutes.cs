@@ -1,5 +1,5 @@
 // Stand-in for the app's web API on this machine: the account's own settings and profile, deleting the account
-// (J21) and the device's push registration (§4) — WebApiProvider.UpdatePushSetting, UpdatePrivacySettingAsync,
+// and the device's push registration — WebApiProvider.UpdatePushSetting, UpdatePrivacySettingAsync,
 // UpdateProfileAsync, DeleteAccountAsync and NotificationRegistration's register/unregister calls.
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc;

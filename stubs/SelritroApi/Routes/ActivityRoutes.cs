@@ -1,4 +1,4 @@
-// Stand-in for the app's web API on this machine: the activity feed (J19), made from what the viewer and the users
+// Stand-in for the app's web API on this machine: the activity feed, made from what the viewer and the users
 // they follow did in the store — lists created, dedications added, comics read (one item per user and month) — with
 // each item's detail, its comics and its comments.
 using Microsoft.AspNetCore.Mvc;

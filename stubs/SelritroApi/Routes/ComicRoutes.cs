@@ -1,5 +1,5 @@
 // Stand-in for the app's web API on this machine: the comic page and what it changes (ComicDetailViewModel and
-// its sub-pages: owners, lists, reviews, shops, my copy, authors; J7's owned-after-scan; J15's read and rate).
+// its sub-pages: owners, lists, reviews, shops, my copy, authors; the scan's owned flag; read and rate).
 using Microsoft.AspNetCore.Mvc;
 
 namespace SelritroApi.Routes

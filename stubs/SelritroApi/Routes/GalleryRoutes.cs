@@ -1,4 +1,4 @@
-// Stand-in for the app's web API on this machine: dedications (J16) — my gallery and a user's, adding a picture
+// Stand-in for the app's web API on this machine: dedications — my gallery and a user's, adding a picture
 // (multipart, Pro only, kept in memory) and editing one.
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Net.Http.Headers;

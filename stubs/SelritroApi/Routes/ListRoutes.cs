@@ -1,4 +1,4 @@
-// Stand-in for the app's web API on this machine: user lists (J17) — the lists home and its categories, a list's
+// Stand-in for the app's web API on this machine: user lists — the lists home and its categories, a list's
 // detail, comics, likes and comments, creating a list, adding a comic, editing info and comics, deleting, and a
 // user's created and favourite lists.
 using System.Text.Json.Nodes;

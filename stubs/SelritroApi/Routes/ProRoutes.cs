@@ -1,4 +1,4 @@
-// Stand-in for the app's web API on this machine: the Pro subscription (J24) — WebApiProvider.ProPreorderAsync,
+// Stand-in for the app's web API on this machine: the Pro subscription — WebApiProvider.ProPreorderAsync,
 // ProCommitSubscriptionAsync and ProRestoreSubscriptionAsync. The store's answer comes from the billing stand-in,
 // which answers unpaid; only a purchase a test queued there reaches /pro/subscribe.
 using Microsoft.AspNetCore.Mvc;

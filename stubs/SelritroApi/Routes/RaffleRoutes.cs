@@ -1,4 +1,4 @@
-// Stand-in for the app's web API on this machine: the public raffles (J25) — WebApiProvider.GetPublicRafflesAsync
+// Stand-in for the app's web API on this machine: the public raffles — WebApiProvider.GetPublicRafflesAsync
 // and ChangeParticipationAsync.
 namespace SelritroApi.Routes
 {

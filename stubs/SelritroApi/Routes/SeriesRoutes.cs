@@ -1,5 +1,5 @@
 // Stand-in for the app's web API on this machine: the series page (one edition of a work) and what it changes
-// (SerieDetailViewModel, MySerieComicsCollectionViewModel, CollectFromViewModel, owners and reviews; J15's series
+// (SerieDetailViewModel, MySerieComicsCollectionViewModel, CollectFromViewModel, owners and reviews; the series'
 // rates), the reading-list add/remove of the comic and series pages and removing an edition from the library.
 using System.Globalization;
 

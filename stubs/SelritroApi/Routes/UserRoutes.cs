@@ -1,4 +1,4 @@
-// Stand-in for the app's web API on this machine: profiles and the social graph (J18) — a user's profile and
+// Stand-in for the app's web API on this machine: profiles and the social graph — a user's profile and
 // collection summary, follow / unfollow, follow requests to private profiles, block / unblock, following and
 // followers, blocked users, and another user's collection and its comics.
 namespace SelritroApi.Routes
