@@ -141,7 +141,7 @@ namespace Selritro.Core.ViewModel
                 IsSilentlyBusy = true;
                 IsBusyPaging = true;
 
-                var collectionWithCount = (IEnumerableWithCount<UserList>)null;
+                IEnumerableWithCount<UserList> collectionWithCount = null;
 
                 // Incremented before the request and rolled back if it fails, so a failed page is
                 // requested again on the next load.

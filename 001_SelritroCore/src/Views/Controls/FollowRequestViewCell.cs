@@ -141,7 +141,7 @@ namespace Selritro.Core.Views.Controls
 		{
 			if (user != null)
 			{
-				answeredRequests.GetValue(user, answered => answered);
+				answeredRequests.GetValue(user, request => request);
 			}
 		}
 
