@@ -127,7 +127,7 @@ namespace Selritro.Core.ViewModel
                     Message = Strings.Strings.EmptyMessageUnownedSeriesMissingComics
                 };
             }
-            else if (this.Mode == CommonEnums.SeriesComics.Unread && this.serieHeader.UserStatus.OwnedIssues == 0)
+            else if (this.unownedUnread)
             {
                 await ExecuteAndWaitForLoad(async () =>
                 {
@@ -246,7 +246,7 @@ namespace Selritro.Core.ViewModel
 
                 // Same endpoint choice as Preload, so a tab switch and the first load show the
                 // same data for the same state.
-                if (this.Mode == CommonEnums.SeriesComics.Unread && this.serieHeader.UserStatus.OwnedIssues == 0)
+                if (this.unownedUnread)
                 {
                     await this.ExecuteInternetBoundAsync(async () =>
                     {
