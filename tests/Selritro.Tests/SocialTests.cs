@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Plugin.Media;
 using Selritro.Core.Common;
+using Selritro.Core.Common.CommonEnums;
 using Selritro.Core.Models;
 using Selritro.Core.ViewModel;
 using Selritro.Core.Views;
@@ -150,6 +151,12 @@ namespace Selritro.Tests
             var lists = Vm<ListsViewModel>();
             Assert.IsType<ListsView>(Host.CurrentPage);
             Assert.Equal(6, lists.Categories.Count);
+            // A row recycled from a crossover list to a personal one shows no badge.
+            var row = (ViewCell)Host.CurrentPage.FindByName<ListView>("lists").TemplatedItems[0];
+            var personal = (ListBase)row.BindingContext;
+            row.BindingContext = new ListBase { Type = (int)ListType.Crossover, Creator = personal.Creator, SampleIssues = personal.SampleIssues };
+            row.BindingContext = personal;
+            Assert.DoesNotContain(Descendants(row.View).OfType<Label>(), l => l.Text == AppStrings.Crossover);
             await Tap(lists.CategorySelectedCommand, lists.Categories.Single(c => c.Id == 1102));
             var category = Vm<CategorizedListsViewModel>();
             Assert.IsType<CategorizedListsView>(Host.CurrentPage);

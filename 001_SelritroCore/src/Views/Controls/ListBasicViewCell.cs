@@ -317,8 +317,10 @@ namespace Selritro.Core.Views.Controls
                     i++;
                 }
                 listTitle.Text = item.Title;
-                // Personal lists set no badge text here, and the text and colour from an earlier
-                // binding are not cleared.
+                // The badge is cleared first so a recycled cell does not keep an earlier list's
+                // type; personal lists show none.
+                type.Text = "";
+                type.BackgroundColor = Color.Transparent;
                 if (item.Type != (int)CommonEnums.ListType.Personal)
                 {
                     if (item.Type == (int)CommonEnums.ListType.Crossover)
